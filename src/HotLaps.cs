@@ -1,5 +1,4 @@
 using System;
-using EasyStorage;
 namespace PenyFarthingRacer
 {
     /// <summary>

@@ -1,0 +1,1 @@
+// Placeholder for the Series4Effects effect: the stand-in draws nothing, so this file has no shader code.
