@@ -67,6 +67,22 @@ namespace Racer.Tests
             get { return Output.Split(new[] { "== frame" }, StringSplitOptions.RemoveEmptyEntries); }
         }
 
+        /// <summary>Runs the segments as one input and gives the frame printed after the last line
+        /// of each (null if the game had ended before it).</summary>
+        public static string[] FramesAt(out GameRun run, params string[] segments)
+        {
+            run = new GameRun(string.Concat(segments));
+            string[] frames = run.Frames;
+            string[] ends = new string[segments.Length];
+            int line = 0;
+            for (int i = 0; i < segments.Length; i++)
+            {
+                line += segments[i].Count(c => c == '\n');
+                ends[i] = line <= frames.Length ? frames[line - 1] : null;
+            }
+            return ends;
+        }
+
         /// <summary>Removes the saved hot laps, so a run starts from the default board.</summary>
         public static void ClearSaves()
         {

@@ -30,22 +30,6 @@ namespace Racer.Tests
         /// crosses the line forwards (lap 1) and again about 11 s later (lap 2).</summary>
         static readonly string LapRide = "1.RightTrigger=1 150\n" + string.Concat(Enumerable.Repeat(Circle, 14));
 
-        /// <summary>Runs the segments as one input and gives the frame printed after the last line
-        /// of each (null if the game had ended before it).</summary>
-        static string[] Run(out GameRun run, params string[] segments)
-        {
-            run = new GameRun(string.Concat(segments));
-            string[] frames = run.Frames;
-            string[] ends = new string[segments.Length];
-            int line = 0;
-            for (int i = 0; i < segments.Length; i++)
-            {
-                line += segments[i].Count(c => c == '\n');
-                ends[i] = line <= frames.Length ? frames[line - 1] : null;
-            }
-            return ends;
-        }
-
         static bool Has<T>(GameRun run)
         {
             return run.Screens.GetScreens().OfType<T>().Any();
@@ -64,7 +48,7 @@ namespace Racer.Tests
         public void Job01_SplashPlaysTheLogoAndSignatureThenLeavesPressStart()
         {
             GameRun run;
-            string[] f = Run(out run, "30\n", "100\n", "100\n", "200\n");
+            string[] f = GameRun.FramesAt(out run, "30\n", "100\n", "100\n", "200\n");
 
             Assert.Contains("sprite lorbeVex\\0001 ", f[0]);
             Assert.Contains("sound lorbeVex\\lorbeVexSig x1", f[0]);
@@ -80,7 +64,7 @@ namespace Racer.Tests
         public void Job02_PressStartRecordsThePadOpensTheMenuAndPlaysTheSongs()
         {
             GameRun run;
-            string[] f = Run(out run, "420\n2.Start\n60\n", "1.DPadDown\n", "2.DPadDown\n", "300\n", "180\n");
+            string[] f = GameRun.FramesAt(out run, "420\n2.Start\n60\n", "1.DPadDown\n", "2.DPadDown\n", "300\n", "180\n");
 
             Assert.Equal(PlayerIndex.Two, run.Screens.ActiveController);
             Assert.Equal("Player Two", run.Screens.playerName);
@@ -100,7 +84,7 @@ namespace Racer.Tests
         public void Job03_MainMenuOpensControlsAndCreditsAndFallsBackToPressStart()
         {
             GameRun run;
-            string[] f = Run(out run, Menu, "1.DPadDown\n1.DPadDown\n1.A\n60\n", "1.B\n60\n",
+            string[] f = GameRun.FramesAt(out run, Menu, "1.DPadDown\n1.DPadDown\n1.A\n60\n", "1.B\n60\n",
                              "1.DPadDown\n1.A\n60\n", "1.A\n60\n", "1.B\n60\n");
 
             foreach (string entry in new[] { "Single Player", "Multiplayer", "Controls", "\\nCredits", "\\nExit Game" })
@@ -123,7 +107,7 @@ namespace Racer.Tests
         public void Job04_ExitGameAsksThenCancelReturnsAndAcceptEnds()
         {
             GameRun run;
-            string[] f = Run(out run, Menu, "1.DPadDown\n1.DPadDown\n1.DPadDown\n1.DPadDown\n1.A\n60\n",
+            string[] f = GameRun.FramesAt(out run, Menu, "1.DPadDown\n1.DPadDown\n1.DPadDown\n1.DPadDown\n1.A\n60\n",
                              "1.B\n60\n", "1.A\n60\n", "1.A\n", "1000\n");
 
             Assert.Contains("text \"Exit game?", f[1]);
@@ -138,7 +122,7 @@ namespace Racer.Tests
         public void Job05_TimeTrialSelectsRacerAndTrackWithWrapPreviewAndBoard()
         {
             GameRun run;
-            string[] f = Run(out run, ToCharacterSelect, "1.DPadLeft\n", "1.DPadLeft\n", "1.A\n60\n1.A\n60\n",
+            string[] f = GameRun.FramesAt(out run, ToCharacterSelect, "1.DPadLeft\n", "1.DPadLeft\n", "1.A\n60\n1.A\n60\n",
                              "1.DPadUp\n", "1.DPadDown\n", "1.DPadDown\n1.A\n150\n");
 
             Assert.Contains("sprite Menu\\selectLord at 120,110 colour 255,255,255,255", f[0]);
@@ -161,7 +145,7 @@ namespace Racer.Tests
         public void Job06_RaceCountsLapsSubmitsThemAndBrakes()
         {
             GameRun run;
-            string[] f = Run(out run, ParkRace, "1.RightTrigger=1 150\n", Circle,
+            string[] f = GameRun.FramesAt(out run, ParkRace, "1.RightTrigger=1 150\n", Circle,
                              string.Concat(Enumerable.Repeat(Circle, 13)), "1.LeftTrigger=1 120\n60\n", "60\n");
 
             Assert.Contains("text \":  0\\n:  00:00.000\\n:  00:00.000\" at 1000,75", f[1]);
@@ -180,7 +164,7 @@ namespace Racer.Tests
 
             // Over the line forwards, then round and back over it facing backwards: the clock
             // stops and clears.
-            f = Run(out run, ParkRace, "1.RightTrigger=1 260\n", "1.RightTrigger=1 1.LeftStickX=1 110\n1.RightTrigger=1 120\n");
+            f = GameRun.FramesAt(out run, ParkRace, "1.RightTrigger=1 260\n", "1.RightTrigger=1 1.LeftStickX=1 110\n1.RightTrigger=1 120\n");
             Assert.Contains("text \":  1\\n:  00:00.999\\n", f[1]);
             Assert.Contains("text \":  1\\n:  00:00.000\\n", f[2]);
         }
@@ -190,7 +174,7 @@ namespace Racer.Tests
         {
             GameRun.ClearSaves();
             GameRun run;
-            string[] f = Run(out run, ParkRace, "1.RightTrigger=1 260\n", "1.Start\n60\n", "120\n", "1.A\n60\n",
+            string[] f = GameRun.FramesAt(out run, ParkRace, "1.RightTrigger=1 260\n", "1.Start\n60\n", "120\n", "1.A\n60\n",
                              "1.Start\n60\n1.DPadDown\n1.A\n60\n", "1.A\n120\n");
 
             Assert.Contains("text \"Resume Game\"", f[2]);
@@ -206,7 +190,7 @@ namespace Racer.Tests
             Assert.NotEmpty(Directory.GetFiles(GameRun.StorageRoot, "*", SearchOption.AllDirectories));
 
             // Escape pauses the track viewer too.
-            f = Run(out run, Menu, "1.A\n60\n1.DPadDown\n1.A\n60\n1.A\n150\n", "Escape\n60\n");
+            f = GameRun.FramesAt(out run, Menu, "1.A\n60\n1.DPadDown\n1.A\n60\n1.A\n150\n", "Escape\n60\n");
             Assert.Contains("text \"Resume Game\"", f[2]);
             Assert.Contains("text \"End Session\"", f[2]);
         }
@@ -216,11 +200,11 @@ namespace Racer.Tests
         {
             GameRun.ClearSaves();
             GameRun first;
-            Run(out first, ParkRace, LapRide, EndSession);
+            GameRun.FramesAt(out first, ParkRace, LapRide, EndSession);
             Assert.StartsWith("- Player One", first.Screens.hotLaps.getScoreBoardNames(1));
 
             GameRun next;
-            string[] f = Run(out next, ToCharacterSelect, "1.A\n60\n1.A\n60\n");
+            string[] f = GameRun.FramesAt(out next, ToCharacterSelect, "1.A\n60\n1.A\n60\n");
             Assert.StartsWith("- Player One\n- Lord Tumbledown", next.Screens.hotLaps.getScoreBoardNames(1));
             Assert.Contains("text \":  00:11.033\\n:  01:24.449\\n", f[1]);
             Assert.Contains("text \"- Player One\\n- Lord Tumbledown\\n", f[1]);
@@ -230,7 +214,7 @@ namespace Racer.Tests
         public void Job09_TrialLimitsTracksAndShowsTheTrialText()
         {
             GameRun run;
-            string[] f = Run(out run, ToCharacterSelect, "1.A\n60\n1.A\n60\n1.DPadDown\n1.DPadDown\n1.A\n60\n", "1.A\n150\n");
+            string[] f = GameRun.FramesAt(out run, ToCharacterSelect, "1.A\n60\n1.A\n60\n1.DPadDown\n1.DPadDown\n1.A\n60\n", "1.A\n150\n");
 
             Assert.Contains("Trial Mode - Limitations :", run.Frames[2]);
             Assert.Contains("Please sign in with an account which can purchase", run.Frames[2]);
@@ -240,7 +224,7 @@ namespace Racer.Tests
             Assert.DoesNotContain("cityGround", run.Output);
             Assert.False(Has<GameplayScreen>(run));
 
-            f = Run(out run, ToMultiplayerTrackSelect, "1.DPadDown\n1.A\n60\n", "1.A\n150\n");
+            f = GameRun.FramesAt(out run, ToMultiplayerTrackSelect, "1.DPadDown\n1.A\n60\n", "1.A\n150\n");
             Assert.Contains("text \"" + BuyMessage + "\"", f[1]);
             Assert.Contains("text \"Multiplayer - Select Track\"", f[2]);
             Assert.DoesNotContain("Lap  0 / 3", run.Output);
@@ -252,7 +236,7 @@ namespace Racer.Tests
         {
             const string Ground = "terrain\\stBernardsParkGround";
             GameRun run;
-            string[] f = Run(out run, Menu, "1.A\n60\n1.DPadDown\n1.A\n60\n1.A\n150\n", "1.LeftStickY=1 60\n",
+            string[] f = GameRun.FramesAt(out run, Menu, "1.A\n60\n1.DPadDown\n1.A\n60\n1.A\n150\n", "1.LeftStickY=1 60\n",
                              "1.LeftStickY=1 1.LeftShoulder 60\n", "1.RightTrigger=1 60\n", "1.LeftTrigger=1 200\n",
                              "1.LeftStickY=1 1.LeftStickX=-1 1.LeftShoulder 1.LeftTrigger=1 2000\n",
                              "1.LeftStickY=-1 1.LeftStickX=1 1.LeftShoulder 1.RightTrigger=1 3000\n");
@@ -279,7 +263,7 @@ namespace Racer.Tests
         {
             string both = "1.RightTrigger=1 1.LeftStickX=0.3 2.RightTrigger=1 2.LeftStickX=0.3 60\n";
             GameRun run;
-            string[] f = Run(out run, Menu, "1.DPadDown\n1.A\n60\n1.A 2.A\n2.DPadRight\n1.A 2.A\n60\n", "1.A\n60\n",
+            string[] f = GameRun.FramesAt(out run, Menu, "1.DPadDown\n1.A\n60\n1.A 2.A\n2.DPadRight\n1.A 2.A\n60\n", "1.A\n60\n",
                              "1.A\n100\n", "60\n", "60\n", "1.RightTrigger=1 2.RightTrigger=1 150\n",
                              string.Concat(Enumerable.Repeat(both, 36)), "120\n", "300\n", "1.A\n200\n");
 

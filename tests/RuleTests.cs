@@ -26,24 +26,6 @@ namespace Racer.Tests
         const string BuyMessage = "You'll have to buy the full game to play this track";
         const string Highlighted = "colour 178,34,34,";
 
-        /// <summary>
-        /// Runs the segments as one input and gives the frame printed after the last line of each
-        /// (every input line prints one frame).
-        /// </summary>
-        static string[] FramesAt(out GameRun run, params string[] segments)
-        {
-            run = new GameRun(string.Concat(segments));
-            string[] frames = run.Frames;
-            string[] at = new string[segments.Length];
-            int line = 0;
-            for (int i = 0; i < segments.Length; i++)
-            {
-                line += segments[i].Count(c => c == '\n');
-                at[i] = frames[line - 1];
-            }
-            return at;
-        }
-
         /// <summary>The race HUD's lap, lap time and last lap text in a frame.</summary>
         static string Hud(string frame)
         {
@@ -99,7 +81,7 @@ namespace Racer.Tests
             const string FullLock = "1.RightTrigger=0.5 1.LeftStickX=1 30\n";
             const string WideCircle = "1.RightTrigger=1 1.LeftStickX=0.3 60\n";
             GameRun run;
-            string[] f = FramesAt(out run,
+            string[] f = GameRun.FramesAt(out run,
                 ToTrackSelect + "1.A\n200\n1.RightTrigger=1 150\n60\n",   // over the line forwards
                 FullLock + FullLock + FullLock,                          // U-turn, not back yet
                 FullLock,                                                // back over the line
@@ -125,7 +107,7 @@ namespace Racer.Tests
             // with the buy message; then up to Hill Tops, which starts.
             string[] locked = { "01:27.049", "01:24.816", "01:25.882", "01:15.899" };
             GameRun run;
-            string[] f = FramesAt(out run, ToTrackSelect,
+            string[] f = GameRun.FramesAt(out run, ToTrackSelect,
                 "1.DPadDown\n1.DPadDown\n1.A\n20\n", "1.A\n20\n", "1.DPadDown\n1.A\n20\n", "1.A\n20\n",
                 "1.DPadDown\n1.A\n20\n", "1.A\n20\n", "1.DPadDown\n1.A\n20\n", "1.A\n20\n",
                 "1.DPadUp\n1.DPadUp\n1.DPadUp\n1.DPadUp\n1.A\n200\n");
@@ -147,7 +129,7 @@ namespace Racer.Tests
             GameRun run;
             string[] segments = new[] { ToMultiplayerTrackSelect }
                 .Concat(tracks.SelectMany(t => new[] { "1.DPadDown\n", "1.A\n20\n", "1.A\n20\n" })).ToArray();
-            string[] f = FramesAt(out run, segments);
+            string[] f = GameRun.FramesAt(out run, segments);
             for (int i = 0; i < tracks.Length; i++)
             {
                 Assert.Contains(Highlighted, f[1 + 3 * i].Split('\n').Single(l => l.Contains("\"" + tracks[i] + "\"")));
@@ -159,7 +141,7 @@ namespace Racer.Tests
             Guide.SimulateTrialMode = false;
             try
             {
-                f = FramesAt(out run,
+                f = GameRun.FramesAt(out run,
                     GameRun.ToMainMenu + "1.A\n60\n1.A\n60\n1.A\n60\n",
                     "1.DPadDown\n1.DPadDown\n1.A\n200\n",
                     "1.Start\n30\n1.DPadDown\n1.A\n30\n1.A\n200\n1.DPadDown\n1.A\n60\n1.A\n2.A\n1.A\n2.A\n60\n",
@@ -186,7 +168,7 @@ namespace Racer.Tests
             const string Locked = "colour 70,70,70,255";
             const string TrackSelectTitle = "Multiplayer - Select Track";
             GameRun run;
-            string[] f = FramesAt(out run, GameRun.ToMainMenu + "1.DPadDown\n1.A\n60\n",
+            string[] f = GameRun.FramesAt(out run, GameRun.ToMainMenu + "1.DPadDown\n1.A\n60\n",
                 "1.A\n",        // 1 pad 1 joins
                 "1.A\n",        // 2 pad 1 locks in: alone
                 "2.A\n",        // 3 pad 2 joins: one locked, one choosing
@@ -224,7 +206,7 @@ namespace Racer.Tests
         public void MenuSelectionWrapsBothWaysAndCancelGoesBack()
         {
             GameRun run;
-            string[] f = FramesAt(out run, GameRun.ToMainMenu,
+            string[] f = GameRun.FramesAt(out run, GameRun.ToMainMenu,
                 "1.DPadUp\n",       // up from Single Player
                 "1.DPadDown\n",     // down from Exit Game
                 "1.A\n60\n",        // Single Player
