@@ -85,11 +85,10 @@ namespace Microsoft.Xna.Framework.Graphics
         }
 
         public float Alpha { get; set; }
-        public bool LightingEnabled { get; set; }
         public Texture2D Texture { get; set; }
         public bool TextureEnabled { get; set; }
 
-        public void EnableDefaultLighting() { LightingEnabled = true; }
+        public void EnableDefaultLighting() { }
     }
 
     #region Parameters
@@ -157,7 +156,7 @@ namespace Microsoft.Xna.Framework.Graphics
         internal EffectTechnique(string name)
         {
             Name = name;
-            Passes = new EffectPassCollection(new EffectPass(name));
+            Passes = new EffectPassCollection(new EffectPass());
         }
 
         public string Name { get; private set; }
@@ -187,9 +186,7 @@ namespace Microsoft.Xna.Framework.Graphics
 
     public class EffectPass
     {
-        internal EffectPass(string name) { Name = name; }
-
-        public string Name { get; private set; }
+        internal EffectPass() { }
 
         public void Begin() { }
 

@@ -16,10 +16,10 @@ namespace Microsoft.Xna.Framework.Graphics
         {
             this.assetName = assetName;
             Tag = tag;
-            Root = new ModelBone("Root", 0, null, Matrix.Identity);
+            Root = new ModelBone(0, null, Matrix.Identity);
             Bones = new ModelBoneCollection(new ModelBone[] { Root });
             ModelMeshPart part = new ModelMeshPart(new BasicEffect(null));
-            Meshes = new ModelMeshCollection(new ModelMesh[] { new ModelMesh(this, assetName, Root, part) });
+            Meshes = new ModelMeshCollection(new ModelMesh[] { new ModelMesh(this, Root, part) });
         }
 
         public object Tag { get; set; }
@@ -43,15 +43,13 @@ namespace Microsoft.Xna.Framework.Graphics
 
     public class ModelBone
     {
-        internal ModelBone(string name, int index, ModelBone parent, Matrix transform)
+        internal ModelBone(int index, ModelBone parent, Matrix transform)
         {
-            Name = name;
             Index = index;
             Parent = parent;
             Transform = transform;
         }
 
-        public string Name { get; private set; }
         public int Index { get; private set; }
         public ModelBone Parent { get; private set; }
         public Matrix Transform { get; set; }
@@ -64,16 +62,14 @@ namespace Microsoft.Xna.Framework.Graphics
     {
         Model model;
 
-        internal ModelMesh(Model model, string name, ModelBone parentBone, params ModelMeshPart[] parts)
+        internal ModelMesh(Model model, ModelBone parentBone, params ModelMeshPart[] parts)
         {
             this.model = model;
-            Name = name;
             ParentBone = parentBone;
             MeshParts = new ModelMeshPartCollection(parts);
             Effects = new ModelEffectCollection(MeshParts);
         }
 
-        public string Name { get; private set; }
         public ModelBone ParentBone { get; private set; }
         public ModelMeshPartCollection MeshParts { get; private set; }
         public ModelEffectCollection Effects { get; private set; }

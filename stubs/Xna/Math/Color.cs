@@ -1,6 +1,4 @@
 // Stand-in for the XNA Framework 3.1: Color (in the Graphics namespace, as in 3.1) and its named colours.
-using System;
-
 namespace Microsoft.Xna.Framework.Graphics
 {
     /// <summary>
@@ -12,22 +10,11 @@ namespace Microsoft.Xna.Framework.Graphics
 
         public Color(byte r, byte g, byte b) : this(r, g, b, (byte)255) { }
         public Color(byte r, byte g, byte b, byte a) { this.r = r; this.g = g; this.b = b; this.a = a; }
-        public Color(float r, float g, float b, float a) { this.r = ToByte(r); this.g = ToByte(g); this.b = ToByte(b); this.a = ToByte(a); }
-        public Color(Vector3 rgb) : this(rgb.X, rgb.Y, rgb.Z, 1f) { }
-        public Color(Vector4 rgba) : this(rgba.X, rgba.Y, rgba.Z, rgba.W) { }
-
-        static byte ToByte(float f) { return (byte)Math.Round(MathHelper.Clamp(f, 0, 1) * 255); }
 
         public byte R { get { return r; } set { r = value; } }
         public byte G { get { return g; } set { g = value; } }
         public byte B { get { return b; } set { b = value; } }
         public byte A { get { return a; } set { a = value; } }
-
-        public Vector3 ToVector3() { return new Vector3(r / 255f, g / 255f, b / 255f); }
-        public Vector4 ToVector4() { return new Vector4(r / 255f, g / 255f, b / 255f, a / 255f); }
-
-        public static bool operator ==(Color x, Color y) { return x.r == y.r && x.g == y.g && x.b == y.b && x.a == y.a; }
-        public static bool operator !=(Color x, Color y) { return !(x == y); }
 
         #region Named colours
 
@@ -42,7 +29,6 @@ namespace Microsoft.Xna.Framework.Graphics
         public static Color LemonChiffon { get { return new Color(255, 250, 205); } }
         public static Color Green { get { return new Color(0, 128, 0); } }
         public static Color Navy { get { return new Color(0, 0, 128); } }
-        public static Color CornflowerBlue { get { return new Color(100, 149, 237); } }
 
         #endregion
     }

@@ -36,13 +36,6 @@ namespace Microsoft.Xna.Framework
             set { M41 = value.X; M42 = value.Y; M43 = value.Z; }
         }
 
-        public Vector3 Right { get { return new Vector3(M11, M12, M13); } }
-        public Vector3 Left { get { return -Right; } }
-        public Vector3 Up { get { return new Vector3(M21, M22, M23); } }
-        public Vector3 Down { get { return -Up; } }
-        public Vector3 Backward { get { return new Vector3(M31, M32, M33); } }
-        public Vector3 Forward { get { return -Backward; } }
-
         #endregion
 
         #region Creation
@@ -55,16 +48,6 @@ namespace Microsoft.Xna.Framework
         }
 
         public static Matrix CreateTranslation(Vector3 position) { return CreateTranslation(position.X, position.Y, position.Z); }
-
-        public static Matrix CreateScale(float x, float y, float z)
-        {
-            Matrix m = Identity;
-            m.M11 = x; m.M22 = y; m.M33 = z;
-            return m;
-        }
-
-        public static Matrix CreateScale(float scale) { return CreateScale(scale, scale, scale); }
-        public static Matrix CreateScale(Vector3 scale) { return CreateScale(scale.X, scale.Y, scale.Z); }
 
         public static Matrix CreateRotationX(float radians)
         {
@@ -88,28 +71,6 @@ namespace Microsoft.Xna.Framework
             Matrix m = Identity;
             m.M11 = c; m.M12 = s; m.M21 = -s; m.M22 = c;
             return m;
-        }
-
-        /// <summary>Roll about Z, then pitch about X, then yaw about Y.</summary>
-        public static Matrix CreateFromYawPitchRoll(float yaw, float pitch, float roll)
-        {
-            return CreateRotationZ(roll) * CreateRotationX(pitch) * CreateRotationY(yaw);
-        }
-
-        public static Matrix CreateFromQuaternion(Quaternion q)
-        {
-            float xx = q.X * q.X, yy = q.Y * q.Y, zz = q.Z * q.Z;
-            float xy = q.X * q.Y, xz = q.X * q.Z, yz = q.Y * q.Z;
-            float xw = q.X * q.W, yw = q.Y * q.W, zw = q.Z * q.W;
-            return new Matrix(1 - 2 * (yy + zz), 2 * (xy + zw), 2 * (xz - yw), 0,
-                              2 * (xy - zw), 1 - 2 * (xx + zz), 2 * (yz + xw), 0,
-                              2 * (xz + yw), 2 * (yz - xw), 1 - 2 * (xx + yy), 0,
-                              0, 0, 0, 1);
-        }
-
-        public static Matrix CreateFromAxisAngle(Vector3 axis, float angle)
-        {
-            return CreateFromQuaternion(Quaternion.CreateFromAxisAngle(axis, angle));
         }
 
         public static Matrix CreateLookAt(Vector3 cameraPosition, Vector3 cameraTarget, Vector3 cameraUpVector)
@@ -210,34 +171,7 @@ namespace Microsoft.Xna.Framework
             return r;
         }
 
-        /// <summary>Splits a scale * rotation * translation matrix into its parts.</summary>
-        public bool Decompose(out Vector3 scale, out Quaternion rotation, out Vector3 translation)
-        {
-            translation = Translation;
-            scale = new Vector3(Right.Length(), Up.Length(), Backward.Length());
-            if (scale.X == 0 || scale.Y == 0 || scale.Z == 0)
-            {
-                rotation = Quaternion.Identity;
-                return false;
-            }
-            Matrix r = Identity;
-            r.M11 = M11 / scale.X; r.M12 = M12 / scale.X; r.M13 = M13 / scale.X;
-            r.M21 = M21 / scale.Y; r.M22 = M22 / scale.Y; r.M23 = M23 / scale.Y;
-            r.M31 = M31 / scale.Z; r.M32 = M32 / scale.Z; r.M33 = M33 / scale.Z;
-            rotation = Quaternion.CreateFromRotationMatrix(r);
-            return true;
-        }
-
         public static Matrix operator *(Matrix a, Matrix b) { return Multiply(a, b); }
-
-        public static bool operator ==(Matrix a, Matrix b)
-        {
-            for (int i = 0; i < 16; i++)
-                if (a[i / 4, i % 4] != b[i / 4, i % 4]) return false;
-            return true;
-        }
-
-        public static bool operator !=(Matrix a, Matrix b) { return !(a == b); }
 
         #endregion
     }

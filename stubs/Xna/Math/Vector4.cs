@@ -2,7 +2,7 @@
 namespace Microsoft.Xna.Framework
 {
     /// <summary>
-    /// A four-component vector of floats (plane coefficients, colours).
+    /// A four-component vector of floats (plane coefficients).
     /// </summary>
     public struct Vector4
     {
@@ -14,10 +14,6 @@ namespace Microsoft.Xna.Framework
         public Vector4(float x, float y, float z, float w) { X = x; Y = y; Z = z; W = w; }
         public Vector4(Vector3 xyz, float w) { X = xyz.X; Y = xyz.Y; Z = xyz.Z; W = w; }
 
-        public static Vector4 Zero { get { return new Vector4(0, 0, 0, 0); } }
-
-        public static float Dot(Vector4 a, Vector4 b) { return a.X * b.X + a.Y * b.Y + a.Z * b.Z + a.W * b.W; }
-
         /// <summary>Transforms by a matrix, row-vector style (v * M).</summary>
         public static Vector4 Transform(Vector4 v, Matrix m)
         {
@@ -27,13 +23,6 @@ namespace Microsoft.Xna.Framework
                                v.X * m.M14 + v.Y * m.M24 + v.Z * m.M34 + v.W * m.M44);
         }
 
-        public static Vector4 operator +(Vector4 a, Vector4 b) { return new Vector4(a.X + b.X, a.Y + b.Y, a.Z + b.Z, a.W + b.W); }
-        public static Vector4 operator -(Vector4 a, Vector4 b) { return new Vector4(a.X - b.X, a.Y - b.Y, a.Z - b.Z, a.W - b.W); }
-        public static Vector4 operator -(Vector4 v) { return new Vector4(-v.X, -v.Y, -v.Z, -v.W); }
         public static Vector4 operator *(Vector4 v, float s) { return new Vector4(v.X * s, v.Y * s, v.Z * s, v.W * s); }
-        public static Vector4 operator *(float s, Vector4 v) { return v * s; }
-        public static Vector4 operator /(Vector4 v, float s) { return new Vector4(v.X / s, v.Y / s, v.Z / s, v.W / s); }
-        public static bool operator ==(Vector4 a, Vector4 b) { return a.X == b.X && a.Y == b.Y && a.Z == b.Z && a.W == b.W; }
-        public static bool operator !=(Vector4 a, Vector4 b) { return !(a == b); }
     }
 }

@@ -11,11 +11,9 @@ namespace Microsoft.Xna.Framework.Audio
         internal SoundEffect(string name, TimeSpan duration)
         {
             Name = name;
-            Duration = duration;
         }
 
         public string Name { get; private set; }
-        public TimeSpan Duration { get; private set; }
 
         public bool Play() { return Play(1, 0, 0); }
 

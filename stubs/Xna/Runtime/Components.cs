@@ -90,8 +90,6 @@ namespace Microsoft.Xna.Framework
     /// </summary>
     public class GameTime
     {
-        public GameTime() { }
-
         internal GameTime(TimeSpan totalGameTime, TimeSpan elapsedGameTime)
         {
             TotalGameTime = totalGameTime;

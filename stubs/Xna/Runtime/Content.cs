@@ -127,7 +127,7 @@ namespace Microsoft.Xna.Framework.Content
             if (readerType == null)
                 throw new ContentLoadException("No content reader " + tokens[0] + " for " + file);
             ContentTypeReader reader = (ContentTypeReader)Activator.CreateInstance(readerType);
-            return reader.ReadAsset(new ContentReader(this, tokens.Skip(1)));
+            return reader.ReadAsset(new ContentReader(tokens.Skip(1)));
         }
 
         /// <summary>
@@ -158,19 +158,14 @@ namespace Microsoft.Xna.Framework.Content
     {
         readonly Queue<string> tokens;
 
-        internal ContentReader(ContentManager contentManager, IEnumerable<string> tokens)
+        internal ContentReader(IEnumerable<string> tokens)
         {
-            ContentManager = contentManager;
             this.tokens = new Queue<string>(tokens);
         }
-
-        public ContentManager ContentManager { get; private set; }
 
         public string ReadString() { return tokens.Dequeue(); }
         public int ReadInt32() { return int.Parse(tokens.Dequeue(), CultureInfo.InvariantCulture); }
         public float ReadSingle() { return float.Parse(tokens.Dequeue(), CultureInfo.InvariantCulture); }
-        public bool ReadBoolean() { return bool.Parse(tokens.Dequeue()); }
-        public Vector3 ReadVector3() { return new Vector3(ReadSingle(), ReadSingle(), ReadSingle()); }
 
         /// <summary>16 floats, row by row: M11 M12 ... M44.</summary>
         public Matrix ReadMatrix()

@@ -79,8 +79,6 @@ namespace Microsoft.Xna.Framework.Storage
     {
         internal StorageDevice() { }
 
-        public bool IsConnected { get { return true; } }
-
         public StorageContainer OpenContainer(string titleName) { return new StorageContainer(titleName); }
     }
 

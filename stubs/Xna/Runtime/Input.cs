@@ -34,8 +34,6 @@ namespace Microsoft.Xna.Framework.Input
     #region Keyboard
     public static class Keyboard
     {
-        public static KeyboardState GetState() { return GetState(PlayerIndex.One); }
-
         /// <summary>
         /// Only player One's keyboard has keys.
         /// </summary>
@@ -89,7 +87,6 @@ namespace Microsoft.Xna.Framework.Input
 
         public bool IsConnected { get { return connected; } }
         public GamePadButtons Buttons { get { return new GamePadButtons(buttons); } }
-        public GamePadDPad DPad { get { return new GamePadDPad(buttons); } }
         public GamePadThumbSticks ThumbSticks { get { return new GamePadThumbSticks(left, right); } }
         public GamePadTriggers Triggers { get { return new GamePadTriggers(leftTrigger, rightTrigger); } }
 
@@ -127,30 +124,7 @@ namespace Microsoft.Xna.Framework.Input
 
         ButtonState State(Buttons button) { return (buttons & button) != 0 ? ButtonState.Pressed : ButtonState.Released; }
 
-        public ButtonState A { get { return State(Buttons.A); } }
-        public ButtonState B { get { return State(Buttons.B); } }
-        public ButtonState X { get { return State(Buttons.X); } }
-        public ButtonState Y { get { return State(Buttons.Y); } }
-        public ButtonState Back { get { return State(Buttons.Back); } }
-        public ButtonState Start { get { return State(Buttons.Start); } }
         public ButtonState LeftShoulder { get { return State(Buttons.LeftShoulder); } }
-        public ButtonState RightShoulder { get { return State(Buttons.RightShoulder); } }
-        public ButtonState LeftStick { get { return State(Buttons.LeftStick); } }
-        public ButtonState RightStick { get { return State(Buttons.RightStick); } }
-    }
-
-    public struct GamePadDPad
-    {
-        readonly Buttons buttons;
-
-        internal GamePadDPad(Buttons buttons) { this.buttons = buttons; }
-
-        ButtonState State(Buttons button) { return (buttons & button) != 0 ? ButtonState.Pressed : ButtonState.Released; }
-
-        public ButtonState Up { get { return State(Buttons.DPadUp); } }
-        public ButtonState Down { get { return State(Buttons.DPadDown); } }
-        public ButtonState Left { get { return State(Buttons.DPadLeft); } }
-        public ButtonState Right { get { return State(Buttons.DPadRight); } }
     }
 
     public struct GamePadThumbSticks
