@@ -20,9 +20,9 @@ namespace Microsoft.Xna.Framework.Graphics
             viewport.Height = backBufferHeight;
             Viewport = viewport;
             RenderState = new RenderState();
-            SamplerStates = new SamplerStateCollection();
-            ClipPlanes = new ClipPlaneCollection();
-            Vertices = new VertexStreamCollection();
+            SamplerStates = new DeviceStateCollection<SamplerState>(16);
+            ClipPlanes = new DeviceStateCollection<ClipPlane>(6);
+            Vertices = new DeviceStateCollection<VertexStream>(16);
         }
 
         #region Properties
@@ -31,9 +31,9 @@ namespace Microsoft.Xna.Framework.Graphics
         public DisplayMode DisplayMode { get; private set; }
         public Viewport Viewport { get; set; }
         public RenderState RenderState { get; private set; }
-        public SamplerStateCollection SamplerStates { get; private set; }
-        public ClipPlaneCollection ClipPlanes { get; private set; }
-        public VertexStreamCollection Vertices { get; private set; }
+        public DeviceStateCollection<SamplerState> SamplerStates { get; private set; }
+        public DeviceStateCollection<ClipPlane> ClipPlanes { get; private set; }
+        public DeviceStateCollection<VertexStream> Vertices { get; private set; }
         public VertexDeclaration VertexDeclaration { get; set; }
 
         #endregion
@@ -113,34 +113,10 @@ namespace Microsoft.Xna.Framework.Graphics
         public TextureAddressMode AddressV { get; set; }
     }
 
-    public class SamplerStateCollection
-    {
-        SamplerState[] states = new SamplerState[16];
-
-        internal SamplerStateCollection() { }
-
-        public SamplerState this[int index]
-        {
-            get { return states[index] ?? (states[index] = new SamplerState()); }
-        }
-    }
-
     public class ClipPlane
     {
         public Plane Plane { get; set; }
         public bool IsEnabled { get; set; }
-    }
-
-    public class ClipPlaneCollection
-    {
-        ClipPlane[] planes = new ClipPlane[6];
-
-        internal ClipPlaneCollection() { }
-
-        public ClipPlane this[int index]
-        {
-            get { return planes[index] ?? (planes[index] = new ClipPlane()); }
-        }
     }
 
     public class VertexStream
@@ -156,15 +132,18 @@ namespace Microsoft.Xna.Framework.Graphics
         }
     }
 
-    public class VertexStreamCollection
+    /// <summary>
+    /// The device's numbered samplers, clip planes or vertex streams; each is made when first used.
+    /// </summary>
+    public class DeviceStateCollection<T> where T : class, new()
     {
-        VertexStream[] streams = new VertexStream[16];
+        T[] items;
 
-        internal VertexStreamCollection() { }
+        internal DeviceStateCollection(int count) { items = new T[count]; }
 
-        public VertexStream this[int index]
+        public T this[int index]
         {
-            get { return streams[index] ?? (streams[index] = new VertexStream()); }
+            get { return items[index] ?? (items[index] = new T()); }
         }
     }
 
