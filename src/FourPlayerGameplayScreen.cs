@@ -633,9 +633,13 @@ namespace PenyFarthingRacer
             ScreenManager.GraphicsDevice.ClipPlanes[0].IsEnabled = true;
             ScreenManager.GraphicsDevice.SetRenderTarget(0, reflectionRenderTarget);
             ScreenManager.GraphicsDevice.Clear(ClearOptions.Target | ClearOptions.DepthBuffer, Color.Black, 1, 0);
+            // drawPart draws with camera 0's view, so it holds the mirrored view for this pass.
+            Matrix cameraView = viewMatrix[0];
+            viewMatrix[0] = reflectionViewMatrix;
             drawPart(terrain, Vector3.Zero, 0, 0);
             // The sky dome is drawn under rider 0 at height 0 in the reflection pass.
             drawPart(skyDome, new Vector3(racerPos[0].X, 0, racerPos[0].Z), skyDomeRot, 0);
+            viewMatrix[0] = cameraView;
 
             ScreenManager.GraphicsDevice.ClipPlanes[0].IsEnabled = false;
             ScreenManager.GraphicsDevice.SetRenderTarget(0, null);
@@ -705,6 +709,18 @@ namespace PenyFarthingRacer
         public override void UnloadContent()
         {
             content.Unload();
+            // These were made outside the content manager, so Unload does not release them.
+            refractionRenderTarget.Dispose();
+            reflectionRenderTarget.Dispose();
+            sceneRenderTarget.Dispose();
+            normalDepthRenderTarget.Dispose();
+            waterVertexBuffer.Dispose();
+            waterVertexDeclaration.Dispose();
+            // Nor the cartoon clones that drawArtyFarty put on these parts.
+            foreach (Model model in new Model[] { track, bumpers, scenery })
+                foreach (ModelMesh mesh in model.Meshes)
+                    foreach (Effect effect in mesh.Effects)
+                        effect.Dispose();
         }
 
 
@@ -1305,11 +1321,12 @@ namespace PenyFarthingRacer
                 GamePadState tempState = GamePad.GetState(PIs[0]);
 
                 // While the right stick is off centre, the camera is placed 25 units from the
-                // rider toward the smoothed stick direction turned by the rider's bearing.
-                if (tempState.ThumbSticks.Right.Length() > 0)
+                // rider toward the smoothed stick direction turned by the rider's bearing. The
+                // countdown leaves the smoothed stick at zero, which has no direction.
+                if (tempState.ThumbSticks.Right.Length() > 0 && (avgStickRightX[0] != 0 || avgStickRightY[0] != 0))
                 {
                     offset[0] = new Vector3((float)(Math.Sin(racerBearing[0]) * -avgStickRightY[0] + Math.Cos(racerBearing[0]) * avgStickRightX[0]), 0,
-                        (float)(Math.Cos(racerBearing[0]) * -avgStickRightY[0] + Math.Sin(racerBearing[0]) * avgStickRightX[0]));
+                        (float)(Math.Cos(racerBearing[0]) * -avgStickRightY[0] - Math.Sin(racerBearing[0]) * avgStickRightX[0]));
                     offset[0].Normalize();
                     cameraPos[0] = racerPos[0] + offset[0] * 25;
                 }
@@ -1372,10 +1389,10 @@ namespace PenyFarthingRacer
                 // effects
                 tempState = GamePad.GetState(PIs[1]);
 
-                if (tempState.ThumbSticks.Right.Length() > 0)
+                if (tempState.ThumbSticks.Right.Length() > 0 && (avgStickRightX[1] != 0 || avgStickRightY[1] != 0))
                 {
                     offset[1] = new Vector3((float)(Math.Sin(racerBearing[1]) * -avgStickRightY[1] + Math.Cos(racerBearing[1]) * avgStickRightX[1]), 0,
-                        (float)(Math.Cos(racerBearing[1]) * -avgStickRightY[1] + Math.Sin(racerBearing[1]) * avgStickRightX[1]));
+                        (float)(Math.Cos(racerBearing[1]) * -avgStickRightY[1] - Math.Sin(racerBearing[1]) * avgStickRightX[1]));
                     offset[1].Normalize();
                     cameraPos[1] = racerPos[1] + offset[1] * 25;
                 }
@@ -1432,10 +1449,10 @@ namespace PenyFarthingRacer
                 // effects
                 tempState = GamePad.GetState(PIs[2]);
 
-                if (tempState.ThumbSticks.Right.Length() > 0)
+                if (tempState.ThumbSticks.Right.Length() > 0 && (avgStickRightX[2] != 0 || avgStickRightY[2] != 0))
                 {
                     offset[2] = new Vector3((float)(Math.Sin(racerBearing[2]) * -avgStickRightY[2] + Math.Cos(racerBearing[2]) * avgStickRightX[2]), 0,
-                        (float)(Math.Cos(racerBearing[2]) * -avgStickRightY[2] + Math.Sin(racerBearing[2]) * avgStickRightX[2]));
+                        (float)(Math.Cos(racerBearing[2]) * -avgStickRightY[2] - Math.Sin(racerBearing[2]) * avgStickRightX[2]));
                     offset[2].Normalize();
                     cameraPos[2] = racerPos[2] + offset[2] * 25;
                 }
@@ -1492,10 +1509,10 @@ namespace PenyFarthingRacer
                 // effects
                 tempState = GamePad.GetState(PIs[3]);
 
-                if (tempState.ThumbSticks.Right.Length() > 0)
+                if (tempState.ThumbSticks.Right.Length() > 0 && (avgStickRightX[3] != 0 || avgStickRightY[3] != 0))
                 {
                     offset[3] = new Vector3((float)(Math.Sin(racerBearing[3]) * -avgStickRightY[3] + Math.Cos(racerBearing[3]) * avgStickRightX[3]), 0,
-                        (float)(Math.Cos(racerBearing[3]) * -avgStickRightY[3] + Math.Sin(racerBearing[3]) * avgStickRightX[3]));
+                        (float)(Math.Cos(racerBearing[3]) * -avgStickRightY[3] - Math.Sin(racerBearing[3]) * avgStickRightX[3]));
                     offset[3].Normalize();
                     cameraPos[3] = racerPos[3] + offset[3] * 25;
                 }
@@ -1623,6 +1640,9 @@ namespace PenyFarthingRacer
            Vector3 cameraDirection = cameraPos[0] - cameraLookAt[0];
            cameraDirection.Normalize();
 
+           aspectRatio = (float)ScreenManager.GraphicsDevice.Viewport.Width /
+                    (float)ScreenManager.GraphicsDevice.Viewport.Height;
+
            // Projection matrices
 
            projection[0] =
@@ -1683,9 +1703,6 @@ namespace PenyFarthingRacer
                DrawRefractionMap();
                DrawReflectionMap();
            }
-
-           aspectRatio = (float)ScreenManager.GraphicsDevice.Viewport.Width /
-                    (float)ScreenManager.GraphicsDevice.Viewport.Height;
 
            // change back to full viewport to clear it
            ScreenManager.GraphicsDevice.Viewport = fullViewport;
@@ -1814,8 +1831,8 @@ namespace PenyFarthingRacer
        public void drawArtyFarty()
        {
            // Track, bumpers and scenery are switched to clones of the cartoon effect once. From
-           // then on they must be drawn with drawPartArtyFarty, because drawPart iterates their
-           // effects as BasicEffect.
+           // then on they must be drawn with drawPartArtyFarty, because drawPart sets no
+           // technique on their effects.
            if (changeEffect)
            {
                ChangeEffectUsedByModel(track, cartoonEffect);
@@ -1986,11 +2003,11 @@ namespace PenyFarthingRacer
 
            postprocessEffect.CurrentTechnique = postprocessEffect.Techniques[technique];
 
-           // No blending, so the processed scene replaces the back buffer. Deferred sorting puts
-           // the actual draw inside End, while the effect pass below is still active, so the pass
-           // must end only after SpriteBatch.End.
+           // No blending, so the processed scene replaces the back buffer. Immediate sorting sets
+           // the sprite batch's own shaders at Begin, so the effect pass begun below replaces them
+           // for the draw; the pass must end only after SpriteBatch.End.
            this.ScreenManager.SpriteBatch.Begin(SpriteBlendMode.None,
-                                 SpriteSortMode.Deferred,
+                                 SpriteSortMode.Immediate,
                                  SaveStateMode.None);
 
            // Activate the appropriate effect technique.
@@ -2073,8 +2090,8 @@ namespace PenyFarthingRacer
        }
 
         /// <summary>
-        /// Needs BasicEffect on every mesh, so it is only for models not switched to the cartoon
-        /// effect.
+        /// Sets World, View and Projection by name, so a model sharing the blankScenery fallback
+        /// with those switched to the cartoon effect is drawn too.
         /// </summary>
         public void drawPart(Model model, Vector3 modelPos, float modelBearing, int camNumber)
         {
@@ -2082,11 +2099,11 @@ namespace PenyFarthingRacer
             model.CopyAbsoluteBoneTransformsTo(transforms);
             foreach (ModelMesh mesh in model.Meshes)
             {
-                foreach (BasicEffect effect in mesh.Effects)
+                foreach (Effect effect in mesh.Effects)
                 {
-                    effect.World = transforms[mesh.ParentBone.Index] * Matrix.CreateRotationY(modelBearing) * Matrix.CreateTranslation(modelPos);
-                    effect.View = viewMatrix[camNumber];
-                    effect.Projection = projection[camNumber];
+                    effect.Parameters["World"].SetValue(transforms[mesh.ParentBone.Index] * Matrix.CreateRotationY(modelBearing) * Matrix.CreateTranslation(modelPos));
+                    effect.Parameters["View"].SetValue(viewMatrix[camNumber]);
+                    effect.Parameters["Projection"].SetValue(projection[camNumber]);
                 }
                 mesh.Draw();
             }

@@ -513,8 +513,12 @@ namespace PenyFarthingRacer
 
             ScreenManager.GraphicsDevice.SetRenderTarget(0, reflectionRenderTarget);
             ScreenManager.GraphicsDevice.Clear(ClearOptions.Target | ClearOptions.DepthBuffer, Color.Black, 1.0f, 0);
+            // drawPart draws with viewMatrix, so it holds the mirrored view for this pass.
+            Matrix cameraView = viewMatrix;
+            viewMatrix = reflectionViewMatrix;
             drawPart(terrain, Vector3.Zero, 0);
             drawPart(skyDome, new Vector3(racer1Pos.X,0,racer1Pos.Z), skyDomeRot);
+            viewMatrix = cameraView;
 
 
 
@@ -588,6 +592,18 @@ namespace PenyFarthingRacer
         public override void UnloadContent()
         {
             content.Unload();
+            // These were made outside the content manager, so Unload does not release them.
+            refractionRenderTarget.Dispose();
+            reflectionRenderTarget.Dispose();
+            sceneRenderTarget.Dispose();
+            normalDepthRenderTarget.Dispose();
+            waterVertexBuffer.Dispose();
+            waterVertexDeclaration.Dispose();
+            // Nor the cartoon clones that drawArtyFarty put on these parts.
+            foreach (Model model in new Model[] { track, bumpers, scenery })
+                foreach (ModelMesh mesh in model.Meshes)
+                    foreach (Effect effect in mesh.Effects)
+                        effect.Dispose();
         }
 
         public override void Update(GameTime gameTime, bool otherScreenHasFocus,
@@ -1108,7 +1124,7 @@ namespace PenyFarthingRacer
                 if (gamepad.ThumbSticks.Right.Length() > 0)
                 {
                     offset.X = (float)((Math.Sin(racer1Bearing)*-avgStickRightY)+(Math.Cos(racer1Bearing)*avgStickRightX));
-                    offset.Z = (float)((Math.Cos(racer1Bearing) * -avgStickRightY) + (Math.Sin(racer1Bearing) * avgStickRightX));
+                    offset.Z = (float)((Math.Cos(racer1Bearing) * -avgStickRightY) - (Math.Sin(racer1Bearing) * avgStickRightX));
                     offset.Y = 0;
 
                     offset.Normalize();
@@ -1391,8 +1407,8 @@ namespace PenyFarthingRacer
         {
             // This runs once, on the first draw. It replaces the BasicEffects of track, bumpers
             // and scenery with cartoon clones. After that, those three models must only go through
-            // drawPartArtyFarty: drawPart and lightModel cast every effect to BasicEffect and
-            // would throw on them. Terrain, FinishLine and skyDome keep BasicEffect.
+            // drawPartArtyFarty, which sets their technique: lightModel casts every effect to
+            // BasicEffect and would throw on them. Terrain, FinishLine and skyDome keep BasicEffect.
             if (changeEffect)
             {
 
@@ -1567,7 +1583,7 @@ namespace PenyFarthingRacer
 
             // Activate the appropriate effect technique.
             spriteBatch.Begin(SpriteBlendMode.None,
-                                   SpriteSortMode.Deferred,
+                                   SpriteSortMode.Immediate,
                                    SaveStateMode.None);
             postprocessEffect.Begin();
             postprocessEffect.CurrentTechnique.Passes[0].Begin();
@@ -1654,12 +1670,13 @@ namespace PenyFarthingRacer
 
             foreach (ModelMesh mesh in model.Meshes)
             {
-                // This cast only holds for models whose effects are still BasicEffect.
-                foreach (BasicEffect effect in mesh.Effects)
+                // Set by name, so a model that shares the blankScenery fallback with a swapped
+                // part is drawn with its cartoon clone.
+                foreach (Effect effect in mesh.Effects)
                 {
-                    effect.World = transforms[mesh.ParentBone.Index] * Matrix.CreateRotationY(modelBearing) * Matrix.CreateTranslation(modelPos);
-                    effect.View = viewMatrix;
-                    effect.Projection = projection;
+                    effect.Parameters["World"].SetValue(transforms[mesh.ParentBone.Index] * Matrix.CreateRotationY(modelBearing) * Matrix.CreateTranslation(modelPos));
+                    effect.Parameters["View"].SetValue(viewMatrix);
+                    effect.Parameters["Projection"].SetValue(projection);
                     
                 }
                 mesh.Draw();

@@ -462,10 +462,14 @@ namespace PenyFarthingRacer
             ScreenManager.GraphicsDevice.SetRenderTarget(0, reflectionRenderTarget);
             ScreenManager.GraphicsDevice.Clear(ClearOptions.Target | ClearOptions.DepthBuffer,
                               Color.Black, 1.0f, 0);
+            // drawPart draws with viewMatrix, so it holds the mirrored view for this pass.
+            Matrix cameraView = viewMatrix;
+            viewMatrix = reflectionViewMatrix;
             drawPart(terrain, Vector3.Zero, 0);
             // The dome follows the camera in X and Z but stays at Y 0, since the reflected
             // camera's Y is mirrored.
             drawPart(skyDome, new Vector3(cameraPos.X, 0, cameraPos.Z), skyDomeRot);
+            viewMatrix = cameraView;
             
             ScreenManager.GraphicsDevice.ClipPlanes[0].IsEnabled = false;
             ScreenManager.GraphicsDevice.SetRenderTarget(0, null);
@@ -554,6 +558,18 @@ namespace PenyFarthingRacer
         public override void UnloadContent()
         {
             content.Unload();
+            // These were made outside the content manager, so Unload does not release them.
+            refractionRenderTarget.Dispose();
+            reflectionRenderTarget.Dispose();
+            sceneRenderTarget.Dispose();
+            normalDepthRenderTarget.Dispose();
+            waterVertexBuffer.Dispose();
+            waterVertexDeclaration.Dispose();
+            // Nor the cartoon clones that drawArtyFarty put on these parts.
+            foreach (Model model in new Model[] { track, bumpers, scenery })
+                foreach (ModelMesh mesh in model.Meshes)
+                    foreach (Effect effect in mesh.Effects)
+                        effect.Dispose();
         }
 
         public override void Update(GameTime gameTime, bool otherScreenHasFocus,
@@ -840,6 +856,7 @@ namespace PenyFarthingRacer
             Vector3 viewDir = cameraPos - cameraLookAt;
             viewDir.Normalize();
 
+            aspectRatio = (float)ScreenManager.GraphicsDevice.Viewport.Width / (float)ScreenManager.GraphicsDevice.Viewport.Height;
             // racer1CameraZoom divides the field of view; at 1 it is 45 degrees.
             projection = Matrix.CreatePerspectiveFieldOfView(MathHelper.PiOver4 / racer1CameraZoom, aspectRatio, 1, farPlaneDist);
 
@@ -865,7 +882,6 @@ namespace PenyFarthingRacer
                 DrawReflectionMap();
             }
 
-            aspectRatio = (float)ScreenManager.GraphicsDevice.Viewport.Width / (float)ScreenManager.GraphicsDevice.Viewport.Height;
             ScreenManager.GraphicsDevice.Clear(ClearOptions.Target, Color.Black, 0, 0);
             // SpriteBatch changes these states and SaveStateMode.None does not restore them, so
             // they are set again before 3D drawing.
@@ -915,7 +931,7 @@ namespace PenyFarthingRacer
         public void drawArtyFarty()
         {
             // The swap runs only once. Afterwards these three models carry the cartoon effect and
-            // cannot go through drawPart, lightModel or alphaModel, which cast to BasicEffect.
+            // cannot go through lightModel or alphaModel, which cast to BasicEffect.
             if (changeEffect)
             {
                 ChangeEffectUsedByModel(track, cartoonEffect);
@@ -1039,11 +1055,11 @@ namespace PenyFarthingRacer
 
             postprocessEffect.CurrentTechnique = postprocessEffect.Techniques[technique];
 
-            // SpriteBlendMode.None copies the scene with no blending. In deferred mode the sprite
-            // is actually drawn at End, so the pass must begin before Draw and end after
-            // spriteBatch.End.
+            // SpriteBlendMode.None copies the scene with no blending. In immediate mode the sprite
+            // batch sets its own shaders at Begin, so the pass begun after it is the one used; it
+            // must end after spriteBatch.End.
             spriteBatch.Begin(SpriteBlendMode.None,
-                          SpriteSortMode.Deferred,
+                          SpriteSortMode.Immediate,
                           SaveStateMode.None);
 
             postprocessEffect.Begin();
@@ -1148,13 +1164,13 @@ namespace PenyFarthingRacer
 
             foreach (ModelMesh mesh in model.Meshes)
             {
-                // Because of this cast, only models left out of ChangeEffectUsedByModel can be
-                // drawn here: terrain, FinishLine and skyDome.
-                foreach (BasicEffect be in mesh.Effects)
+                // Set by name, so terrain still draws when it shares the blankScenery fallback
+                // with the swapped parts.
+                foreach (Effect be in mesh.Effects)
                 {
-                    be.World = transforms[mesh.ParentBone.Index] * Matrix.CreateRotationY(modelBearing) * Matrix.CreateTranslation(modelPos);
-                    be.View = viewMatrix;
-                    be.Projection = projection;
+                    be.Parameters["World"].SetValue(transforms[mesh.ParentBone.Index] * Matrix.CreateRotationY(modelBearing) * Matrix.CreateTranslation(modelPos));
+                    be.Parameters["View"].SetValue(viewMatrix);
+                    be.Parameters["Projection"].SetValue(projection);
                 }
 
                 mesh.Draw();

@@ -639,10 +639,14 @@ namespace PenyFarthingRacer
 
             ScreenManager.GraphicsDevice.SetRenderTarget(0, reflectionRenderTarget);
             ScreenManager.GraphicsDevice.Clear(ClearOptions.Target | ClearOptions.DepthBuffer, Color.Black, 1.0f, 0);
+            // drawPart draws with camera 0's view, so it holds the mirrored view for this pass.
+            Matrix cameraView = viewMatrix[0];
+            viewMatrix[0] = reflectionViewMatrix;
             drawPart(terrain, Vector3.Zero, 0, 0);
 
             // The sky dome is centred under racer 0.
             drawPart(skyDome, new Vector3(racerPos[0].X, 0f, racerPos[0].Z), skyDomeRot, 0);
+            viewMatrix[0] = cameraView;
 
             ScreenManager.GraphicsDevice.ClipPlanes[0].IsEnabled = false;
 
@@ -721,6 +725,18 @@ namespace PenyFarthingRacer
         {
             // Releases everything loaded through this screen's own ContentManager.
             content.Unload();
+            // These were made outside the content manager, so Unload does not release them.
+            refractionRenderTarget.Dispose();
+            reflectionRenderTarget.Dispose();
+            sceneRenderTarget.Dispose();
+            normalDepthRenderTarget.Dispose();
+            waterVertexBuffer.Dispose();
+            waterVertexDeclaration.Dispose();
+            // Nor the cartoon clones that drawArtyFarty put on these parts.
+            foreach (Model model in new Model[] { track, bumpers, scenery })
+                foreach (ModelMesh mesh in model.Meshes)
+                    foreach (Effect effect in mesh.Effects)
+                        effect.Dispose();
         }
 
         #region Update and Draw
@@ -1224,14 +1240,15 @@ namespace PenyFarthingRacer
 
                 // While the right stick is off centre, the camera is instead placed 25 units from
                 // the racer in the smoothed stick direction, turned by the bearing. The raw stick
-                // decides whether this happens, but the direction uses the 20-frame average.
+                // decides whether this happens, but the direction uses the 20-frame average, which
+                // the countdown leaves at zero and which must not be zero.
                 GamePadState gamepadState = GamePad.GetState(PIs[0]);
-                if (gamepadState.ThumbSticks.Right.Length() > 0)
+                if (gamepadState.ThumbSticks.Right.Length() > 0 && (avgStickRightX[0] != 0 || avgStickRightY[0] != 0))
                 {
                     offset[0] = new Vector3(
                        (float)(Math.Sin(racerBearing[0]) * -avgStickRightY[0] + Math.Cos(racerBearing[0]) * avgStickRightX[0]),
                             0,
-                       (float)(Math.Cos(racerBearing[0]) * -avgStickRightY[0] + Math.Sin(racerBearing[0]) * avgStickRightX[0]));
+                       (float)(Math.Cos(racerBearing[0]) * -avgStickRightY[0] - Math.Sin(racerBearing[0]) * avgStickRightX[0]));
                     offset[0].Normalize();
                     cameraPos[0] = racerPos[0] + offset[0] * 25;
                 }
@@ -1282,12 +1299,12 @@ namespace PenyFarthingRacer
                 cameraAnchor[1] -= secantVect;
 
                 gamepadState = GamePad.GetState(PIs[1]);
-                if (gamepadState.ThumbSticks.Right.Length() > 0)
+                if (gamepadState.ThumbSticks.Right.Length() > 0 && (avgStickRightX[1] != 0 || avgStickRightY[1] != 0))
                 {
                     offset[1] = new Vector3(
                        (float)(Math.Sin(racerBearing[1]) * -avgStickRightY[1] + Math.Cos(racerBearing[1]) * avgStickRightX[1]),
                             0,
-                       (float)(Math.Cos(racerBearing[1]) * -avgStickRightY[1] + Math.Sin(racerBearing[1]) * avgStickRightX[1]));
+                       (float)(Math.Cos(racerBearing[1]) * -avgStickRightY[1] - Math.Sin(racerBearing[1]) * avgStickRightX[1]));
                     offset[1].Normalize();
                     cameraPos[1] = racerPos[1] + offset[1] * 25;
                 }
@@ -1335,12 +1352,12 @@ namespace PenyFarthingRacer
                 cameraAnchor[3] -= secantVect;
 
                 gamepadState = GamePad.GetState(PIs[2]);
-                if (gamepadState.ThumbSticks.Right.Length() > 0)
+                if (gamepadState.ThumbSticks.Right.Length() > 0 && (avgStickRightX[2] != 0 || avgStickRightY[2] != 0))
                 {
                     offset[3] = new Vector3(
                        (float)(Math.Sin(racerBearing[2]) * -avgStickRightY[2] + Math.Cos(racerBearing[2]) * avgStickRightX[2]),
                             0,
-                       (float)(Math.Cos(racerBearing[2]) * -avgStickRightY[2] + Math.Sin(racerBearing[2]) * avgStickRightX[2]));
+                       (float)(Math.Cos(racerBearing[2]) * -avgStickRightY[2] - Math.Sin(racerBearing[2]) * avgStickRightX[2]));
                     offset[3].Normalize();
                     cameraPos[3] = racerPos[2] + offset[3] * 25;
                 }
@@ -1466,6 +1483,7 @@ namespace PenyFarthingRacer
             Vector3 refractionCameraPos = cameraPos[0] - cameraLookAt[0];
             refractionCameraPos.Normalize();
 
+            aspectRatio = (float)ScreenManager.GraphicsDevice.Viewport.Width / (float)ScreenManager.GraphicsDevice.Viewport.Height;
             // racerCameraZoom divides the 45° field of view: 1, 1.6 and 2.2 give about 45°, 28°
             // and 20°. Slot 2 is never zoomed.
             projection[0] = Matrix.CreatePerspectiveFieldOfView(MathHelper.ToRadians(45.0f) / racerCameraZoom[0], aspectRatio, 1.0f, farPlaneDist);
@@ -1499,7 +1517,6 @@ namespace PenyFarthingRacer
                 DrawRefractionMap();
                 DrawReflectionMap();
             }
-            aspectRatio = (float)ScreenManager.GraphicsDevice.Viewport.Width / (float)ScreenManager.GraphicsDevice.Viewport.Height;
 
             ScreenManager.GraphicsDevice.Viewport = fullViewport;
             ScreenManager.GraphicsDevice.Clear(ClearOptions.Target, Color.Black, 0, 0);
@@ -1611,8 +1628,8 @@ namespace PenyFarthingRacer
         public void drawArtyFarty()
         {
             // This runs once, on the first draw. Only track, bumpers and scenery get cartoon
-            // effects. Terrain, finish line and sky keep BasicEffect, because drawPart casts every
-            // effect to BasicEffect and would throw on the converted models.
+            // effects. Terrain, finish line and sky keep BasicEffect, because drawPart sets no
+            // technique on the converted models.
             if (changeEffect)
             {
                 ChangeEffectUsedByModel(track, cartoonEffect);
@@ -1769,10 +1786,10 @@ namespace PenyFarthingRacer
             // Activate the appropriate effect technique.
             postprocessEffect.CurrentTechnique = postprocessEffect.Techniques[technique];
 
-            // SpriteSortMode.Deferred holds the sprite until End, which runs while the effect pass
-            // is active, so the postprocess shader draws the scene texture. SpriteBlendMode.None
+            // SpriteSortMode.Immediate sets the sprite batch's own shaders at Begin, so the effect
+            // pass begun after it is the one the scene texture is drawn with. SpriteBlendMode.None
             // copies it without blending.
-            spriteBatch.Begin(SpriteBlendMode.None, SpriteSortMode.Deferred, SaveStateMode.None);
+            spriteBatch.Begin(SpriteBlendMode.None, SpriteSortMode.Immediate, SaveStateMode.None);
 
             postprocessEffect.Begin();
             postprocessEffect.CurrentTechnique.Passes[0].Begin();
@@ -1872,7 +1889,8 @@ namespace PenyFarthingRacer
         #region I can't think of a name that makes sense....
 
         /// <summary>
-        /// Every mesh effect must be a BasicEffect.
+        /// Sets World, View and Projection by name, so a model sharing the blankScenery fallback
+        /// with the converted ones is drawn too.
         /// </summary>
         public void drawPart(Model model, Vector3 modelPos, float modelBearing, int camNumber)
         {
@@ -1881,11 +1899,11 @@ namespace PenyFarthingRacer
 
             foreach (ModelMesh mesh in model.Meshes)
             {
-                foreach (BasicEffect effect in mesh.Effects)
+                foreach (Effect effect in mesh.Effects)
                 {
-                    effect.World = modelTransforms[mesh.ParentBone.Index] * Matrix.CreateRotationY(modelBearing) * Matrix.CreateTranslation(modelPos);
-                    effect.View = viewMatrix[camNumber];
-                    effect.Projection = projection[camNumber];
+                    effect.Parameters["World"].SetValue(modelTransforms[mesh.ParentBone.Index] * Matrix.CreateRotationY(modelBearing) * Matrix.CreateTranslation(modelPos));
+                    effect.Parameters["View"].SetValue(viewMatrix[camNumber]);
+                    effect.Parameters["Projection"].SetValue(projection[camNumber]);
                 }
                 mesh.Draw();
             }

@@ -604,8 +604,12 @@ namespace PenyFarthingRacer
 			ScreenManager.GraphicsDevice.SetRenderTarget(0, reflectionRenderTarget);
 			ScreenManager.GraphicsDevice.Clear(ClearOptions.Target | ClearOptions.DepthBuffer, Color.Black, 1, 0);
 			
+			// drawPart draws with camera 0's view, so it holds the mirrored view for this pass.
+			Matrix cameraView = viewMatrix[0];
+			viewMatrix[0] = reflectionViewMatrix;
 			drawPart(terrain, Vector3.Zero, 0, 0);
 			drawPart(skyDome, new Vector3(racerPos[0].X, 0, racerPos[0].Z), skyDomeRot, 0);
+			viewMatrix[0] = cameraView;
 			
 			ScreenManager.GraphicsDevice.ClipPlanes[0].IsEnabled = false;
 			ScreenManager.GraphicsDevice.SetRenderTarget(0, null);
@@ -685,6 +689,18 @@ namespace PenyFarthingRacer
 		public override void UnloadContent()
 		{
 			content.Unload();
+			// These were made outside the content manager, so Unload does not release them.
+			refractionRenderTarget.Dispose();
+			reflectionRenderTarget.Dispose();
+			sceneRenderTarget.Dispose();
+			normalDepthRenderTarget.Dispose();
+			waterVertexBuffer.Dispose();
+			waterVertexDeclaration.Dispose();
+			// Nor the cartoon clones that drawArtyFarty put on these parts.
+			foreach (Model model in new Model[] { track, bumpers, scenery })
+				foreach (ModelMesh mesh in model.Meshes)
+					foreach (Effect effect in mesh.Effects)
+						effect.Dispose();
 		}
 
 		public override void Update(GameTime gameTime, bool otherScreenHasFocus,
@@ -1247,13 +1263,14 @@ namespace PenyFarthingRacer
 				GamePadState currentGamePadState = GamePad.GetState(PIs[0]);
 
 				// Any right stick deflection replaces the chase position with a fixed 25-unit
-				// orbit, in the averaged stick direction turned by the bearing.
-				if (currentGamePadState.ThumbSticks.Right.Length() > 0)
+				// orbit, in the averaged stick direction turned by the bearing. The countdown
+				// leaves the average at zero, which has no direction.
+				if (currentGamePadState.ThumbSticks.Right.Length() > 0 && (avgStickRightX[0] != 0 || avgStickRightY[0] != 0))
 				{
 					offset[0] = new Vector3(
 						(float)(Math.Sin(racerBearing[0]) * -avgStickRightY[0] + Math.Cos(racerBearing[0]) * avgStickRightX[0]),
 						0,
-						(float)(Math.Cos(racerBearing[0]) * -avgStickRightY[0] + Math.Sin(racerBearing[0]) * avgStickRightX[0]));
+						(float)(Math.Cos(racerBearing[0]) * -avgStickRightY[0] - Math.Sin(racerBearing[0]) * avgStickRightX[0]));
 
 					offset[0].Normalize();
 
@@ -1325,12 +1342,12 @@ namespace PenyFarthingRacer
 				//Get Camera offset from RIGHT STICK
 				GamePadState currentGamePadStateTWO = GamePad.GetState(PIs[1]);
 
-				if (currentGamePadStateTWO.ThumbSticks.Right.Length() > 0)
+				if (currentGamePadStateTWO.ThumbSticks.Right.Length() > 0 && (avgStickRightX[1] != 0 || avgStickRightY[1] != 0))
 				{
 					offset[3] = new Vector3(
 						(float)(Math.Sin(racerBearing[1]) * -avgStickRightY[1] + Math.Cos(racerBearing[1]) * avgStickRightX[1]),
 						0,
-						(float)(Math.Cos(racerBearing[1]) * -avgStickRightY[1] + Math.Sin(racerBearing[1]) * avgStickRightX[1]));
+						(float)(Math.Cos(racerBearing[1]) * -avgStickRightY[1] - Math.Sin(racerBearing[1]) * avgStickRightX[1]));
 
 					offset[3].Normalize();
 
@@ -1458,6 +1475,8 @@ namespace PenyFarthingRacer
 			Vector3 testVector = cameraPos[0] - cameraLookAt[0];
 			testVector.Normalize();
 
+            aspectRatio = (float)ScreenManager.GraphicsDevice.Viewport.Width / (float)ScreenManager.GraphicsDevice.Viewport.Height;
+
             projection[0] = Matrix.CreatePerspectiveFieldOfView(MathHelper.PiOver4 / racerCameraZoom[0], aspectRatio, 1f, farPlaneDist);
             viewMatrix[0] = Matrix.CreateLookAt(cameraPos[0], cameraLookAt[0], Vector3.Up);
 
@@ -1491,8 +1510,6 @@ namespace PenyFarthingRacer
 				DrawRefractionMap();
 				DrawReflectionMap();
 			}
-
-            aspectRatio = (float)ScreenManager.GraphicsDevice.Viewport.Width / (float)ScreenManager.GraphicsDevice.Viewport.Height;
 
 			ScreenManager.GraphicsDevice.Viewport = fullViewport;
 
@@ -1605,8 +1622,8 @@ namespace PenyFarthingRacer
 		public void drawArtyFarty()
 		{
             // Swaps the BasicEffects on track, bumpers and scenery for cartoon clones, once. From
-            // then on those three must only be drawn through drawPartArtyFarty; drawPart,
-            // lightModel and alphaModel cast to BasicEffect and would throw.
+            // then on those three must only be drawn through drawPartArtyFarty, which sets their
+            // technique; lightModel and alphaModel cast to BasicEffect and would throw.
             if (changeEffect) {
                 ChangeEffectUsedByModel(track, cartoonEffect);
                 ChangeEffectUsedByModel(bumpers, cartoonEffect);
@@ -1766,9 +1783,9 @@ namespace PenyFarthingRacer
 
             postprocessEffect.CurrentTechnique = postprocessEffect.Techniques[techniqueName];
 
-            // SpriteBatch in Deferred mode submits at End, so the effect pass must begin before
-            // and end after spriteBatch.End for the quad to use it.
-            spriteBatch.Begin(SpriteBlendMode.None, SpriteSortMode.Deferred, SaveStateMode.None);
+            // SpriteBatch in Immediate mode sets its own shaders at Begin, so the effect pass must
+            // begin after it and end after spriteBatch.End for the quad to use it.
+            spriteBatch.Begin(SpriteBlendMode.None, SpriteSortMode.Immediate, SaveStateMode.None);
 
             postprocessEffect.Begin();
             postprocessEffect.CurrentTechnique.Passes[0].Begin();
@@ -1853,8 +1870,8 @@ namespace PenyFarthingRacer
         }
 
 		/// <summary>
-		/// Every effect on the model must be a BasicEffect. The model is turned by modelBearing
-		/// about Y, then moved to modelPos.
+		/// Sets World, View and Projection by name on every effect of the model. The model is
+		/// turned by modelBearing about Y, then moved to modelPos.
 		/// </summary>
 		public void drawPart(Model model, Vector3 modelPos, float modelBearing, int camNumber)
 		{
@@ -1863,11 +1880,11 @@ namespace PenyFarthingRacer
 
 			foreach (ModelMesh mesh in model.Meshes)
 			{
-				foreach (BasicEffect effect in mesh.Effects)
+				foreach (Effect effect in mesh.Effects)
 				{
-					effect.World = bonetransforms[mesh.ParentBone.Index] * Matrix.CreateRotationY(modelBearing) * Matrix.CreateTranslation(modelPos);
-					effect.View = viewMatrix[camNumber];
-					effect.Projection = projection[camNumber];
+					effect.Parameters["World"].SetValue(bonetransforms[mesh.ParentBone.Index] * Matrix.CreateRotationY(modelBearing) * Matrix.CreateTranslation(modelPos));
+					effect.Parameters["View"].SetValue(viewMatrix[camNumber]);
+					effect.Parameters["Projection"].SetValue(projection[camNumber]);
 				}
 
                 mesh.Draw();

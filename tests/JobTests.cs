@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.GamerServices;
 using PenyFarthingRacer;
 using Xunit;
 
@@ -26,6 +27,9 @@ namespace Racer.Tests
         const string BuyMessage = "You'll have to buy the full game to play this track";
         const string Circle = "1.RightTrigger=1 1.LeftStickX=0.3 60\n";
 
+        /// <summary>From a track select with the first track highlighted, down to River Run, a water track.</summary>
+        const string ToRiverRun = "1.DPadDown\n1.DPadDown\n1.DPadDown\n1.A\n200\n";
+
         /// <summary>From the start 100 units before the line: straight on, then a circle that
         /// crosses the line forwards (lap 1) and again about 11 s later (lap 2).</summary>
         static readonly string LapRide = "1.RightTrigger=1 150\n" + string.Concat(Enumerable.Repeat(Circle, 14));
@@ -35,13 +39,35 @@ namespace Racer.Tests
             return run.Screens.GetScreens().OfType<T>().Any();
         }
 
-        /// <summary>The eye of the first model line naming the asset.</summary>
-        static Vector3 Eye(string frame, string asset)
+        /// <summary>The eye of the first (or nth) model line naming the asset.</summary>
+        static Vector3 Eye(string frame, string asset, int nth = 0)
         {
-            string line = frame.Split('\n').First(l => l.StartsWith("model " + asset + " eye "));
+            string line = frame.Split('\n').Where(l => l.StartsWith("model " + asset + " eye ")).ElementAt(nth);
             float[] v = line.Substring(line.LastIndexOf(' ') + 1).Split(',')
                             .Select(s => float.Parse(s, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
             return new Vector3(v[0], v[1], v[2]);
+        }
+
+        /// <summary>A water track's frame: the ground goes into the refraction map from the eye,
+        /// then into the reflection map from the eye mirrored in the water (River Run's, y -95).</summary>
+        static void AssertRiverRunReflection(string frame)
+        {
+            Vector3 eye = Eye(frame, "terrain\\riverRun2Ground"), mirrored = Eye(frame, "terrain\\riverRun2Ground", 1);
+            Assert.Equal(new Vector3(eye.X, -190 - eye.Y, eye.Z), mirrored);
+        }
+
+        /// <summary>Runs the game paid, as FramesAt does (only the paid game offers River Run's race).</summary>
+        static string[] PaidFramesAt(out GameRun run, params string[] segments)
+        {
+            Guide.SimulateTrialMode = false;
+            try
+            {
+                return GameRun.FramesAt(out run, segments);
+            }
+            finally
+            {
+                Guide.SimulateTrialMode = true;
+            }
         }
 
         [Fact]
@@ -167,6 +193,9 @@ namespace Racer.Tests
             f = GameRun.FramesAt(out run, ParkRace, "1.RightTrigger=1 260\n", "1.RightTrigger=1 1.LeftStickX=1 110\n1.RightTrigger=1 120\n");
             Assert.Contains("text \":  1\\n:  00:00.999\\n", f[1]);
             Assert.Contains("text \":  1\\n:  00:00.000\\n", f[2]);
+
+            f = PaidFramesAt(out run, ToCharacterSelect + "1.A\n60\n", ToRiverRun);
+            AssertRiverRunReflection(f[1]);
         }
 
         [Fact]
@@ -256,6 +285,10 @@ namespace Racer.Tests
             }
             Vector3 corner = Eye(f[6], Ground), other = Eye(f[7], Ground);
             Assert.True(corner.X < -1000 && corner.Z < -1000 && other.X > 1000 && other.Z > 1000);
+
+            f = GameRun.FramesAt(out run, Menu, "1.A\n60\n1.DPadDown\n1.A\n60\n" + ToRiverRun, "1.LeftStickY=1 60\n");
+            AssertRiverRunReflection(f[1]);
+            AssertRiverRunReflection(f[2]);
         }
 
         [Fact]
@@ -290,6 +323,18 @@ namespace Racer.Tests
             // The same two racers start again from there.
             Assert.Contains("text \"Player Two  -  Lap  0 / 3\"", f[10]);
             Assert.Contains("model Characters\\Prof eye", f[10]);
+
+            // Two, three and four pads on River Run: the split-screen races draw its reflection too,
+            // and the right stick held in the countdown leaves the chase camera at its height.
+            for (int pads = 2; pads <= 4; pads++)
+            {
+                string join = string.Join(" ", Enumerable.Range(1, pads).Select(p => p + ".A")) + "\n";
+                f = PaidFramesAt(out run, Menu + "1.DPadDown\n1.A\n60\n" + join + join + "60\n", ToRiverRun, "1.RightStickX=1 30\n");
+                Assert.Contains("text \"Player " + new[] { "", "One", "Two", "Three", "Four" }[pads] + "  -  Lap  0 / 3\"", f[1]);
+                AssertRiverRunReflection(f[1]);
+                Assert.Contains("text \"1\" at 150,10", f[2]);
+                Assert.Equal(Eye(f[1], "terrain\\riverRun2Ground").Y, Eye(f[2], "terrain\\riverRun2Ground").Y, 1);
+            }
         }
     }
 }

@@ -52,6 +52,9 @@ namespace Microsoft.Xna.Framework.Graphics
 
         public void End() { }
 
+        /// <summary>Nothing to release: the effect shades nothing.</summary>
+        public void Dispose() { }
+
         #endregion
     }
 

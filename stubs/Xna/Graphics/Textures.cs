@@ -45,5 +45,8 @@ namespace Microsoft.Xna.Framework.Graphics
         public int Height { get; private set; }
 
         public Texture2D GetTexture() { return texture; }
+
+        /// <summary>Nothing to release: the target holds no pixels.</summary>
+        public void Dispose() { }
     }
 }

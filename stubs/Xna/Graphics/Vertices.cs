@@ -21,6 +21,9 @@ namespace Microsoft.Xna.Framework.Graphics
         {
             this.data = (T[])data.Clone();
         }
+
+        /// <summary>Nothing to release: the vertices are ordinary memory.</summary>
+        public void Dispose() { }
     }
 
     /// <summary>
@@ -34,6 +37,9 @@ namespace Microsoft.Xna.Framework.Graphics
         {
             this.elements = (VertexElement[])elements.Clone();
         }
+
+        /// <summary>Nothing to release.</summary>
+        public void Dispose() { }
     }
 
     /// <summary>
