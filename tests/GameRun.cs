@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.GamerServices;
 using PenyFarthingRacer;
 using Xunit;
 
@@ -81,6 +82,20 @@ namespace Racer.Tests
                 ends[i] = line <= frames.Length ? frames[line - 1] : null;
             }
             return ends;
+        }
+
+        /// <summary>FramesAt with the game paid for (the trial's limits lifted) for that run only.</summary>
+        public static string[] PaidFramesAt(out GameRun run, params string[] segments)
+        {
+            Guide.SimulateTrialMode = false;
+            try
+            {
+                return FramesAt(out run, segments);
+            }
+            finally
+            {
+                Guide.SimulateTrialMode = true;
+            }
         }
 
         /// <summary>Removes the saved hot laps, so a run starts from the default board.</summary>

@@ -1,7 +1,6 @@
 using System.IO;
 using System.Linq;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.GamerServices;
 using PenyFarthingRacer;
 using Xunit;
 
@@ -54,20 +53,6 @@ namespace Racer.Tests
         {
             Vector3 eye = Eye(frame, "terrain\\riverRun2Ground"), mirrored = Eye(frame, "terrain\\riverRun2Ground", 1);
             Assert.Equal(new Vector3(eye.X, -190 - eye.Y, eye.Z), mirrored);
-        }
-
-        /// <summary>Runs the game paid, as FramesAt does (only the paid game offers River Run's race).</summary>
-        static string[] PaidFramesAt(out GameRun run, params string[] segments)
-        {
-            Guide.SimulateTrialMode = false;
-            try
-            {
-                return GameRun.FramesAt(out run, segments);
-            }
-            finally
-            {
-                Guide.SimulateTrialMode = true;
-            }
         }
 
         [Fact]
@@ -194,7 +179,7 @@ namespace Racer.Tests
             Assert.Contains("text \":  1\\n:  00:00.999\\n", f[1]);
             Assert.Contains("text \":  1\\n:  00:00.000\\n", f[2]);
 
-            f = PaidFramesAt(out run, ToCharacterSelect + "1.A\n60\n", ToRiverRun);
+            f = GameRun.PaidFramesAt(out run, ToCharacterSelect + "1.A\n60\n", ToRiverRun);
             AssertRiverRunReflection(f[1]);
         }
 
@@ -329,7 +314,7 @@ namespace Racer.Tests
             for (int pads = 2; pads <= 4; pads++)
             {
                 string join = string.Join(" ", Enumerable.Range(1, pads).Select(p => p + ".A")) + "\n";
-                f = PaidFramesAt(out run, Menu + "1.DPadDown\n1.A\n60\n" + join + join + "60\n", ToRiverRun, "1.RightStickX=1 30\n");
+                f = GameRun.PaidFramesAt(out run, Menu + "1.DPadDown\n1.A\n60\n" + join + join + "60\n", ToRiverRun, "1.RightStickX=1 30\n");
                 Assert.Contains("text \"Player " + new[] { "", "One", "Two", "Three", "Four" }[pads] + "  -  Lap  0 / 3\"", f[1]);
                 AssertRiverRunReflection(f[1]);
                 Assert.Contains("text \"1\" at 150,10", f[2]);

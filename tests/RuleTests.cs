@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.GamerServices;
 using PenyFarthingRacer;
 using Xunit;
 
@@ -138,10 +137,9 @@ namespace Racer.Tests
             }
 
             // Paid: no trial box, and City in time trial, then Hill Tops in multiplayer, start.
-            Guide.SimulateTrialMode = false;
             try
             {
-                f = GameRun.FramesAt(out run,
+                f = GameRun.PaidFramesAt(out run,
                     GameRun.ToMainMenu + "1.A\n60\n1.A\n60\n1.A\n60\n",
                     "1.DPadDown\n1.DPadDown\n1.A\n200\n",
                     "1.Start\n30\n1.DPadDown\n1.A\n30\n1.A\n200\n1.DPadDown\n1.A\n60\n1.A\n2.A\n1.A\n2.A\n60\n",
@@ -156,7 +154,6 @@ namespace Racer.Tests
             }
             finally
             {
-                Guide.SimulateTrialMode = true;
                 GameRun.ClearSaves();   // End Session saved the board
             }
         }
