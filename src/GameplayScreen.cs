@@ -507,8 +507,8 @@ namespace PenyFarthingRacer
 
             // The plane is flipped by clipSide, so this keeps y ≥ waterHeight - 0.5. With
             // waterHeight -95 that is y ≥ -95.5, the part above the surface.
-            Plane refractionPlane = CreatePlane(waterHeight - 0.5f, new Vector3(0, -1, 0), reflectionViewMatrix, true);
-            ScreenManager.GraphicsDevice.ClipPlanes[0].Plane = refractionPlane;
+            Plane reflectionPlane = CreatePlane(waterHeight - 0.5f, new Vector3(0, -1, 0), reflectionViewMatrix, true);
+            ScreenManager.GraphicsDevice.ClipPlanes[0].Plane = reflectionPlane;
             ScreenManager.GraphicsDevice.ClipPlanes[0].IsEnabled = true;
 
             ScreenManager.GraphicsDevice.SetRenderTarget(0, reflectionRenderTarget);
@@ -534,17 +534,17 @@ namespace PenyFarthingRacer
             // Two triangles cover ±1280 on X and Z at waterHeight, with texture coordinates
             // running 0 to 1 across the whole quad.
             VertexPositionTexture[] waterVertices = new VertexPositionTexture[6];
-            float x = 1280 * 1;
-            float y = 1280 * 1;
+            float x = 1280;
+            float z = 1280;
 
 
 
-            waterVertices[0] = new VertexPositionTexture(new Vector3(-x, waterHeight, y), new Vector2(0, 1));
-            waterVertices[2] = new VertexPositionTexture(new Vector3(x, waterHeight, -y), new Vector2(1, 0));
-            waterVertices[1] = new VertexPositionTexture(new Vector3(-x, waterHeight, -y), new Vector2(0, 0));
-            waterVertices[3] = new VertexPositionTexture(new Vector3(-x, waterHeight, y), new Vector2(0, 1));
-            waterVertices[5] = new VertexPositionTexture(new Vector3(x, waterHeight, y), new Vector2(1, 1));
-            waterVertices[4] = new VertexPositionTexture(new Vector3(x, waterHeight, -y), new Vector2(1, 0));
+            waterVertices[0] = new VertexPositionTexture(new Vector3(-x, waterHeight, z), new Vector2(0, 1));
+            waterVertices[2] = new VertexPositionTexture(new Vector3(x, waterHeight, -z), new Vector2(1, 0));
+            waterVertices[1] = new VertexPositionTexture(new Vector3(-x, waterHeight, -z), new Vector2(0, 0));
+            waterVertices[3] = new VertexPositionTexture(new Vector3(-x, waterHeight, z), new Vector2(0, 1));
+            waterVertices[5] = new VertexPositionTexture(new Vector3(x, waterHeight, z), new Vector2(1, 1));
+            waterVertices[4] = new VertexPositionTexture(new Vector3(x, waterHeight, -z), new Vector2(1, 0));
             waterVertexBuffer = new VertexBuffer(ScreenManager.GraphicsDevice, waterVertices.Length * VertexPositionTexture.SizeInBytes, BufferUsage.WriteOnly);
             waterVertexBuffer.SetData<VertexPositionTexture>(waterVertices);
 
@@ -580,8 +580,8 @@ namespace PenyFarthingRacer
                 ScreenManager.GraphicsDevice.VertexDeclaration = waterVertexDeclaration;
                 // This is the vertex count (6), so dividing by 3 draws the 2 triangles of the
                 // water quad.
-                int primCount = waterVertexBuffer.SizeInBytes / VertexPositionTexture.SizeInBytes;
-                ScreenManager.GraphicsDevice.DrawPrimitives(PrimitiveType.TriangleList, 0, primCount / 3);
+                int vertexCount = waterVertexBuffer.SizeInBytes / VertexPositionTexture.SizeInBytes;
+                ScreenManager.GraphicsDevice.DrawPrimitives(PrimitiveType.TriangleList, 0, vertexCount / 3);
                 pass.End();
 
             }
@@ -685,21 +685,21 @@ namespace PenyFarthingRacer
                 //adjust for steering
                 float steeringAngle = avgStickLeftX / 2;
 
-                Matrix steeringRotation1 = Matrix.CreateRotationY(-steeringAngle);
+                Matrix steeringRotation = Matrix.CreateRotationY(-steeringAngle);
                 // Lean scales with the speed fraction. Full lock at speed 10 of 20 gives 0.5 × 0.5
                 // = 0.25 rad.
-                Matrix steeringRotation3 = Matrix.CreateRotationZ(steeringAngle * (racer1Speed / maxSpeed)); //tilt steering 
-                Matrix steeringRotation4 = Matrix.CreateRotationY(steeringAngle / 2); //turn wheels on steering
+                Matrix tiltRotation = Matrix.CreateRotationZ(steeringAngle * (racer1Speed / maxSpeed)); //tilt steering 
+                Matrix wheelTurnRotation = Matrix.CreateRotationY(steeringAngle / 2); //turn wheels on steering
 
                 // These bone names must exist in every racer model, or the dictionary lookup
                 // throws.
-                int bone1 = racer1SkinningData.BoneIndices["Bone.004"];//steering colum
-                int bone2 = racer1SkinningData.BoneIndices["Bone"];//wheels 
-                int bone3 = racer1SkinningData.BoneIndices["Bone.002"];//steering assembly
+                int steeringColumnBone = racer1SkinningData.BoneIndices["Bone.004"];//steering colum
+                int wheelsBone = racer1SkinningData.BoneIndices["Bone"];//wheels 
+                int steeringAssemblyBone = racer1SkinningData.BoneIndices["Bone.002"];//steering assembly
 
-                racer1BoneTransforms[bone1] = steeringRotation1 * racer1BoneTransforms[bone1];
-                racer1BoneTransforms[bone2] = steeringRotation3 * racer1BoneTransforms[bone2];
-                racer1BoneTransforms[bone3] = steeringRotation4 * racer1BoneTransforms[bone3];
+                racer1BoneTransforms[steeringColumnBone] = steeringRotation * racer1BoneTransforms[steeringColumnBone];
+                racer1BoneTransforms[wheelsBone] = tiltRotation * racer1BoneTransforms[wheelsBone];
+                racer1BoneTransforms[steeringAssemblyBone] = wheelTurnRotation * racer1BoneTransforms[steeringAssemblyBone];
 
                 racer1AnimationPlayer.UpdateWorldTransforms(Matrix.Identity,
                                                                  racer1BoneTransforms);
@@ -761,9 +761,7 @@ namespace PenyFarthingRacer
                     //work out bearing from last momentum tracker
                     int prevframe = momentumTrackIndex - 1;
 
-                    // The wrap value 9 is momentumFramesToTrack - 1 written out, so the two must
-                    // change together.
-                    if (prevframe < 0) prevframe = 9;
+                    if (prevframe < 0) prevframe = momentumFramesToTrack - 1;
 
                     Vector3 distance = racer1MomentumTracker[momentumTrackIndex] - racer1MomentumTracker[prevframe];
 
@@ -781,7 +779,7 @@ namespace PenyFarthingRacer
                 }
                 else
                 {
-                    Vector3 offset = new Vector3(2.5f, 0, 2.5f);
+                    Vector3 offsetFromRacerBase = new Vector3(2.5f, 0, 2.5f);
 
                     float dX = (float)Math.Sin(racer1Bearing) * racer1Speed * 0.1f;
                     Vector3 checkNewPos = racer1Pos;
@@ -792,15 +790,15 @@ namespace PenyFarthingRacer
                     // on water tracks, above waterHeight. X is tried before Z, so a blocked axis
                     // still lets the racer slide along the other.
                     if (
-                        ((terrainHeightMapInfo.GetHeight(checkNewPos + offset) > passabilityHeightMapInfo1.GetHeight(checkNewPos + offset)) &&
-                        (terrainHeightMapInfo.GetHeight(checkNewPos + offset) > passabilityHeightMapInfo2.GetHeight(checkNewPos + offset)) &&
-                        (waterOn ? (terrainHeightMapInfo.GetHeight(checkNewPos + offset) > waterHeight) : true))
+                        ((terrainHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > passabilityHeightMapInfo1.GetHeight(checkNewPos + offsetFromRacerBase)) &&
+                        (terrainHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > passabilityHeightMapInfo2.GetHeight(checkNewPos + offsetFromRacerBase)) &&
+                        (waterOn ? (terrainHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > waterHeight) : true))
 
                         ||
 
-                        ((trackHeightMapInfo.GetHeight(checkNewPos + offset) > passabilityHeightMapInfo1.GetHeight(checkNewPos + offset)) &&
-                        (trackHeightMapInfo.GetHeight(checkNewPos + offset) > passabilityHeightMapInfo2.GetHeight(checkNewPos + offset)) &&
-                        (waterOn ? (trackHeightMapInfo.GetHeight(checkNewPos + offset) > waterHeight) : true)))
+                        ((trackHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > passabilityHeightMapInfo1.GetHeight(checkNewPos + offsetFromRacerBase)) &&
+                        (trackHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > passabilityHeightMapInfo2.GetHeight(checkNewPos + offsetFromRacerBase)) &&
+                        (waterOn ? (trackHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > waterHeight) : true)))
 
                     {
                         racer1Pos.X += dX;
@@ -809,15 +807,15 @@ namespace PenyFarthingRacer
                         checkNewPos = racer1Pos;
                         checkNewPos.Z += dZ;
                         if (
-                            ((terrainHeightMapInfo.GetHeight(checkNewPos + offset) > passabilityHeightMapInfo1.GetHeight(checkNewPos + offset)) &&
-                            (terrainHeightMapInfo.GetHeight(checkNewPos + offset) > passabilityHeightMapInfo2.GetHeight(checkNewPos + offset)) &&
-                            (waterOn ? (terrainHeightMapInfo.GetHeight(checkNewPos + offset) > waterHeight) : true))
+                            ((terrainHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > passabilityHeightMapInfo1.GetHeight(checkNewPos + offsetFromRacerBase)) &&
+                            (terrainHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > passabilityHeightMapInfo2.GetHeight(checkNewPos + offsetFromRacerBase)) &&
+                            (waterOn ? (terrainHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > waterHeight) : true))
 
                             ||
 
-                            ((trackHeightMapInfo.GetHeight(checkNewPos + offset) > passabilityHeightMapInfo1.GetHeight(checkNewPos + offset)) &&
-                            (trackHeightMapInfo.GetHeight(checkNewPos + offset) > passabilityHeightMapInfo2.GetHeight(checkNewPos + offset)) &&
-                            (waterOn ? (trackHeightMapInfo.GetHeight(checkNewPos + offset) > waterHeight) : true)))
+                            ((trackHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > passabilityHeightMapInfo1.GetHeight(checkNewPos + offsetFromRacerBase)) &&
+                            (trackHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > passabilityHeightMapInfo2.GetHeight(checkNewPos + offsetFromRacerBase)) &&
+                            (waterOn ? (trackHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > waterHeight) : true)))
                         {
                             racer1Pos.Z += dZ;
                         }
@@ -830,15 +828,15 @@ namespace PenyFarthingRacer
                         checkNewPos = racer1Pos;
                         checkNewPos.Z += dZ;
                         if (
-                            ((terrainHeightMapInfo.GetHeight(checkNewPos + offset) > passabilityHeightMapInfo1.GetHeight(checkNewPos + offset)) &&
-                            (terrainHeightMapInfo.GetHeight(checkNewPos + offset) > passabilityHeightMapInfo2.GetHeight(checkNewPos + offset)) &&
-                            (waterOn ? (terrainHeightMapInfo.GetHeight(checkNewPos + offset) > waterHeight) : true))
+                            ((terrainHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > passabilityHeightMapInfo1.GetHeight(checkNewPos + offsetFromRacerBase)) &&
+                            (terrainHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > passabilityHeightMapInfo2.GetHeight(checkNewPos + offsetFromRacerBase)) &&
+                            (waterOn ? (terrainHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > waterHeight) : true))
 
                             ||
 
-                            ((trackHeightMapInfo.GetHeight(checkNewPos + offset) > passabilityHeightMapInfo1.GetHeight(checkNewPos + offset)) &&
-                            (trackHeightMapInfo.GetHeight(checkNewPos + offset) > passabilityHeightMapInfo2.GetHeight(checkNewPos + offset)) &&
-                            (waterOn ? (trackHeightMapInfo.GetHeight(checkNewPos + offset) > waterHeight) : true)))
+                            ((trackHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > passabilityHeightMapInfo1.GetHeight(checkNewPos + offsetFromRacerBase)) &&
+                            (trackHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > passabilityHeightMapInfo2.GetHeight(checkNewPos + offsetFromRacerBase)) &&
+                            (waterOn ? (trackHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > waterHeight) : true)))
                         {
                             racer1Pos.Z += dZ;
 
@@ -846,15 +844,15 @@ namespace PenyFarthingRacer
                             checkNewPos = racer1Pos;
                             checkNewPos.X += dX;
                             if (
-                                ((terrainHeightMapInfo.GetHeight(checkNewPos + offset) > passabilityHeightMapInfo1.GetHeight(checkNewPos + offset)) &&
-                                (terrainHeightMapInfo.GetHeight(checkNewPos + offset) > passabilityHeightMapInfo2.GetHeight(checkNewPos + offset)) &&
-                                (waterOn ? (terrainHeightMapInfo.GetHeight(checkNewPos + offset) > waterHeight) : true))
+                                ((terrainHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > passabilityHeightMapInfo1.GetHeight(checkNewPos + offsetFromRacerBase)) &&
+                                (terrainHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > passabilityHeightMapInfo2.GetHeight(checkNewPos + offsetFromRacerBase)) &&
+                                (waterOn ? (terrainHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > waterHeight) : true))
 
                                  ||
 
-                                 ((trackHeightMapInfo.GetHeight(checkNewPos + offset) > passabilityHeightMapInfo1.GetHeight(checkNewPos + offset)) &&
-                                 (trackHeightMapInfo.GetHeight(checkNewPos + offset) > passabilityHeightMapInfo2.GetHeight(checkNewPos + offset)) &&
-                                 (waterOn ? (trackHeightMapInfo.GetHeight(checkNewPos + offset) > waterHeight) : true)))
+                                 ((trackHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > passabilityHeightMapInfo1.GetHeight(checkNewPos + offsetFromRacerBase)) &&
+                                 (trackHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > passabilityHeightMapInfo2.GetHeight(checkNewPos + offsetFromRacerBase)) &&
+                                 (waterOn ? (trackHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > waterHeight) : true)))
                             {
                                 racer1Pos.X += dX;
                             }
@@ -875,22 +873,22 @@ namespace PenyFarthingRacer
                 if (racer1StuckCounter > 10)
                 {
 
-                    Vector3 offset = new Vector3(2.5f, 0, 2.5f);
+                    Vector3 offsetFromRacerBase = new Vector3(2.5f, 0, 2.5f);
 
                     float dX = (float)Math.Sin(racer1Bearing) * (maxSpeed*2) * 0.1f;
                     Vector3 checkNewPos = racer1Pos;
                     checkNewPos.X += dX;
 
                     if (
-                        ((terrainHeightMapInfo.GetHeight(checkNewPos + offset) > passabilityHeightMapInfo1.GetHeight(checkNewPos + offset)) &&
-                        (terrainHeightMapInfo.GetHeight(checkNewPos + offset) > passabilityHeightMapInfo2.GetHeight(checkNewPos + offset)) &&
-                        (waterOn ? (terrainHeightMapInfo.GetHeight(checkNewPos + offset) > waterHeight) : true))
+                        ((terrainHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > passabilityHeightMapInfo1.GetHeight(checkNewPos + offsetFromRacerBase)) &&
+                        (terrainHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > passabilityHeightMapInfo2.GetHeight(checkNewPos + offsetFromRacerBase)) &&
+                        (waterOn ? (terrainHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > waterHeight) : true))
 
                         ||
 
-                        ((trackHeightMapInfo.GetHeight(checkNewPos + offset) > passabilityHeightMapInfo1.GetHeight(checkNewPos + offset)) &&
-                        (trackHeightMapInfo.GetHeight(checkNewPos + offset) > passabilityHeightMapInfo2.GetHeight(checkNewPos + offset)) &&
-                        (waterOn ? (trackHeightMapInfo.GetHeight(checkNewPos + offset) > waterHeight) : true)))
+                        ((trackHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > passabilityHeightMapInfo1.GetHeight(checkNewPos + offsetFromRacerBase)) &&
+                        (trackHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > passabilityHeightMapInfo2.GetHeight(checkNewPos + offsetFromRacerBase)) &&
+                        (waterOn ? (trackHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > waterHeight) : true)))
 
                     {
                         racer1Pos.X += dX;
@@ -899,15 +897,15 @@ namespace PenyFarthingRacer
                         checkNewPos = racer1Pos;
                         checkNewPos.Z += dZ;
                         if (
-                            ((terrainHeightMapInfo.GetHeight(checkNewPos + offset) > passabilityHeightMapInfo1.GetHeight(checkNewPos + offset)) &&
-                            (terrainHeightMapInfo.GetHeight(checkNewPos + offset) > passabilityHeightMapInfo2.GetHeight(checkNewPos + offset)) &&
-                            (waterOn ? (terrainHeightMapInfo.GetHeight(checkNewPos + offset) > waterHeight) : true))
+                            ((terrainHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > passabilityHeightMapInfo1.GetHeight(checkNewPos + offsetFromRacerBase)) &&
+                            (terrainHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > passabilityHeightMapInfo2.GetHeight(checkNewPos + offsetFromRacerBase)) &&
+                            (waterOn ? (terrainHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > waterHeight) : true))
 
                             ||
 
-                            ((trackHeightMapInfo.GetHeight(checkNewPos + offset) > passabilityHeightMapInfo1.GetHeight(checkNewPos + offset)) &&
-                            (trackHeightMapInfo.GetHeight(checkNewPos + offset) > passabilityHeightMapInfo2.GetHeight(checkNewPos + offset)) &&
-                            (waterOn ? (trackHeightMapInfo.GetHeight(checkNewPos + offset) > waterHeight) : true)))
+                            ((trackHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > passabilityHeightMapInfo1.GetHeight(checkNewPos + offsetFromRacerBase)) &&
+                            (trackHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > passabilityHeightMapInfo2.GetHeight(checkNewPos + offsetFromRacerBase)) &&
+                            (waterOn ? (trackHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > waterHeight) : true)))
                         {
                             racer1Pos.Z += dZ;
                         }
@@ -923,15 +921,15 @@ namespace PenyFarthingRacer
                         checkNewPos = racer1Pos;
                         checkNewPos.Z += dZ;
                         if (
-                            ((terrainHeightMapInfo.GetHeight(checkNewPos + offset) > passabilityHeightMapInfo1.GetHeight(checkNewPos + offset)) &&
-                            (terrainHeightMapInfo.GetHeight(checkNewPos + offset) > passabilityHeightMapInfo2.GetHeight(checkNewPos + offset)) &&
-                            (waterOn ? (terrainHeightMapInfo.GetHeight(checkNewPos + offset) > waterHeight) : true))
+                            ((terrainHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > passabilityHeightMapInfo1.GetHeight(checkNewPos + offsetFromRacerBase)) &&
+                            (terrainHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > passabilityHeightMapInfo2.GetHeight(checkNewPos + offsetFromRacerBase)) &&
+                            (waterOn ? (terrainHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > waterHeight) : true))
 
                             ||
 
-                            ((trackHeightMapInfo.GetHeight(checkNewPos + offset) > passabilityHeightMapInfo1.GetHeight(checkNewPos + offset)) &&
-                            (trackHeightMapInfo.GetHeight(checkNewPos + offset) > passabilityHeightMapInfo2.GetHeight(checkNewPos + offset)) &&
-                            (waterOn ? (trackHeightMapInfo.GetHeight(checkNewPos + offset) > waterHeight) : true)))
+                            ((trackHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > passabilityHeightMapInfo1.GetHeight(checkNewPos + offsetFromRacerBase)) &&
+                            (trackHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > passabilityHeightMapInfo2.GetHeight(checkNewPos + offsetFromRacerBase)) &&
+                            (waterOn ? (trackHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > waterHeight) : true)))
                         {
                             racer1Pos.Z += dZ;
 
@@ -939,15 +937,15 @@ namespace PenyFarthingRacer
                             checkNewPos = racer1Pos;
                             checkNewPos.X += dX;
                             if (
-                                ((terrainHeightMapInfo.GetHeight(checkNewPos + offset) > passabilityHeightMapInfo1.GetHeight(checkNewPos + offset)) &&
-                                (terrainHeightMapInfo.GetHeight(checkNewPos + offset) > passabilityHeightMapInfo2.GetHeight(checkNewPos + offset)) &&
-                                (waterOn ? (terrainHeightMapInfo.GetHeight(checkNewPos + offset) > waterHeight) : true))
+                                ((terrainHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > passabilityHeightMapInfo1.GetHeight(checkNewPos + offsetFromRacerBase)) &&
+                                (terrainHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > passabilityHeightMapInfo2.GetHeight(checkNewPos + offsetFromRacerBase)) &&
+                                (waterOn ? (terrainHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > waterHeight) : true))
 
                                  ||
 
-                                 ((trackHeightMapInfo.GetHeight(checkNewPos + offset) > passabilityHeightMapInfo1.GetHeight(checkNewPos + offset)) &&
-                                 (trackHeightMapInfo.GetHeight(checkNewPos + offset) > passabilityHeightMapInfo2.GetHeight(checkNewPos + offset)) &&
-                                 (waterOn ? (trackHeightMapInfo.GetHeight(checkNewPos + offset) > waterHeight) : true)))
+                                 ((trackHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > passabilityHeightMapInfo1.GetHeight(checkNewPos + offsetFromRacerBase)) &&
+                                 (trackHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > passabilityHeightMapInfo2.GetHeight(checkNewPos + offsetFromRacerBase)) &&
+                                 (waterOn ? (trackHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > waterHeight) : true)))
                             {
                                 racer1Pos.X += dX;
                             }
@@ -961,8 +959,8 @@ namespace PenyFarthingRacer
                 // Each frame Y drops by 0.1, or 0.05 in the air, and then snaps to the surface if
                 // it went below. Ground that falls away faster than this leaves the racer
                 // airborne.
-                float gravWater = 0.1f;
-                if (racer1Airbourn) gravWater*=0.5f;
+                float gravity = 0.1f;
+                if (racer1Airbourn) gravity*=0.5f;
 
                 // Off the track heightmap, no surface is sampled and the height is set to 0.
                 if (trackHeightMapInfo.IsOnHeightmap(racer1Pos))
@@ -973,7 +971,7 @@ namespace PenyFarthingRacer
                         racer1OffRoad = false;
                         //on ramp
                         //adjust position
-                        racer1Pos.Y -= gravWater;
+                        racer1Pos.Y -= gravity;
 
                         if (racer1Pos.Y < trackHeightMapInfo.GetHeight(racer1Pos))
                         {
@@ -988,7 +986,7 @@ namespace PenyFarthingRacer
                         //on the ground
                         racer1OffRoad = true;
                         //adjust position
-                        racer1Pos.Y -= gravWater;
+                        racer1Pos.Y -= gravity;
 
                         if (racer1Pos.Y < terrainHeightMapInfo.GetHeight(racer1Pos))
                         {
@@ -1028,24 +1026,24 @@ namespace PenyFarthingRacer
                 }
 
                 //finish line
-                Vector3 vec1 = FinishLinePos - racer1Pos;
+                Vector3 racerToFinishLine = FinishLinePos - racer1Pos;
 
                 // The squared distance includes Y, so this is a 60-unit sphere around the finish
                 // centre.
-                if (vec1.LengthSquared() < (60 * 60))
+                if (racerToFinishLine.LengthSquared() < (60 * 60))
                 {
                     // The current position was just written at momentumTrackIndex - 1, so index -
                     // 2 is last frame's position. The finish test compares this frame with the one
-                    // before. The +10 wrap equals momentumFramesToTrack.
-                    int prevframe2 = momentumTrackIndex - 2;
+                    // before.
+                    int prevframe = momentumTrackIndex - 2;
 
-                    if (prevframe2 < 0) prevframe2 += 10;
+                    if (prevframe < 0) prevframe += momentumFramesToTrack;
 
-                    bool sidePoint1 = CheckWhichSidePointIsOn(racer1Pos);
+                    bool whichSideNow = CheckWhichSidePointIsOn(racer1Pos);
 
-                    bool sidePoint2 = CheckWhichSidePointIsOn(racer1MomentumTracker[prevframe2]);
+                    bool whichSideWas = CheckWhichSidePointIsOn(racer1MomentumTracker[prevframe]);
 
-                    if (sidePoint1 != sidePoint2)
+                    if (whichSideNow != whichSideWas)
                     {
                         // Both bearings lie in [0, 2π], so the absolute difference lies in [0,
                         // 2π]. Below π/2 or above 3π/2 means the racer faces within 90° of
@@ -1071,7 +1069,7 @@ namespace PenyFarthingRacer
 
                                     // This is submitted once per completed lap, keyed by
                                     // trackNumber.
-                                    bool lapTimeCreated = ScreenManager.hotLaps.submitTime(trackNumber, lapTime, ScreenManager.playerName);
+                                    ScreenManager.hotLaps.submitTime(trackNumber, lapTime, ScreenManager.playerName);
 
                                     // bestTime starts at zero, so lap == 2, right after the first
                                     // completed lap, takes that lap as the best without comparing.
@@ -1177,9 +1175,9 @@ namespace PenyFarthingRacer
             // This is the sign of the 2D cross product in the XZ plane of (post2 - post1) and
             // (point - post1). It is true on one side of the finish line. Points exactly on the
             // line, and any Y value, count as false.
-            float d = (FinishLinePost2.X - FinishLinePost1.X) * (testPoint.Z - FinishLinePost1.Z) - (FinishLinePost2.Z - FinishLinePost1.Z) * (testPoint.X - FinishLinePost1.X);
+            float crossProduct = (FinishLinePost2.X - FinishLinePost1.X) * (testPoint.Z - FinishLinePost1.Z) - (FinishLinePost2.Z - FinishLinePost1.Z) * (testPoint.X - FinishLinePost1.X);
 
-            if (d > 0) return true;
+            if (crossProduct > 0) return true;
             else return false;
         }
 
@@ -1253,29 +1251,29 @@ namespace PenyFarthingRacer
             }
             else
             {
-                Vector2 cameraMovementn = Vector2.Zero;
+                Vector2 movement = Vector2.Zero;
 
                 if (keyboardState.IsKeyDown(Keys.Left))
-                    cameraMovementn.X -= 1;
+                    movement.X -= 1;
 
                 if (keyboardState.IsKeyDown(Keys.Right))
-                    cameraMovementn.X += 1;
+                    movement.X += 1;
 
                 if (keyboardState.IsKeyDown(Keys.Up))
-                    cameraMovementn.Y -= 1;
+                    movement.Y -= 1;
 
                 if (keyboardState.IsKeyDown(Keys.Down))
-                    cameraMovementn.Y += 1;
+                    movement.Y += 1;
 
                 Vector2 stickControl = gamePadState.ThumbSticks.Left;
 
-                cameraMovementn.X += stickControl.X;
-                cameraMovementn.Y -= stickControl.Y;
+                movement.X += stickControl.X;
+                movement.Y -= stickControl.Y;
 
-                if (cameraMovementn.Length() > 1)
-                    cameraMovementn.Normalize();
+                if (movement.Length() > 1)
+                    movement.Normalize();
 
-                DELETEMEracer1Position += cameraMovementn * 2;
+                DELETEMEracer1Position += movement * 2;
             }
         }
 
@@ -1300,16 +1298,16 @@ namespace PenyFarthingRacer
             projection = Matrix.CreatePerspectiveFieldOfView(
                             MathHelper.PiOver4/racer1CameraZoom, aspectRatio, 1.0f, farPlaneDist);
             viewMatrix = Matrix.CreateLookAt(cameraPos, cameraLookAt, Vector3.Up);
-            Vector3 relfCameraPos = cameraPos;
+            Vector3 reflCameraPos = cameraPos;
             // This mirrors the camera and its target about the water plane: y' = 2·waterHeight -
             // y. With waterHeight -95, a camera at y = -60 maps to -130.
-            relfCameraPos.Y = -cameraPos.Y + (waterHeight * 2);
-            Vector3 relfTarget = cameraLookAt;
-            relfTarget.Y = -cameraLookAt.Y + (waterHeight * 2);
+            reflCameraPos.Y = -cameraPos.Y + (waterHeight * 2);
+            Vector3 reflTarget = cameraLookAt;
+            reflTarget.Y = -cameraLookAt.Y + (waterHeight * 2);
             Vector3 cameraRight = -direction;
             cameraRight.Y = -direction.Y;
             cameraRight.Normalize();
-            reflectionViewMatrix = Matrix.CreateLookAt(relfCameraPos, relfTarget, Vector3.Up);
+            reflectionViewMatrix = Matrix.CreateLookAt(reflCameraPos, reflTarget, Vector3.Up);
 
             // Both maps switch render targets and read viewMatrix and reflectionViewMatrix. They
             // must therefore run after those are built and before the main pass, whose DrawWater
@@ -1441,15 +1439,15 @@ namespace PenyFarthingRacer
 
                 // The racer's placement is folded into the View parameter: a quarter turn about X,
                 // then the bearing yaw, the position and finally the camera look-at.
-                Matrix viewMatrix2 = Matrix.CreateRotationX(MathHelper.Pi / -2) * Matrix.CreateRotationY(racer1Bearing) * Matrix.CreateTranslation(racer1Pos) * Matrix.CreateLookAt(cameraPos, cameraLookAt, Vector3.Up);
+                Matrix racerWorldView = Matrix.CreateRotationX(MathHelper.Pi / -2) * Matrix.CreateRotationY(racer1Bearing) * Matrix.CreateTranslation(racer1Pos) * Matrix.CreateLookAt(cameraPos, cameraLookAt, Vector3.Up);
                 foreach (ModelMesh mesh in racer1.Meshes)
                 {
-                    foreach (Effect effect2 in mesh.Effects)
+                    foreach (Effect effect in mesh.Effects)
                     {
 
-                        effect2.Parameters["Bones"].SetValue(skinTransforms);
-                        effect2.Parameters["View"].SetValue(viewMatrix2);
-                        effect2.Parameters["Projection"].SetValue(projection);
+                        effect.Parameters["Bones"].SetValue(skinTransforms);
+                        effect.Parameters["View"].SetValue(racerWorldView);
+                        effect.Parameters["Projection"].SetValue(projection);
                     }
                     mesh.Draw();
                 }
@@ -1505,15 +1503,15 @@ namespace PenyFarthingRacer
             {
                 Matrix[] skinTransforms = racer1AnimationPlayer.GetSkinTransforms();
 
-                Matrix viewMatrix2 = Matrix.CreateRotationX(MathHelper.Pi / -2) * Matrix.CreateRotationY(racer1Bearing) * Matrix.CreateTranslation(racer1Pos) * Matrix.CreateLookAt(cameraPos, cameraLookAt, Vector3.Up);
+                Matrix racerWorldView = Matrix.CreateRotationX(MathHelper.Pi / -2) * Matrix.CreateRotationY(racer1Bearing) * Matrix.CreateTranslation(racer1Pos) * Matrix.CreateLookAt(cameraPos, cameraLookAt, Vector3.Up);
                 foreach (ModelMesh mesh in racer1.Meshes)
                 {
-                    foreach (Effect effect2 in mesh.Effects)
+                    foreach (Effect effect in mesh.Effects)
                     {
 
-                        effect2.Parameters["Bones"].SetValue(skinTransforms);
-                        effect2.Parameters["View"].SetValue(viewMatrix2);
-                        effect2.Parameters["Projection"].SetValue(projection);
+                        effect.Parameters["Bones"].SetValue(skinTransforms);
+                        effect.Parameters["View"].SetValue(racerWorldView);
+                        effect.Parameters["Projection"].SetValue(projection);
                     }
                     mesh.Draw();
                 }
@@ -1620,9 +1618,9 @@ namespace PenyFarthingRacer
                     // ChangeEffectUsedByModel has run on the model.
                     effect.CurrentTechnique = effect.Techniques[effectTechniqueName];
 
-                    Matrix test = transforms[mesh.ParentBone.Index] * Matrix.CreateRotationY(modelBearing) * Matrix.CreateTranslation(modelPos);
+                    Matrix world = transforms[mesh.ParentBone.Index] * Matrix.CreateRotationY(modelBearing) * Matrix.CreateTranslation(modelPos);
 
-                    effect.Parameters["World"].SetValue(test);
+                    effect.Parameters["World"].SetValue(world);
                     effect.Parameters["View"].SetValue(viewMatrix);
                     effect.Parameters["Projection"].SetValue(projection);
                 }
