@@ -262,12 +262,12 @@ namespace PenyFarthingRacer
 			{
 				trackNumber = 1;
 
-				FinishLineRot = MathHelper.ToRadians(270 - 0);
+				FinishLineRot = MathHelper.ToRadians(270);
 				FinishLinePos = new Vector3(-497.5f, -53f, -557f);
 
 				for (int i = 0; i < numPlayers; i++)
 				{
-					racerBearing[i] = MathHelper.ToRadians(270 - 0);
+					racerBearing[i] = MathHelper.ToRadians(270);
 					racerPos[i] = new Vector3(-497.5f, -53f, -556f);
 				}
                 waterOn = false;
@@ -458,16 +458,16 @@ namespace PenyFarthingRacer
 			FinishLinePost2.Z = FinishLinePos.Z - (float)Math.Cos(FinishLineRot - MathHelper.PiOver2) * 50;
 			FinishLinePost2.Y = terrainHeightMapInfo.GetHeight(FinishLinePost2);
 
-			// temp is a quarter of the centre-to-post1 span, 12.5 units sideways. The racers start
+			// lineDif is a quarter of the centre-to-post1 span, 12.5 units sideways. The racers start
 			// 100 units behind the line along its rotation, 12.5 either side of centre, at ground
 			// height.
-			Vector3 temp = (FinishLinePos - FinishLinePost1) / 4f;
+			Vector3 lineDif = (FinishLinePos - FinishLinePost1) / 4f;
 
-			racerPos[0].X = FinishLinePos.X - (float)Math.Sin(FinishLineRot) * 100 + temp.X;
-			racerPos[0].Z = FinishLinePos.Z - (float)Math.Cos(FinishLineRot) * 100 + temp.Z;
+			racerPos[0].X = FinishLinePos.X - (float)Math.Sin(FinishLineRot) * 100 + lineDif.X;
+			racerPos[0].Z = FinishLinePos.Z - (float)Math.Cos(FinishLineRot) * 100 + lineDif.Z;
 			racerPos[0].Y = terrainHeightMapInfo.GetHeight(racerPos[0]);
-			racerPos[1].X = FinishLinePos.X - (float)Math.Sin(FinishLineRot) * 100 - temp.X;
-			racerPos[1].Z = FinishLinePos.Z - (float)Math.Cos(FinishLineRot) * 100 - temp.Z;
+			racerPos[1].X = FinishLinePos.X - (float)Math.Sin(FinishLineRot) * 100 - lineDif.X;
+			racerPos[1].Z = FinishLinePos.Z - (float)Math.Cos(FinishLineRot) * 100 - lineDif.Z;
 			racerPos[1].Y = terrainHeightMapInfo.GetHeight(racerPos[1]);
 
 			// Fills the whole momentum history with the start position, so the first hoverboost
@@ -644,28 +644,27 @@ namespace PenyFarthingRacer
 			waterVertexBuffer.SetData(waterVertices);
 		}
 
-		private void DrawWater(float time, int c)
+		private void DrawWater(float time, int cameraNumber)
 		{
 			effect4.CurrentTechnique = effect4.Techniques["Water"];
 			Matrix worldMatrix = Matrix.Identity;
 			effect4.Parameters["xWorld"].SetValue(worldMatrix);
-			effect4.Parameters["xView"].SetValue(viewMatrix[c]);
+			effect4.Parameters["xView"].SetValue(viewMatrix[cameraNumber]);
 			effect4.Parameters["xReflectionView"].SetValue(reflectionViewMatrix);
-			effect4.Parameters["xProjection"].SetValue(projection[c]);
+			effect4.Parameters["xProjection"].SetValue(projection[cameraNumber]);
 			effect4.Parameters["xReflectionMap"].SetValue(reflectionMap);
 			effect4.Parameters["xRefractionMap"].SetValue(refractionMap);
 			effect4.Parameters["xWaterBumpMap"].SetValue(waterBumpMap);
 			effect4.Parameters["xWaveLength"].SetValue(0.1f);
 			effect4.Parameters["xWaveHeight"].SetValue(0.3f);
-			effect4.Parameters["xCamPos"].SetValue(cameraPos[c]);
+			effect4.Parameters["xCamPos"].SetValue(cameraPos[cameraNumber]);
 			effect4.Parameters["xTime"].SetValue(time);
 			effect4.Parameters["xWindForce"].SetValue(2f);
 			effect4.Parameters["xWindDirection"].SetValue(windDirection);
 			effect4.Parameters["xEnableLighting"].SetValue(true);
 			effect4.Parameters["xAmbient"].SetValue(0.4f);
 
-			Vector3 lightDir = new Vector3(-0.5f, -1, -0.5f);
-			effect4.Parameters["xLightDirection"].SetValue(lightDir);
+			effect4.Parameters["xLightDirection"].SetValue(new Vector3(-0.5f, -1, -0.5f));
 
 			effect4.Parameters["xOvercast"].SetValue(1.1f);
 
@@ -803,10 +802,10 @@ namespace PenyFarthingRacer
 						//******************/////////
 
 						//make the model run on the spot!
-						TimeSpan deltaTimey = new TimeSpan(0,0,0,0,(int)racerSpeed[i] * 2);
-						if (deltaTimey > TimeSpan.Zero)
+						TimeSpan movementTime = new TimeSpan(0,0,0,0,(int)racerSpeed[i] * 2);
+						if (movementTime > TimeSpan.Zero)
 						{
-							racerAnimationPlayer[i].UpdateBoneTransforms(deltaTimey, true);
+							racerAnimationPlayer[i].UpdateBoneTransforms(movementTime, true);
 						}
 
 						racerAnimationPlayer[i].GetBoneTransforms().CopyTo(racerBoneTransforms[i], 0);
@@ -815,18 +814,18 @@ namespace PenyFarthingRacer
 						// after the copy and before the world and skin transforms are rebuilt;
 						// outside that order they are lost. All three bone names must exist in
 						// every character model or the lookup throws.
-						float boneRotate = avgStickLeftX[i] / 2;
+						float steeringAngle = avgStickLeftX[i] / 2;
 
-						Matrix rotateFront = Matrix.CreateRotationY(-boneRotate);
-						Matrix rotateBack = Matrix.CreateRotationZ(boneRotate * (racerSpeed[i] / maxSpeed));
-						Matrix TWOrotateFront = Matrix.CreateRotationY(boneRotate / 2);
+						Matrix steeringRotation = Matrix.CreateRotationY(-steeringAngle);
+						Matrix tiltRotation = Matrix.CreateRotationZ(steeringAngle * (racerSpeed[i] / maxSpeed));
+						Matrix wheelTurnRotation = Matrix.CreateRotationY(steeringAngle / 2);
 
-						int frontSpokeBone = racerSkinningData[i].BoneIndices["Bone.004"];
-						int backSpokeBone = racerSkinningData[i].BoneIndices["Bone"];
-						int TWOsteeringBone = racerSkinningData[i].BoneIndices["Bone.002"];
-						racerBoneTransforms[i][frontSpokeBone] = rotateFront * racerBoneTransforms[i][frontSpokeBone];
-						racerBoneTransforms[i][backSpokeBone] = rotateBack * racerBoneTransforms[i][backSpokeBone];
-						racerBoneTransforms[i][TWOsteeringBone] = TWOrotateFront * racerBoneTransforms[i][TWOsteeringBone];
+						int steeringColumnBone = racerSkinningData[i].BoneIndices["Bone.004"];
+						int wheelsBone = racerSkinningData[i].BoneIndices["Bone"];
+						int steeringAssemblyBone = racerSkinningData[i].BoneIndices["Bone.002"];
+						racerBoneTransforms[i][steeringColumnBone] = steeringRotation * racerBoneTransforms[i][steeringColumnBone];
+						racerBoneTransforms[i][wheelsBone] = tiltRotation * racerBoneTransforms[i][wheelsBone];
+						racerBoneTransforms[i][steeringAssemblyBone] = wheelTurnRotation * racerBoneTransforms[i][steeringAssemblyBone];
 
 						racerAnimationPlayer[i].UpdateWorldTransforms(Matrix.Identity, racerBoneTransforms[i]);
 						racerAnimationPlayer[i].UpdateSkinTransforms();
@@ -904,10 +903,10 @@ namespace PenyFarthingRacer
 						{
 							// momentumTrackIndex points at the oldest of the ten samples, the next
 							// to be overwritten, and index-1 at the newest, written last frame.
-							int correctTrackerForHoverBoost = momentumTrackIndex[i] - 1;
-							if (correctTrackerForHoverBoost < 0)
+							int prevframe = momentumTrackIndex[i] - 1;
+							if (prevframe < 0)
 							{
-								correctTrackerForHoverBoost = momentumFramesToTrack - 1;
+								prevframe = momentumFramesToTrack - 1;
 							}
 
 							// hoverboost is oldest minus newest, the negative of the travel over
@@ -915,7 +914,7 @@ namespace PenyFarthingRacer
 							// racer on at roughly its recent per-frame velocity, vertical
 							// included. E.g. 9 units of X travel over nine frames moves it about 1
 							// unit per frame.
-							Vector3 hoverboost = racerMomentumTracker[i, momentumTrackIndex[i]] - racerMomentumTracker[i, correctTrackerForHoverBoost];
+							Vector3 hoverboost = racerMomentumTracker[i, momentumTrackIndex[i]] - racerMomentumTracker[i, prevframe];
 							// Horizontal carry only happens where the ground under the racer is
 							// above both passability maps and, with water on, above the water.
 							// Otherwise only the vertical part is applied.
@@ -1063,9 +1062,9 @@ namespace PenyFarthingRacer
 
 						//terrain guy
 
-						float speedDiminisher = 0.1f;
+						float gravity = 0.1f;
 						if (racerAirbourn[i])
-							speedDiminisher = speedDiminisher * 0.5f;
+							gravity = gravity * 0.5f;
 
 						if (trackHeightMapInfo.IsOnHeightmap(racerPos[i]))
 						{
@@ -1073,7 +1072,7 @@ namespace PenyFarthingRacer
 							{
 								racerOffRoad[i] = false;
 
-								racerPos[i].Y -= speedDiminisher;
+								racerPos[i].Y -= gravity;
 								if (racerPos[i].Y < trackHeightMapInfo.GetHeight(racerPos[i]))
 								{
 									racerAirbourn[i] = false;
@@ -1088,7 +1087,7 @@ namespace PenyFarthingRacer
 							{
 								racerOffRoad[i] = true;
 
-								racerPos[i].Y -= speedDiminisher;
+								racerPos[i].Y -= gravity;
 								if (racerPos[i].Y < terrainHeightMapInfo.GetHeight(racerPos[i]))
 								{
 									racerAirbourn[i] = false;
@@ -1136,22 +1135,22 @@ namespace PenyFarthingRacer
 							lapTime[i] += frameTime;
 						}
 
-						Vector3 finLineToRacer = FinishLinePos - racerPos[i];
+						Vector3 racerToFinishLine = FinishLinePos - racerPos[i];
 						// Crossing is only tested within 60 units of the line's centre (squared
 						// length against 3600). The side test itself uses the whole line through
 						// the two posts, so this distance check is what limits the gate.
-						if (finLineToRacer.LengthSquared() < 60 * 60)
+						if (racerToFinishLine.LengthSquared() < 60 * 60)
 						{
 
 							//momentum adjustment to check which side of line last crossed from
-							int correctTrackerBACK = momentumTrackIndex[i] - 2;
-							if (correctTrackerBACK < 0)
+							int prevframe = momentumTrackIndex[i] - 2;
+							if (prevframe < 0)
 							{
-								correctTrackerBACK = correctTrackerBACK + momentumFramesToTrack;
+								prevframe = prevframe + momentumFramesToTrack;
 							}
 
 							bool whichSideNow = CheckWhichSidePointIsOn(racerPos[i]);
-							bool whichSideWas = CheckWhichSidePointIsOn(racerMomentumTracker[i, correctTrackerBACK]);
+							bool whichSideWas = CheckWhichSidePointIsOn(racerMomentumTracker[i, prevframe]);
 
 							// A side change between two consecutive frames counts as a crossing.
 							// Direction is then judged by the racer's bearing, not by which side
@@ -1192,7 +1191,7 @@ namespace PenyFarthingRacer
                                                 // finishes, so state moves from 4 to 5 exactly once
                                                 // and the second finisher leaves state alone. Both
                                                 // racers keep racing while the end countdown runs.
-                                                if (nextFinisher == 2) {
+                                                if (nextFinisher == numPlayers) {
                                                     state++;
                                                 }
                                             }
@@ -1249,15 +1248,15 @@ namespace PenyFarthingRacer
 				cameraPos[0] = (cameraTrailPos[0] + cameraAnchor[0]) / 2;
 
 				//then move it past the original anchor
-				Vector3 adjustment2 = (cameraAnchor[0] - cameraTrailPos[0]);
+				Vector3 anchorChange = (cameraAnchor[0] - cameraTrailPos[0]);
 
 				//set length of vector to 1 - helps an angled trajectory.
-				if (adjustment2.Length() > 1)
+				if (anchorChange.Length() > 1)
 				{
-					adjustment2.Normalize();
+					anchorChange.Normalize();
 				}
 
-				cameraAnchor[0] = cameraAnchor[0] - adjustment2;
+				cameraAnchor[0] = cameraAnchor[0] - anchorChange;
 
 				//Get Camera offset from RIGHT STICK
 				GamePadState currentGamePadState = GamePad.GetState(PIs[0]);
@@ -1329,15 +1328,15 @@ namespace PenyFarthingRacer
 				cameraPos[3] = (cameraTrailPos[3] + cameraAnchor[3]) / 2;
 
 				//then move it past the original anchor
-				Vector3 adjustment3 = (cameraAnchor[3] - cameraTrailPos[3]);
+				anchorChange = (cameraAnchor[3] - cameraTrailPos[3]);
 
 				//set length of vector to 1 - helps an angled trajectory.
-				if (adjustment3.Length() > 1)
+				if (anchorChange.Length() > 1)
 				{
-					adjustment3.Normalize();
+					anchorChange.Normalize();
 				}
 
-				cameraAnchor[3] = cameraAnchor[3] - adjustment3;
+				cameraAnchor[3] = cameraAnchor[3] - anchorChange;
 
 				//Get Camera offset from RIGHT STICK
 				GamePadState currentGamePadStateTWO = GamePad.GetState(PIs[1]);
@@ -1407,8 +1406,8 @@ namespace PenyFarthingRacer
 	        // Sign of the 2D cross product of post1→post2 with post1→point on the X/Z plane. It
 	        // differs between the two sides of the line. A point exactly on the line counts as
 	        // false.
-	        float d = (FinishLinePost2.X - FinishLinePost1.X) * (testPoint.Z - FinishLinePost1.Z) - (FinishLinePost2.Z - FinishLinePost1.Z) * (testPoint.X - FinishLinePost1.X);
-	        if (d > 0.0f)
+	        float crossProduct = (FinishLinePost2.X - FinishLinePost1.X) * (testPoint.Z - FinishLinePost1.Z) - (FinishLinePost2.Z - FinishLinePost1.Z) * (testPoint.X - FinishLinePost1.X);
+	        if (crossProduct > 0.0f)
 		        return true;
 
             return false;
@@ -1472,8 +1471,8 @@ namespace PenyFarthingRacer
 				time -= 1;
 
 			//****Make View Matrixes
-			Vector3 testVector = cameraPos[0] - cameraLookAt[0];
-			testVector.Normalize();
+			Vector3 direction = cameraPos[0] - cameraLookAt[0];
+			direction.Normalize();
 
             aspectRatio = (float)ScreenManager.GraphicsDevice.Viewport.Width / (float)ScreenManager.GraphicsDevice.Viewport.Height;
 
@@ -1490,18 +1489,18 @@ namespace PenyFarthingRacer
             viewMatrix[3] = Matrix.CreateLookAt(cameraPos[3], cameraLookAt[3], Vector3.Up);
 
 			//****DRAW ALL THE WATERINESS
-			Vector3 cameraappearpos = cameraPos[0];
+			Vector3 reflCameraPos = cameraPos[0];
 			// Mirrors the camera and look-at in the water plane, y' = 2w - y. E.g. water at -95
 			// and camera at -50 gives -140.
-			cameraappearpos.Y = -cameraPos[0].Y + waterHeight * 2;
-			Vector3 cameraappearLook = cameraLookAt[0];
-			cameraappearLook.Y = -cameraLookAt[0].Y + waterHeight * 2;
+			reflCameraPos.Y = -cameraPos[0].Y + waterHeight * 2;
+			Vector3 reflTarget = cameraLookAt[0];
+			reflTarget.Y = -cameraLookAt[0].Y + waterHeight * 2;
 
-			Vector3 CDCAMcamDIR = -testVector;
-			CDCAMcamDIR.Y = -testVector.Y;
-			CDCAMcamDIR.Normalize();
+			Vector3 cameraRight = -direction;
+			cameraRight.Y = -direction.Y;
+			cameraRight.Normalize();
 
-			reflectionViewMatrix = Matrix.CreateLookAt(cameraappearpos, cameraappearLook, Vector3.Up);
+			reflectionViewMatrix = Matrix.CreateLookAt(reflCameraPos, reflTarget, Vector3.Up);
 
 			// Both maps use camera 0's view and projection[0], and DrawWater reads them in every
 			// pane.
@@ -1562,19 +1561,19 @@ namespace PenyFarthingRacer
 
             spriteBatch.Draw(marker, markerTangle, null, playerColours[1], -racerBearing[1], new Vector2(30, 30), SpriteEffects.None, 0f);
 
-            Vector2 markerPos2 = new Vector2();
-            markerPos2.X = (FinishLinePos.X + 1275) / (1275 + 1275) * mapTangle.Width + mapTangle.X;
-            markerPos2.Y = (FinishLinePos.Z + 1275) / (1275 + 1275) * mapTangle.Height + mapTangle.Y;
-            Rectangle markerTangle2 = new Rectangle((int)markerPos2.X, (int)markerPos2.Y, 10, 40);
+            Vector2 finishLinePosition = new Vector2();
+            finishLinePosition.X = (FinishLinePos.X + 1275) / (1275 + 1275) * mapTangle.Width + mapTangle.X;
+            finishLinePosition.Y = (FinishLinePos.Z + 1275) / (1275 + 1275) * mapTangle.Height + mapTangle.Y;
+            Rectangle finishLineRectangle = new Rectangle((int)finishLinePosition.X, (int)finishLinePosition.Y, 10, 40);
 
-            spriteBatch.Draw(finishLineTEX, markerTangle2, null, Color.White, MathHelper.PiOver2 - FinishLineRot, new Vector2(0, 120), SpriteEffects.None, 0f);
+            spriteBatch.Draw(finishLineTEX, finishLineRectangle, null, Color.White, MathHelper.PiOver2 - FinishLineRot, new Vector2(0, 120), SpriteEffects.None, 0f);
 
-            markerPos2 = new Vector2();
-            markerPos2.X = (FinishLinePos.X + 1275) / (1275 + 1275) * mapTangle2.Width + mapTangle2.X;
-            markerPos2.Y = (FinishLinePos.Z + 1275) / (1275 + 1275) * mapTangle2.Height + mapTangle2.Y;
-            markerTangle2 = new Rectangle((int)markerPos2.X, (int)markerPos2.Y, 10, 40);
+            finishLinePosition = new Vector2();
+            finishLinePosition.X = (FinishLinePos.X + 1275) / (1275 + 1275) * mapTangle2.Width + mapTangle2.X;
+            finishLinePosition.Y = (FinishLinePos.Z + 1275) / (1275 + 1275) * mapTangle2.Height + mapTangle2.Y;
+            finishLineRectangle = new Rectangle((int)finishLinePosition.X, (int)finishLinePosition.Y, 10, 40);
 
-            spriteBatch.Draw(finishLineTEX, markerTangle2, null, Color.White, MathHelper.PiOver2 - FinishLineRot, new Vector2(0, 120), SpriteEffects.None, 0f);
+            spriteBatch.Draw(finishLineTEX, finishLineRectangle, null, Color.White, MathHelper.PiOver2 - FinishLineRot, new Vector2(0, 120), SpriteEffects.None, 0f);
 
 
 			// Player 0's label sits just below the top-left pane; player 1's sits 35 pixels above
@@ -1635,9 +1634,9 @@ namespace PenyFarthingRacer
             ScreenManager.GraphicsDevice.SetRenderTarget(0, normalDepthRenderTarget);
             ScreenManager.GraphicsDevice.Clear(Color.Black);
 
-            // numPlayers × 2 gives the four panes. The normal-depth pass only runs with edge
+            // One pass per pane. The normal-depth pass only runs with edge
             // detection on.
-            for (int i = 0; i < numPlayers * 2; i++)
+            for (int i = 0; i < 4; i++)
 			{
                 if (Settings.EnableEdgeDetect)
                 {
@@ -1657,14 +1656,14 @@ namespace PenyFarthingRacer
                         Matrix[] transforms = racerAnimationPlayer[j].GetSkinTransforms();
                         // The skinned effect takes no World here, so the racer's placement is
                         // folded into the matrix passed as View.
-                        Matrix world = Matrix.CreateRotationX(-MathHelper.PiOver2) * Matrix.CreateRotationY(racerBearing[j]) * Matrix.CreateTranslation(racerPos[j]) * Matrix.CreateLookAt(cameraPos[i], cameraLookAt[i], Vector3.Up);
+                        Matrix racerWorldView = Matrix.CreateRotationX(-MathHelper.PiOver2) * Matrix.CreateRotationY(racerBearing[j]) * Matrix.CreateTranslation(racerPos[j]) * Matrix.CreateLookAt(cameraPos[i], cameraLookAt[i], Vector3.Up);
 
                         foreach (ModelMesh mesh in racer[j].Meshes)
                         {
                             foreach (Effect effect in mesh.Effects)
                             {
                                 effect.Parameters["Bones"].SetValue(transforms);
-                                effect.Parameters["View"].SetValue(world);
+                                effect.Parameters["View"].SetValue(racerWorldView);
                                 effect.Parameters["Projection"].SetValue(projection[i]);
                             }
 
@@ -1689,7 +1688,7 @@ namespace PenyFarthingRacer
                 technique = "Toon";
             else technique = "Lambert";
 
-			for (int i = 0; i < numPlayers * 2; i++)
+			for (int i = 0; i < 4; i++)
 			{
                 ScreenManager.GraphicsDevice.Viewport = splitViewport[i];
 
@@ -1711,14 +1710,14 @@ namespace PenyFarthingRacer
 				{
                     
                     Matrix[] transforms = racerAnimationPlayer[j].GetSkinTransforms();
-                    Matrix world = Matrix.CreateRotationX(-MathHelper.PiOver2) * Matrix.CreateRotationY(racerBearing[j]) * Matrix.CreateTranslation(racerPos[j]) * Matrix.CreateLookAt(cameraPos[i], cameraLookAt[i], Vector3.Up);
+                    Matrix racerWorldView = Matrix.CreateRotationX(-MathHelper.PiOver2) * Matrix.CreateRotationY(racerBearing[j]) * Matrix.CreateTranslation(racerPos[j]) * Matrix.CreateLookAt(cameraPos[i], cameraLookAt[i], Vector3.Up);
                     
                     foreach (ModelMesh mesh in racer[j].Meshes)
                     {
                         foreach (Effect effect in mesh.Effects)
                         {
                             effect.Parameters["Bones"].SetValue(transforms);
-                            effect.Parameters["View"].SetValue(world);
+                            effect.Parameters["View"].SetValue(racerWorldView);
                             effect.Parameters["Projection"].SetValue(projection[i]);
                         }
 
