@@ -460,13 +460,13 @@ namespace PenyFarthingRacer
             // Start grid: 100 units behind the line centre. Racer 1 is in the middle, and racers 0
             // and 2 are 12.5 units to either side, a quarter of the 50-unit half-width. This
             // replaces the per-track racerPos set above.
-            Vector3 tempPos = (FinishLinePos - FinishLinePost1) / 4;
-            racerPos[0].X = FinishLinePos.X - (float)Math.Sin(FinishLineRot) * 100 + tempPos.X;
-            racerPos[0].Z = FinishLinePos.Z - (float)Math.Cos(FinishLineRot) * 100 + tempPos.Z;
+            Vector3 lineDif = (FinishLinePos - FinishLinePost1) / 4;
+            racerPos[0].X = FinishLinePos.X - (float)Math.Sin(FinishLineRot) * 100 + lineDif.X;
+            racerPos[0].Z = FinishLinePos.Z - (float)Math.Cos(FinishLineRot) * 100 + lineDif.Z;
             racerPos[0].Y = terrainHeightMapInfo.GetHeight(racerPos[0]);
 
-            racerPos[2].X = FinishLinePos.X - (float)Math.Sin(FinishLineRot) * 100 - tempPos.X;
-            racerPos[2].Z = FinishLinePos.Z - (float)Math.Cos(FinishLineRot) * 100 - tempPos.Z;
+            racerPos[2].X = FinishLinePos.X - (float)Math.Sin(FinishLineRot) * 100 - lineDif.X;
+            racerPos[2].Z = FinishLinePos.Z - (float)Math.Cos(FinishLineRot) * 100 - lineDif.Z;
             racerPos[2].Y = terrainHeightMapInfo.GetHeight(racerPos[2]);
 
             racerPos[1].X = FinishLinePos.X - (float)Math.Sin(FinishLineRot) * 100;
@@ -557,9 +557,9 @@ namespace PenyFarthingRacer
             // effects on the first draw.
             foreach (ModelMesh mesh in m.Meshes)
             {
-                foreach (BasicEffect b in mesh.Effects)
+                foreach (BasicEffect effect in mesh.Effects)
                 {
-                    b.EnableDefaultLighting();
+                    effect.EnableDefaultLighting();
                 }
             }
         }
@@ -568,9 +568,9 @@ namespace PenyFarthingRacer
         {
             foreach (ModelMesh mesh in m.Meshes)
             {
-                foreach (BasicEffect b in mesh.Effects)
+                foreach (BasicEffect effect in mesh.Effects)
                 {
-                    b.Alpha = alpha;
+                    effect.Alpha = alpha;
                 }
             }
         }
@@ -593,10 +593,10 @@ namespace PenyFarthingRacer
 
 
             Matrix worldViewProjection = currentViewMatrix * projection[0];
-            Matrix inversetworldViewProjection = Matrix.Invert(worldViewProjection);
-            inversetworldViewProjection = Matrix.Transpose(inversetworldViewProjection);
+            Matrix inverseWorldViewProjection = Matrix.Invert(worldViewProjection);
+            inverseWorldViewProjection = Matrix.Transpose(inverseWorldViewProjection);
 
-            planeCoeffs = Vector4.Transform(planeCoeffs, inversetworldViewProjection);
+            planeCoeffs = Vector4.Transform(planeCoeffs, inverseWorldViewProjection);
             Plane finalPlane = new Plane(planeCoeffs);
 
             return finalPlane;
@@ -680,21 +680,21 @@ namespace PenyFarthingRacer
         /// <summary>
         /// Draw Water
         /// </summary>
-        private void DrawWater(float time,int c)
+        private void DrawWater(float time,int cameraNumber)
         {
             effect4.CurrentTechnique = effect4.Techniques["Water"];
             Matrix worldMatrix = Matrix.Identity;
 
             effect4.Parameters["xWorld"].SetValue(worldMatrix);
-            effect4.Parameters["xView"].SetValue(viewMatrix[c]);
+            effect4.Parameters["xView"].SetValue(viewMatrix[cameraNumber]);
             effect4.Parameters["xReflectionView"].SetValue(reflectionViewMatrix);
-            effect4.Parameters["xProjection"].SetValue(projection[c]);
+            effect4.Parameters["xProjection"].SetValue(projection[cameraNumber]);
             effect4.Parameters["xReflectionMap"].SetValue(reflectionMap);
             effect4.Parameters["xRefractionMap"].SetValue(refractionMap);
             effect4.Parameters["xWaterBumpMap"].SetValue(waterBumpMap);
             effect4.Parameters["xWaveLength"].SetValue(0.1f);
             effect4.Parameters["xWaveHeight"].SetValue(0.3f);
-            effect4.Parameters["xCamPos"].SetValue(cameraPos[c]);
+            effect4.Parameters["xCamPos"].SetValue(cameraPos[cameraNumber]);
             effect4.Parameters["xTime"].SetValue(time);
             effect4.Parameters["xWindForce"].SetValue(2.0f);
             effect4.Parameters["xWindDirection"].SetValue(windDirection);
@@ -803,11 +803,11 @@ namespace PenyFarthingRacer
                 {
                     for (int i = 0; i < numPlayers; i++)
                     {
-                        GamePadState gamepadStateNew = GamePad.GetState(PIs[i]);
+                        GamePadState gamepad = GamePad.GetState(PIs[i]);
                         // Each stick axis goes into a 20-slot ring buffer, and the mean is used.
                         // This smooths steering and camera input over a third of a second at 60
                         // updates, so one full-lock frame moves the mean by only 0.05.
-                        stickTrackerLeftX[i, trackerFrame[i]] = gamepadStateNew.ThumbSticks.Left.X;
+                        stickTrackerLeftX[i, trackerFrame[i]] = gamepad.ThumbSticks.Left.X;
                         trackerFrame[i]++;
                         if (trackerFrame[i] >= framesToTrack)
                             trackerFrame[i] = 0;
@@ -818,8 +818,8 @@ namespace PenyFarthingRacer
                         }
                         avgStickLeftX[i] = avgStickLeftX[i] / framesToTrack;
 
-                        stickTrackerRightX[i, trackerFrameRIGHT[i]] = gamepadStateNew.ThumbSticks.Right.X;
-                        stickTrackerRightY[i, trackerFrameRIGHT[i]] = gamepadStateNew.ThumbSticks.Right.Y;
+                        stickTrackerRightX[i, trackerFrameRIGHT[i]] = gamepad.ThumbSticks.Right.X;
+                        stickTrackerRightY[i, trackerFrameRIGHT[i]] = gamepad.ThumbSticks.Right.Y;
                         trackerFrameRIGHT[i]++;
                         if (trackerFrameRIGHT[i] >= framesToTrackRIGHT)
                             trackerFrameRIGHT[i] = 0;
@@ -835,9 +835,9 @@ namespace PenyFarthingRacer
 
                         // The animation advances by (int)speed × 2 milliseconds, so speed 7.9
                         // gives 14 ms. At zero or reverse speed the clip does not advance.
-                        TimeSpan time = new TimeSpan(0, 0, 0, 0, (int)racerSpeed[i] * 2);
-                        if (time > TimeSpan.Zero)
-                            racerAnimationPlayer[i].UpdateBoneTransforms(time, true);
+                        TimeSpan movementTime = new TimeSpan(0, 0, 0, 0, (int)racerSpeed[i] * 2);
+                        if (movementTime > TimeSpan.Zero)
+                            racerAnimationPlayer[i].UpdateBoneTransforms(movementTime, true);
 
                         // The clip pose is copied first, and the three named bones are turned on
                         // top of it before the world and skin transforms are rebuilt. The model
@@ -846,18 +846,18 @@ namespace PenyFarthingRacer
 
                         // The smoothed stick lies in [-1, 1], so the yaw is at most 0.5 radians.
                         // The roll is scaled by speed / maxSpeed: none at rest, full at top speed.
-                        float handling = (float)avgStickLeftX[i] / 2;
-                        Matrix matrix = Matrix.CreateRotationY(-handling);
-                        Matrix matrix2 = Matrix.CreateRotationZ(handling * (racerSpeed[i] / maxSpeed));
-                        Matrix matrix3 = Matrix.CreateRotationY(handling / 2.0f);
+                        float steeringAngle = avgStickLeftX[i] / 2;
+                        Matrix steeringRotation = Matrix.CreateRotationY(-steeringAngle);
+                        Matrix tiltRotation = Matrix.CreateRotationZ(steeringAngle * (racerSpeed[i] / maxSpeed));
+                        Matrix wheelTurnRotation = Matrix.CreateRotationY(steeringAngle / 2.0f);
                         
-                        int index1 = racerSkinningData[i].BoneIndices["Bone.004"];
-                        int index2 = racerSkinningData[i].BoneIndices["Bone"];
-                        int index3 = racerSkinningData[i].BoneIndices["Bone.002"];
+                        int steeringColumnBone = racerSkinningData[i].BoneIndices["Bone.004"];
+                        int wheelsBone = racerSkinningData[i].BoneIndices["Bone"];
+                        int steeringAssemblyBone = racerSkinningData[i].BoneIndices["Bone.002"];
 
-                        racerBoneTransforms[i][index1] = matrix * racerBoneTransforms[i][index1];
-                        racerBoneTransforms[i][index2] = matrix2 * racerBoneTransforms[i][index2];
-                        racerBoneTransforms[i][index3] = matrix3 * racerBoneTransforms[i][index3];
+                        racerBoneTransforms[i][steeringColumnBone] = steeringRotation * racerBoneTransforms[i][steeringColumnBone];
+                        racerBoneTransforms[i][wheelsBone] = tiltRotation * racerBoneTransforms[i][wheelsBone];
+                        racerBoneTransforms[i][steeringAssemblyBone] = wheelTurnRotation * racerBoneTransforms[i][steeringAssemblyBone];
                         racerAnimationPlayer[i].UpdateWorldTransforms(Matrix.Identity, racerBoneTransforms[i]);
                         racerAnimationPlayer[i].UpdateSkinTransforms();
 
@@ -873,7 +873,7 @@ namespace PenyFarthingRacer
                         
 
                         // Acceleration
-                        racerAcceleration[i] = gamepadStateNew.Triggers.Right - (gamepadStateNew.Triggers.Left * 2);
+                        racerAcceleration[i] = gamepad.Triggers.Right - (gamepad.Triggers.Left * 2);
                         // Drag of 0.3 applies only while moving forward, so full right trigger
                         // alone nets 0.7.
                         if (racerSpeed[i] > 0)
@@ -934,34 +934,34 @@ namespace PenyFarthingRacer
                             // both passability heightmaps and, with water on, above waterHeight.
                             // Only one probe point is tested, offset 2.5 units on +X and +Z from
                             // the proposed position.
-                            Vector3 test = new Vector3(2.5f, 0, 2.5f);
-                            float newCoord = (float)Math.Sin(racerBearing[i]) * racerSpeed[i] * 0.1f;
-                            Vector3 temp = racerPos[i];
-                            temp.X += newCoord;
+                            Vector3 offsetFromRacerBase = new Vector3(2.5f, 0, 2.5f);
+                            float delta = (float)Math.Sin(racerBearing[i]) * racerSpeed[i] * 0.1f;
+                            Vector3 checkNewPos = racerPos[i];
+                            checkNewPos.X += delta;
                             // X and Z are tried separately so a blocked racer slides along an
                             // obstacle instead of stopping: X first, then Z from the moved
                             // position. Each axis moves by speed × 0.1 times the bearing's sine or
                             // cosine, so a racer at top speed heading due +X moves 2 units.
                             Boolean testXMovement =
-                                ((terrainHeightMapInfo.GetHeight(temp + test) > passabilityHeightMapInfo1.GetHeight(temp + test) &&
-                                  terrainHeightMapInfo.GetHeight(temp + test) > passabilityHeightMapInfo2.GetHeight(temp + test) &&
-                                  ( (waterOn==true)?(terrainHeightMapInfo.GetHeight(temp + test) > waterHeight):true) )||
-                                 (trackHeightMapInfo.GetHeight(temp + test) > passabilityHeightMapInfo1.GetHeight(temp + test) &&
-                                  trackHeightMapInfo.GetHeight(temp + test) > passabilityHeightMapInfo2.GetHeight(temp + test) &&
-                                  ( (waterOn==true)?(trackHeightMapInfo.GetHeight(temp + test) > waterHeight):true)));
+                                ((terrainHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > passabilityHeightMapInfo1.GetHeight(checkNewPos + offsetFromRacerBase) &&
+                                  terrainHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > passabilityHeightMapInfo2.GetHeight(checkNewPos + offsetFromRacerBase) &&
+                                  ( (waterOn==true)?(terrainHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > waterHeight):true) )||
+                                 (trackHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > passabilityHeightMapInfo1.GetHeight(checkNewPos + offsetFromRacerBase) &&
+                                  trackHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > passabilityHeightMapInfo2.GetHeight(checkNewPos + offsetFromRacerBase) &&
+                                  ( (waterOn==true)?(trackHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > waterHeight):true)));
                             if (testXMovement)
                             {
-                                racerPos[i].X += newCoord;
-                                newCoord = (float)Math.Cos(racerBearing[i]) * racerSpeed[i] * 0.1f;
-                                temp = racerPos[i];
-                                temp.Z += newCoord;
-                                if ((terrainHeightMapInfo.GetHeight(temp + test) > passabilityHeightMapInfo1.GetHeight(temp + test) &&
-                                       terrainHeightMapInfo.GetHeight(temp + test) > passabilityHeightMapInfo2.GetHeight(temp + test) &&
-                                        ((waterOn == true) ? (terrainHeightMapInfo.GetHeight(temp + test) > waterHeight) : true)) ||
-                                      (trackHeightMapInfo.GetHeight(temp + test) > passabilityHeightMapInfo1.GetHeight(temp + test) &&
-                                          trackHeightMapInfo.GetHeight(temp + test) > passabilityHeightMapInfo2.GetHeight(temp + test) &&
-                                        ((waterOn == true) ? (trackHeightMapInfo.GetHeight(temp + test) > waterHeight) : true)))
-                                    racerPos[i].Z += newCoord;
+                                racerPos[i].X += delta;
+                                delta = (float)Math.Cos(racerBearing[i]) * racerSpeed[i] * 0.1f;
+                                checkNewPos = racerPos[i];
+                                checkNewPos.Z += delta;
+                                if ((terrainHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > passabilityHeightMapInfo1.GetHeight(checkNewPos + offsetFromRacerBase) &&
+                                       terrainHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > passabilityHeightMapInfo2.GetHeight(checkNewPos + offsetFromRacerBase) &&
+                                        ((waterOn == true) ? (terrainHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > waterHeight) : true)) ||
+                                      (trackHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > passabilityHeightMapInfo1.GetHeight(checkNewPos + offsetFromRacerBase) &&
+                                          trackHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > passabilityHeightMapInfo2.GetHeight(checkNewPos + offsetFromRacerBase) &&
+                                        ((waterOn == true) ? (trackHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > waterHeight) : true)))
+                                    racerPos[i].Z += delta;
                                 // This is reset whenever the X step succeeded, even if the Z step
                                 // that follows was refused.
                                 racerStuckCounter[i] = 0;
@@ -969,27 +969,27 @@ namespace PenyFarthingRacer
                             else
                             {
                                 // X was refused, so Z is tried first and X after it.
-                                newCoord = (float)Math.Cos(racerBearing[i]) * racerSpeed[i] * 0.1f;
-                                temp = racerPos[i];
-                                temp.Z += newCoord;
-                                if ((terrainHeightMapInfo.GetHeight(temp + test) > passabilityHeightMapInfo1.GetHeight(temp + test) &&
-                                       terrainHeightMapInfo.GetHeight(temp + test) > passabilityHeightMapInfo2.GetHeight(temp + test) &&
-                                        ((waterOn == true) ? (terrainHeightMapInfo.GetHeight(temp + test) > waterHeight) : true)) ||
-                                      (trackHeightMapInfo.GetHeight(temp + test) > passabilityHeightMapInfo1.GetHeight(temp + test) &&
-                                          trackHeightMapInfo.GetHeight(temp + test) > passabilityHeightMapInfo2.GetHeight(temp + test) &&
-                                            ((waterOn == true) ? (trackHeightMapInfo.GetHeight(temp + test) > waterHeight) : true)))
+                                delta = (float)Math.Cos(racerBearing[i]) * racerSpeed[i] * 0.1f;
+                                checkNewPos = racerPos[i];
+                                checkNewPos.Z += delta;
+                                if ((terrainHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > passabilityHeightMapInfo1.GetHeight(checkNewPos + offsetFromRacerBase) &&
+                                       terrainHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > passabilityHeightMapInfo2.GetHeight(checkNewPos + offsetFromRacerBase) &&
+                                        ((waterOn == true) ? (terrainHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > waterHeight) : true)) ||
+                                      (trackHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > passabilityHeightMapInfo1.GetHeight(checkNewPos + offsetFromRacerBase) &&
+                                          trackHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > passabilityHeightMapInfo2.GetHeight(checkNewPos + offsetFromRacerBase) &&
+                                            ((waterOn == true) ? (trackHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > waterHeight) : true)))
                                 {
-                                    racerPos[i].Z += newCoord;
-                                    newCoord = (float)Math.Sin(racerBearing[i]) * racerSpeed[i] * 0.1f;
-                                    temp = racerPos[i];
-                                    temp.X += newCoord;
-                                    if ((terrainHeightMapInfo.GetHeight(temp + test) > passabilityHeightMapInfo1.GetHeight(temp + test) &&
-                                           terrainHeightMapInfo.GetHeight(temp + test) > passabilityHeightMapInfo2.GetHeight(temp + test) &&
-                                        ((waterOn == true) ? (terrainHeightMapInfo.GetHeight(temp + test) > waterHeight) : true)) ||
-                                          (trackHeightMapInfo.GetHeight(temp + test) > passabilityHeightMapInfo1.GetHeight(temp + test) &&
-                                              trackHeightMapInfo.GetHeight(temp + test) > passabilityHeightMapInfo2.GetHeight(temp + test) &&
-                                        ((waterOn == true) ? (trackHeightMapInfo.GetHeight(temp + test) > waterHeight) : true)))
-                                        racerPos[i].X += newCoord;
+                                    racerPos[i].Z += delta;
+                                    delta = (float)Math.Sin(racerBearing[i]) * racerSpeed[i] * 0.1f;
+                                    checkNewPos = racerPos[i];
+                                    checkNewPos.X += delta;
+                                    if ((terrainHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > passabilityHeightMapInfo1.GetHeight(checkNewPos + offsetFromRacerBase) &&
+                                           terrainHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > passabilityHeightMapInfo2.GetHeight(checkNewPos + offsetFromRacerBase) &&
+                                        ((waterOn == true) ? (terrainHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > waterHeight) : true)) ||
+                                          (trackHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > passabilityHeightMapInfo1.GetHeight(checkNewPos + offsetFromRacerBase) &&
+                                              trackHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > passabilityHeightMapInfo2.GetHeight(checkNewPos + offsetFromRacerBase) &&
+                                        ((waterOn == true) ? (trackHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > waterHeight) : true)))
+                                        racerPos[i].X += delta;
                                     racerStuckCounter[i] = 0;
                                 }
                                 else
@@ -1007,55 +1007,55 @@ namespace PenyFarthingRacer
                         // counter above 10, so it is retried every frame.
                         if (racerStuckCounter[i] > 10)
                         {
-                            Vector3 test = new Vector3(2.5f, 0, 2.5f);
-                            float newCoord = (float)Math.Sin(racerBearing[i]) * (maxSpeed * 2f) * 0.1f;
-                            Vector3 temp = racerPos[i];
-                            temp.X += newCoord;
+                            Vector3 offsetFromRacerBase = new Vector3(2.5f, 0, 2.5f);
+                            float delta = (float)Math.Sin(racerBearing[i]) * (maxSpeed * 2f) * 0.1f;
+                            Vector3 checkNewPos = racerPos[i];
+                            checkNewPos.X += delta;
                             Boolean testXMovement =
-                                ((terrainHeightMapInfo.GetHeight(temp + test) > passabilityHeightMapInfo1.GetHeight(temp + test) &&
-                                  terrainHeightMapInfo.GetHeight(temp + test) > passabilityHeightMapInfo2.GetHeight(temp + test) &&
-                                  ((waterOn == true) ? (terrainHeightMapInfo.GetHeight(temp + test) > waterHeight) : true)) ||
-                                 (trackHeightMapInfo.GetHeight(temp + test) > passabilityHeightMapInfo1.GetHeight(temp + test) &&
-                                  trackHeightMapInfo.GetHeight(temp + test) > passabilityHeightMapInfo2.GetHeight(temp + test) &&
-                                    ((waterOn == true) ? (trackHeightMapInfo.GetHeight(temp + test) > waterHeight) : true)));
+                                ((terrainHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > passabilityHeightMapInfo1.GetHeight(checkNewPos + offsetFromRacerBase) &&
+                                  terrainHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > passabilityHeightMapInfo2.GetHeight(checkNewPos + offsetFromRacerBase) &&
+                                  ((waterOn == true) ? (terrainHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > waterHeight) : true)) ||
+                                 (trackHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > passabilityHeightMapInfo1.GetHeight(checkNewPos + offsetFromRacerBase) &&
+                                  trackHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > passabilityHeightMapInfo2.GetHeight(checkNewPos + offsetFromRacerBase) &&
+                                    ((waterOn == true) ? (trackHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > waterHeight) : true)));
                             if (testXMovement)
                             {
-                                racerPos[i].X += newCoord;
-                                newCoord = (float)Math.Cos(racerBearing[i]) * (maxSpeed * 2f) * 0.1f;
-                                temp = racerPos[i];
-                                temp.Z += newCoord;
-                                if ((terrainHeightMapInfo.GetHeight(temp + test) > passabilityHeightMapInfo1.GetHeight(temp + test) &&
-                                       terrainHeightMapInfo.GetHeight(temp + test) > passabilityHeightMapInfo2.GetHeight(temp + test) &&
-                                    ((waterOn == true) ? (terrainHeightMapInfo.GetHeight(temp + test) > waterHeight) : true)) ||
-                                      (trackHeightMapInfo.GetHeight(temp + test) > passabilityHeightMapInfo1.GetHeight(temp + test) &&
-                                          trackHeightMapInfo.GetHeight(temp + test) > passabilityHeightMapInfo2.GetHeight(temp + test) &&
-                                    ((waterOn == true) ? (trackHeightMapInfo.GetHeight(temp + test) > waterHeight) : true)))
-                                    racerPos[i].Z += newCoord;
+                                racerPos[i].X += delta;
+                                delta = (float)Math.Cos(racerBearing[i]) * (maxSpeed * 2f) * 0.1f;
+                                checkNewPos = racerPos[i];
+                                checkNewPos.Z += delta;
+                                if ((terrainHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > passabilityHeightMapInfo1.GetHeight(checkNewPos + offsetFromRacerBase) &&
+                                       terrainHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > passabilityHeightMapInfo2.GetHeight(checkNewPos + offsetFromRacerBase) &&
+                                    ((waterOn == true) ? (terrainHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > waterHeight) : true)) ||
+                                      (trackHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > passabilityHeightMapInfo1.GetHeight(checkNewPos + offsetFromRacerBase) &&
+                                          trackHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > passabilityHeightMapInfo2.GetHeight(checkNewPos + offsetFromRacerBase) &&
+                                    ((waterOn == true) ? (trackHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > waterHeight) : true)))
+                                    racerPos[i].Z += delta;
                                 racerStuckCounter[i] = 5;
                             }
                             else
                             {
-                                newCoord = (float)Math.Cos(racerBearing[i]) * (maxSpeed * 2f) * 0.1f;
-                                temp = racerPos[i];
-                                temp.Z += newCoord;
-                                if ((terrainHeightMapInfo.GetHeight(temp + test) > passabilityHeightMapInfo1.GetHeight(temp + test) &&
-                                       terrainHeightMapInfo.GetHeight(temp + test) > passabilityHeightMapInfo2.GetHeight(temp + test) &&
-                                    ((waterOn == true) ? (terrainHeightMapInfo.GetHeight(temp + test) > waterHeight) : true)) ||
-                                      (trackHeightMapInfo.GetHeight(temp + test) > passabilityHeightMapInfo1.GetHeight(temp + test) &&
-                                          trackHeightMapInfo.GetHeight(temp + test) > passabilityHeightMapInfo2.GetHeight(temp + test) &&
-                                        ((waterOn == true) ? (trackHeightMapInfo.GetHeight(temp + test) > waterHeight) : true)))
+                                delta = (float)Math.Cos(racerBearing[i]) * (maxSpeed * 2f) * 0.1f;
+                                checkNewPos = racerPos[i];
+                                checkNewPos.Z += delta;
+                                if ((terrainHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > passabilityHeightMapInfo1.GetHeight(checkNewPos + offsetFromRacerBase) &&
+                                       terrainHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > passabilityHeightMapInfo2.GetHeight(checkNewPos + offsetFromRacerBase) &&
+                                    ((waterOn == true) ? (terrainHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > waterHeight) : true)) ||
+                                      (trackHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > passabilityHeightMapInfo1.GetHeight(checkNewPos + offsetFromRacerBase) &&
+                                          trackHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > passabilityHeightMapInfo2.GetHeight(checkNewPos + offsetFromRacerBase) &&
+                                        ((waterOn == true) ? (trackHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > waterHeight) : true)))
                                 {
-                                    racerPos[i].Z += newCoord;
-                                    newCoord = (float)Math.Sin(racerBearing[i]) * (maxSpeed * 2f) * 0.1f;
-                                    temp = racerPos[i];
-                                    temp.X += newCoord;
-                                    if ((terrainHeightMapInfo.GetHeight(temp + test) > passabilityHeightMapInfo1.GetHeight(temp + test) &&
-                                           terrainHeightMapInfo.GetHeight(temp + test) > passabilityHeightMapInfo2.GetHeight(temp + test) &&
-                                        ((waterOn == true) ? (terrainHeightMapInfo.GetHeight(temp + test) > waterHeight) : true)) ||
-                                          (trackHeightMapInfo.GetHeight(temp + test) > passabilityHeightMapInfo1.GetHeight(temp + test) &&
-                                              trackHeightMapInfo.GetHeight(temp + test) > passabilityHeightMapInfo2.GetHeight(temp + test) &&
-                                        ((waterOn == true) ? (trackHeightMapInfo.GetHeight(temp + test) > waterHeight) : true)))
-                                        racerPos[i].X += newCoord;
+                                    racerPos[i].Z += delta;
+                                    delta = (float)Math.Sin(racerBearing[i]) * (maxSpeed * 2f) * 0.1f;
+                                    checkNewPos = racerPos[i];
+                                    checkNewPos.X += delta;
+                                    if ((terrainHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > passabilityHeightMapInfo1.GetHeight(checkNewPos + offsetFromRacerBase) &&
+                                           terrainHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > passabilityHeightMapInfo2.GetHeight(checkNewPos + offsetFromRacerBase) &&
+                                        ((waterOn == true) ? (terrainHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > waterHeight) : true)) ||
+                                          (trackHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > passabilityHeightMapInfo1.GetHeight(checkNewPos + offsetFromRacerBase) &&
+                                              trackHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > passabilityHeightMapInfo2.GetHeight(checkNewPos + offsetFromRacerBase) &&
+                                        ((waterOn == true) ? (trackHeightMapInfo.GetHeight(checkNewPos + offsetFromRacerBase) > waterHeight) : true)))
+                                        racerPos[i].X += delta;
                                     racerStuckCounter[i] = 5;
                                 }
                             }
@@ -1066,9 +1066,9 @@ namespace PenyFarthingRacer
                         // Whichever of track and terrain is higher is the surface, and dropping
                         // below it snaps the racer onto it and clears racerAirbourn. Off the track
                         // heightmap, Y is set to 0.
-                        float height = 0.1f;
+                        float gravity = 0.1f;
                         if (racerAirbourn[i])
-                            height = height / 2f;
+                            gravity = gravity / 2f;
                         // Gravity
                         if (trackHeightMapInfo.IsOnHeightmap(racerPos[i]))
                         {
@@ -1077,7 +1077,7 @@ namespace PenyFarthingRacer
                                 // A track surface above the terrain counts as on-road. Off-road,
                                 // the speed cap is applied on the next update.
                                 racerOffRoad[i] = false;
-                                racerPos[i].Y -= height;
+                                racerPos[i].Y -= gravity;
                                 if (racerPos[i].Y < trackHeightMapInfo.GetHeight(racerPos[i]))
                                 {
                                     racerAirbourn[i] = false;
@@ -1091,7 +1091,7 @@ namespace PenyFarthingRacer
                             else
                             {
                                 racerOffRoad[i] = true;
-                                racerPos[i].Y -= height;
+                                racerPos[i].Y -= gravity;
                                 if (racerPos[i].Y < terrainHeightMapInfo.GetHeight(racerPos[i]))
                                 {
                                     racerAirbourn[i] = false;
@@ -1142,11 +1142,11 @@ namespace PenyFarthingRacer
                             // index minus 1 holds the current position and index minus 2 the
                             // previous frame's. Adding 10 wraps it, so index 1 gives slot 9, and
                             // 10 has to match momentumFramesToTrack.
-                            int test = momentumTrackIndex[i] - 2; // (i have no idea why its 2)
-                            if (test < 0)
-                                test += 10;
+                            int prevframe = momentumTrackIndex[i] - 2; // (i have no idea why its 2)
+                            if (prevframe < 0)
+                                prevframe += momentumFramesToTrack;
                             Boolean currentCarSide = CheckWhichSidePointIsOn(racerPos[i]);
-                            Boolean lastCarSide = CheckWhichSidePointIsOn(racerMomentumTracker[i, test]);
+                            Boolean lastCarSide = CheckWhichSidePointIsOn(racerMomentumTracker[i, prevframe]);
                             // A change of side means the step from last frame to this one crossed
                             // the line through the two posts.
                             if (currentCarSide != lastCarSide)
@@ -1156,10 +1156,10 @@ namespace PenyFarthingRacer
                                 // FinishLineRot. With the line at 270°, bearing 350° differs by
                                 // 80° and counts as forward. Bearing 10° differs by 260°, which is
                                 // 100° the other way, and counts as backward.
-                                float test2 = FinishLineRot - racerBearing[i];
-                                if (test2 < 0)
-                                    test2 = -test2;
-                                if ((test2 < (MathHelper.PiOver2 * 1)) || (test2 > (MathHelper.PiOver2 * 3)))
+                                float bearingDif = FinishLineRot - racerBearing[i];
+                                if (bearingDif < 0)
+                                    bearingDif = -bearingDif;
+                                if ((bearingDif < (MathHelper.PiOver2 * 1)) || (bearingDif > (MathHelper.PiOver2 * 3)))
                                 {
                                     // Only a forward crossing with the clock already running
                                     // counts a lap. The first forward crossing just starts the
@@ -1184,7 +1184,7 @@ namespace PenyFarthingRacer
                                                 // finishes, so the race ends (state 5) without
                                                 // waiting for the third. That racer can still take
                                                 // 3rd during the closing six seconds.
-                                                if (nextFinisher == 3)
+                                                if (nextFinisher == numPlayers)
                                                 {
                                                     state++;
                                                 }
@@ -1233,10 +1233,10 @@ namespace PenyFarthingRacer
                 cameraTrailPos[0].Z = racerPos[0].Z + (float)Math.Cos(racerBearing[0]) * -50f;
                 cameraPos[0] = (cameraTrailPos[0] + cameraAnchor[0]) / 2;
 
-                Vector3 secantVect = cameraAnchor[0] - cameraTrailPos[0];
-                if (secantVect.Length() > 1)
-                    secantVect.Normalize();
-                cameraAnchor[0] -= secantVect;
+                Vector3 anchorChange = cameraAnchor[0] - cameraTrailPos[0];
+                if (anchorChange.Length() > 1)
+                    anchorChange.Normalize();
+                cameraAnchor[0] -= anchorChange;
 
                 // While the right stick is off centre, the camera is instead placed 25 units from
                 // the racer in the smoothed stick direction, turned by the bearing. The raw stick
@@ -1293,10 +1293,10 @@ namespace PenyFarthingRacer
                 cameraTrailPos[1].Z = racerPos[1].Z + (float)Math.Cos(racerBearing[1]) * -50f;
                 cameraPos[1] = (cameraTrailPos[1] + cameraAnchor[1]) / 2;
 
-                secantVect = cameraAnchor[1] - cameraTrailPos[1];
-                if (secantVect.Length() > 1)
-                    secantVect.Normalize();
-                cameraAnchor[1] -= secantVect;
+                anchorChange = cameraAnchor[1] - cameraTrailPos[1];
+                if (anchorChange.Length() > 1)
+                    anchorChange.Normalize();
+                cameraAnchor[1] -= anchorChange;
 
                 gamepadState = GamePad.GetState(PIs[1]);
                 if (gamepadState.ThumbSticks.Right.Length() > 0 && (avgStickRightX[1] != 0 || avgStickRightY[1] != 0))
@@ -1346,10 +1346,10 @@ namespace PenyFarthingRacer
                 cameraTrailPos[3].Z = racerPos[2].Z + (float)Math.Cos(racerBearing[2]) * -50f;
                 cameraPos[3] = (cameraTrailPos[3] + cameraAnchor[3]) / 2;
 
-                secantVect = cameraAnchor[3] - cameraTrailPos[3];
-                if (secantVect.Length() > 1)
-                    secantVect.Normalize();
-                cameraAnchor[3] -= secantVect;
+                anchorChange = cameraAnchor[3] - cameraTrailPos[3];
+                if (anchorChange.Length() > 1)
+                    anchorChange.Normalize();
+                cameraAnchor[3] -= anchorChange;
 
                 gamepadState = GamePad.GetState(PIs[2]);
                 if (gamepadState.ThumbSticks.Right.Length() > 0 && (avgStickRightX[2] != 0 || avgStickRightY[2] != 0))
@@ -1414,8 +1414,8 @@ namespace PenyFarthingRacer
             // This is the 2D cross product on X and Z of post1→post2 with post1→point, and its
             // sign gives the side. A point exactly on the line returns false, the same as one of
             // the sides.
-            float dot = (FinishLinePost2.X - FinishLinePost1.X) * (testPoint.Z - FinishLinePost1.Z) - (FinishLinePost2.Z - FinishLinePost1.Z) * (testPoint.X - FinishLinePost1.X);
-            if (dot > 0)
+            float crossProduct = (FinishLinePost2.X - FinishLinePost1.X) * (testPoint.Z - FinishLinePost1.Z) - (FinishLinePost2.Z - FinishLinePost1.Z) * (testPoint.X - FinishLinePost1.X);
+            if (crossProduct > 0)
                 return(true);
             else
                 return(false);
@@ -1480,8 +1480,8 @@ namespace PenyFarthingRacer
             time += 0.0002f;
             if (time > 1.0f)
                 time--;
-            Vector3 refractionCameraPos = cameraPos[0] - cameraLookAt[0];
-            refractionCameraPos.Normalize();
+            Vector3 direction = cameraPos[0] - cameraLookAt[0];
+            direction.Normalize();
 
             aspectRatio = (float)ScreenManager.GraphicsDevice.Viewport.Width / (float)ScreenManager.GraphicsDevice.Viewport.Height;
             // racerCameraZoom divides the 45° field of view: 1, 1.6 and 2.2 give about 45°, 28°
@@ -1505,8 +1505,8 @@ namespace PenyFarthingRacer
             Vector3 reflTargetPos = cameraLookAt[0];
             reflTargetPos.Y = -cameraLookAt[0].Y + waterHeight * 2;
 
-            Vector3 reflCameraRight = -refractionCameraPos;
-            reflCameraRight.Y = -refractionCameraPos.Y;
+            Vector3 reflCameraRight = -direction;
+            reflCameraRight.Y = -direction.Y;
             reflCameraRight.Normalize();
 
             reflectionViewMatrix = Matrix.CreateLookAt(reflCameraPosition, reflTargetPos, Vector3.Up);
@@ -1544,20 +1544,20 @@ namespace PenyFarthingRacer
             Vector2 mapCoords = new Vector2();
             mapCoords.X = ((racerPos[0].X + 1275.0f) / 2550.0f) * mapTangle.Width + mapTangle.X;
             mapCoords.Y = ((racerPos[0].Z + 1275.0f) / 2550.0f) * mapTangle.Height + mapTangle.Y;
-            Rectangle Recta = new Rectangle((int)mapCoords.X, (int)mapCoords.Y, 30, 30);
-            spriteBatch.Draw(marker, Recta, null, playerColours[0],
+            Rectangle markerRectangle = new Rectangle((int)mapCoords.X, (int)mapCoords.Y, 30, 30);
+            spriteBatch.Draw(marker, markerRectangle, null, playerColours[0],
                 (-racerBearing[0]), new Vector2(30, 30), SpriteEffects.None, 0f);
 
             mapCoords.X = ((racerPos[1].X + 1275.0f) / 2550.0f) * mapTangle.Width + mapTangle.X;
             mapCoords.Y = ((racerPos[1].Z + 1275.0f) / 2550.0f) * mapTangle.Height + mapTangle.Y;
-            Recta = new Rectangle((int)mapCoords.X, (int)mapCoords.Y, 30, 30);
-            spriteBatch.Draw(marker, Recta, null, playerColours[1],
+            markerRectangle = new Rectangle((int)mapCoords.X, (int)mapCoords.Y, 30, 30);
+            spriteBatch.Draw(marker, markerRectangle, null, playerColours[1],
                 (-racerBearing[1]), new Vector2(30, 30), SpriteEffects.None, 0f);
             
             mapCoords.X = ((racerPos[2].X + 1275.0f) / 2550.0f) * mapTangle.Width + mapTangle.X;
             mapCoords.Y = ((racerPos[2].Z + 1275.0f) / 2550.0f) * mapTangle.Height + mapTangle.Y;
-            Recta = new Rectangle((int)mapCoords.X, (int)mapCoords.Y, 30, 30);
-            spriteBatch.Draw(marker, Recta, null, playerColours[2],
+            markerRectangle = new Rectangle((int)mapCoords.X, (int)mapCoords.Y, 30, 30);
+            spriteBatch.Draw(marker, markerRectangle, null, playerColours[2],
                 (-racerBearing[2]), new Vector2(30, 30), SpriteEffects.None, 0f);
 
 
@@ -1656,19 +1656,19 @@ namespace PenyFarthingRacer
                     drawPartArtyFarty(scenery, Vector3.Zero, 0, "NormalDepth", i);
                     drawPart(FinishLine, FinishLinePos, FinishLineRot, i);
                     drawPart(terrain, Vector3.Zero, 0, i);
-                    for (int j = 0; j < 3; j++)
+                    for (int j = 0; j < numPlayers; j++)
                     {
-                         Matrix[] test = racerAnimationPlayer[j].GetSkinTransforms();
+                         Matrix[] skinTransforms = racerAnimationPlayer[j].GetSkinTransforms();
                          // The world transform is folded into the matrix passed as "View": a -90°
                          // turn about X, the bearing, the racer's position, then camera i's
                          // look-at.
-                         Matrix cont = Matrix.CreateRotationX(MathHelper.ToRadians(-90)) * Matrix.CreateRotationY(racerBearing[j]) * Matrix.CreateTranslation(racerPos[j]) * Matrix.CreateLookAt(cameraPos[i], cameraLookAt[i], Vector3.Up);
+                         Matrix racerWorldView = Matrix.CreateRotationX(MathHelper.ToRadians(-90)) * Matrix.CreateRotationY(racerBearing[j]) * Matrix.CreateTranslation(racerPos[j]) * Matrix.CreateLookAt(cameraPos[i], cameraLookAt[i], Vector3.Up);
                         foreach (ModelMesh mesh in racer[j].Meshes)
                         {
                             foreach (Effect effect in mesh.Effects)
                             {
-                                    effect.Parameters["Bones"].SetValue(test);
-                                    effect.Parameters["View"].SetValue(cont);
+                                    effect.Parameters["Bones"].SetValue(skinTransforms);
+                                    effect.Parameters["View"].SetValue(racerWorldView);
                                     effect.Parameters["Projection"].SetValue(projection[i]);
                             }
                             mesh.Draw();
@@ -1710,16 +1710,16 @@ namespace PenyFarthingRacer
                 if (waterOn)
                     DrawWater(time, i);
 
-                for (int j = 0; j < 3; j++)
+                for (int j = 0; j < numPlayers; j++)
                 {
-                    Matrix[] test = racerAnimationPlayer[j].GetSkinTransforms();
-                    Matrix cont = Matrix.CreateRotationX(MathHelper.ToRadians(-90)) * Matrix.CreateRotationY(racerBearing[j]) * Matrix.CreateTranslation(racerPos[j]) * Matrix.CreateLookAt(cameraPos[i], cameraLookAt[i], Vector3.Up);
+                    Matrix[] skinTransforms = racerAnimationPlayer[j].GetSkinTransforms();
+                    Matrix racerWorldView = Matrix.CreateRotationX(MathHelper.ToRadians(-90)) * Matrix.CreateRotationY(racerBearing[j]) * Matrix.CreateTranslation(racerPos[j]) * Matrix.CreateLookAt(cameraPos[i], cameraLookAt[i], Vector3.Up);
                     foreach (ModelMesh mesh in racer[j].Meshes)
                     {
                         foreach (Effect effect in mesh.Effects)
                         {
-                            effect.Parameters["Bones"].SetValue(test);
-                            effect.Parameters["View"].SetValue(cont);
+                            effect.Parameters["Bones"].SetValue(skinTransforms);
+                            effect.Parameters["View"].SetValue(racerWorldView);
                             effect.Parameters["Projection"].SetValue(projection[i]);
                         }
                         mesh.Draw();
@@ -1826,8 +1826,8 @@ namespace PenyFarthingRacer
 
                     // World is the mesh's bone transform, then a turn by modelBearing about Y,
                     // then a move to modelPos.
-                    Matrix matrix = modelTransforms[mesh.ParentBone.Index] * Matrix.CreateRotationY(modelBearing) * Matrix.CreateTranslation(modelPos);
-                    meshEffect.Parameters["World"].SetValue(matrix);
+                    Matrix world = modelTransforms[mesh.ParentBone.Index] * Matrix.CreateRotationY(modelBearing) * Matrix.CreateTranslation(modelPos);
+                    meshEffect.Parameters["World"].SetValue(world);
                     meshEffect.Parameters["View"].SetValue(viewMatrix[cameraNumber]);
                     meshEffect.Parameters["Projection"].SetValue(projection[cameraNumber]);
                 }
