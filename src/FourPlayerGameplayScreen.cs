@@ -19,9 +19,6 @@ namespace PenyFarthingRacer
     {
         #region Fields
 
-        /// <summary>
-        /// The per-rider arrays sized with the literal 4 must match this count.
-        /// </summary>
         const int numPlayers = 4;
         ContentManager content;
 
@@ -77,14 +74,14 @@ namespace PenyFarthingRacer
         Model FinishLine;
         Vector3 FinishLinePost1;
         Vector3 FinishLinePost2;
-        int[] lap = new int[4];
+        int[] lap = new int[numPlayers];
         SoundEffect peddle;
 
-        PlayerIndex[] PIs = new PlayerIndex[4];
-        string[] racerModelName = new string[4];
-        Model[] racer = new Model[4];
-        AnimationPlayer[] racerAnimationPlayer = new AnimationPlayer[4];
-        SkinningData[] racerSkinningData = new SkinningData[4];
+        PlayerIndex[] PIs = new PlayerIndex[numPlayers];
+        string[] racerModelName = new string[numPlayers];
+        Model[] racer = new Model[numPlayers];
+        AnimationPlayer[] racerAnimationPlayer = new AnimationPlayer[numPlayers];
+        SkinningData[] racerSkinningData = new SkinningData[numPlayers];
         Matrix[][] racerBoneTransforms = new Matrix[numPlayers][];
         Vector3[] racerPos = new Vector3[numPlayers];
         float[] racerBearing = new float[numPlayers];
@@ -95,42 +92,42 @@ namespace PenyFarthingRacer
         bool[] racerOffRoad = new bool[numPlayers];
         bool[] racerAirbourn = new bool[numPlayers];
         float[] racerCameraZoom = new float[] { 1f, 1f, 1f, 1f };
-        int[] racerStuckCounter = new int[4];
+        int[] racerStuckCounter = new int[numPlayers];
         /// <summary>
         /// Ring of the last ten positions per rider, indexed by momentumTrackIndex, which always
         /// points at the oldest slot.
         /// </summary>
-        Vector3[,] racerMomentumTracker = new Vector3[numPlayers, 10];
-        int[] momentumTrackIndex = new int[4];
-        int[] finished = new int[4];
+        Vector3[,] racerMomentumTracker = new Vector3[numPlayers, momentumFramesToTrack];
+        int[] momentumTrackIndex = new int[numPlayers];
+        int[] finished = new int[numPlayers];
         int nextFinisher = 1;
         int peddleTimer = 0;
         int peddleMax = 40;
 
 
         const int momentumFramesToTrack = 10;
-        int[] trackerFrame = new int[4];
-        int[] trackerFrameRIGHT = new int[4];
+        int[] trackerFrame = new int[numPlayers];
+        int[] trackerFrameRIGHT = new int[numPlayers];
         const int framesToTrack = 20;
         const int framesToTrackRIGHT = 20;
-        float[,] stickTrackerLeftX = new float[4, framesToTrack];
-        float[,] stickTrackerRightX = new float[4, framesToTrackRIGHT];
-        float[,] stickTrackerRightY = new float[4, framesToTrackRIGHT];
-        float[] avgStickLeftX = new float[4];
-        float[] avgStickRightX = new float[4];
-        float[] avgStickRightY = new float[4];
+        float[,] stickTrackerLeftX = new float[numPlayers, framesToTrack];
+        float[,] stickTrackerRightX = new float[numPlayers, framesToTrackRIGHT];
+        float[,] stickTrackerRightY = new float[numPlayers, framesToTrackRIGHT];
+        float[] avgStickLeftX = new float[numPlayers];
+        float[] avgStickRightX = new float[numPlayers];
+        float[] avgStickRightY = new float[numPlayers];
 
         /// <summary>
         /// Ten-sample ring of camera heights per rider, averaged to smooth the camera's rise and
         /// fall.
         /// </summary>
         const int framesToTrackHeight = 10;
-        int[] trackerFrameHeight = new int[4];
-        float[,] frameTrackerHeight = new float[4, framesToTrackHeight];
-        float[] averageHeight = new float[4];
-        int[] zoom = new int[4];
+        int[] trackerFrameHeight = new int[numPlayers];
+        float[,] frameTrackerHeight = new float[numPlayers, framesToTrackHeight];
+        float[] averageHeight = new float[numPlayers];
+        int[] zoom = new int[numPlayers];
         Vector3[] cameraPos = new Vector3[numPlayers];
-        Vector3[] cameraAnchor = new Vector3[4];
+        Vector3[] cameraAnchor = new Vector3[numPlayers];
         Vector3[] cameraTrailPos = new Vector3[numPlayers];
         Vector3[] offset = new Vector3[numPlayers];
         Vector3[] cameraLookAt = new Vector3[numPlayers];
@@ -344,8 +341,8 @@ namespace PenyFarthingRacer
 
                 racerAnimationPlayer[i] = new AnimationPlayer(racerSkinningData[i]);
 
-                AnimationClip clipS = racerSkinningData[i].AnimationClips["Default Take"];
-                racerAnimationPlayer[i].StartClip(clipS);
+                AnimationClip clip = racerSkinningData[i].AnimationClips["Default Take"];
+                racerAnimationPlayer[i].StartClip(clip);
                 // A zero-time update poses the first frame. The racing loop does not run during
                 // the countdown, so Draw uses this pose until the start.
                 racerAnimationPlayer[i].Update(new System.TimeSpan(), false, Matrix.Identity);
@@ -653,35 +650,35 @@ namespace PenyFarthingRacer
         void SetUpWaterVertices()
         {
             VertexPositionTexture[] waterVertices = new VertexPositionTexture[6];
-            float terrainWidth = 1280;
-            float terrainLength = 1280;
+            float x = 1280;
+            float z = 1280;
 
-            waterVertices[0] = new VertexPositionTexture(new Vector3(-terrainWidth, waterHeight, terrainLength), new Vector2(0, 1));
-            waterVertices[2] = new VertexPositionTexture(new Vector3(terrainWidth, waterHeight, -terrainLength), new Vector2(1, 0));
-            waterVertices[1] = new VertexPositionTexture(new Vector3(-terrainWidth, waterHeight, -terrainLength), new Vector2(0, 0));
+            waterVertices[0] = new VertexPositionTexture(new Vector3(-x, waterHeight, z), new Vector2(0, 1));
+            waterVertices[2] = new VertexPositionTexture(new Vector3(x, waterHeight, -z), new Vector2(1, 0));
+            waterVertices[1] = new VertexPositionTexture(new Vector3(-x, waterHeight, -z), new Vector2(0, 0));
 
-            waterVertices[3] = new VertexPositionTexture(new Vector3(-terrainWidth, waterHeight, terrainLength), new Vector2(0, 1));
-            waterVertices[5] = new VertexPositionTexture(new Vector3(terrainWidth, waterHeight, terrainLength), new Vector2(1, 1));
-            waterVertices[4] = new VertexPositionTexture(new Vector3(terrainWidth, waterHeight, -terrainLength), new Vector2(1, 0));
+            waterVertices[3] = new VertexPositionTexture(new Vector3(-x, waterHeight, z), new Vector2(0, 1));
+            waterVertices[5] = new VertexPositionTexture(new Vector3(x, waterHeight, z), new Vector2(1, 1));
+            waterVertices[4] = new VertexPositionTexture(new Vector3(x, waterHeight, -z), new Vector2(1, 0));
 
 
             waterVertexBuffer = new VertexBuffer(ScreenManager.GraphicsDevice, waterVertices.Length * VertexPositionTexture.SizeInBytes, BufferUsage.WriteOnly);
             waterVertexBuffer.SetData(waterVertices);
         }
-        void DrawWater(float time, int c)
+        void DrawWater(float time, int cameraNumber)
         {
             effect4.CurrentTechnique = effect4.Techniques["Water"];
             Matrix worldMatrix = Matrix.Identity;
             effect4.Parameters["xWorld"].SetValue(worldMatrix);
-            effect4.Parameters["xView"].SetValue(viewMatrix[c]);
+            effect4.Parameters["xView"].SetValue(viewMatrix[cameraNumber]);
             effect4.Parameters["xReflectionView"].SetValue(reflectionViewMatrix);
-            effect4.Parameters["xProjection"].SetValue(projection[c]);
+            effect4.Parameters["xProjection"].SetValue(projection[cameraNumber]);
             effect4.Parameters["xReflectionMap"].SetValue(reflectionMap);
             effect4.Parameters["xRefractionMap"].SetValue(refractionMap);
             effect4.Parameters["xWaterBumpMap"].SetValue(waterBumpMap);
             effect4.Parameters["xWaveLength"].SetValue(0.1f);
             effect4.Parameters["xWaveHeight"].SetValue(0.3f);
-            effect4.Parameters["xCamPos"].SetValue(cameraPos[c]);
+            effect4.Parameters["xCamPos"].SetValue(cameraPos[cameraNumber]);
             effect4.Parameters["xTime"].SetValue(time);
             effect4.Parameters["xWindForce"].SetValue(2f);
             effect4.Parameters["xWindDirection"].SetValue(windDirection);
@@ -766,7 +763,7 @@ namespace PenyFarthingRacer
                                new BackgroundScreen(),
                                new MainMenuScreen(),
                                new MultiPlayerCharacterSelect(),
-                               new MultiPlayerTrackSelect(4, PIs, racerModelName));
+                               new MultiPlayerTrackSelect(numPlayers, PIs, racerModelName));
 
                     }
                 }
@@ -790,7 +787,7 @@ namespace PenyFarthingRacer
                 }
                 else
                 {
-                    for (int racer = 0; racer < 4; racer++)
+                    for (int racer = 0; racer < numPlayers; racer++)
                     {
                         GamePadState currentGamePad = GamePad.GetState(PIs[racer]);
                         // Stick inputs are smoothed by 20-sample ring buffers, so a full stick
@@ -826,10 +823,10 @@ namespace PenyFarthingRacer
                         avgStickRightY[racer] /= framesToTrackRIGHT;
 
                         // animation stuff
-                        TimeSpan timeS = new TimeSpan(0, 0, 0, 0, (int)racerSpeed[racer] * 2);
-                        if (timeS > TimeSpan.Zero)
+                        TimeSpan movementTime = new TimeSpan(0, 0, 0, 0, (int)racerSpeed[racer] * 2);
+                        if (movementTime > TimeSpan.Zero)
                         {
-                            racerAnimationPlayer[racer].UpdateBoneTransforms(timeS, true);
+                            racerAnimationPlayer[racer].UpdateBoneTransforms(movementTime, true);
                         }
 
 
@@ -838,19 +835,19 @@ namespace PenyFarthingRacer
                         // transforms are rebuilt from them.
                         racerAnimationPlayer[racer].GetBoneTransforms().CopyTo(racerBoneTransforms[racer], 0);
 
-                        float turnAmount = avgStickLeftX[racer] / 2;
-                        Matrix tiltLeftRight = Matrix.CreateRotationY(-turnAmount);
-                        Matrix bank = Matrix.CreateRotationZ(turnAmount * (racerSpeed[racer] / maxSpeed));
-                        Matrix turnBone = Matrix.CreateRotationY(turnAmount / 2);
+                        float steeringAngle = avgStickLeftX[racer] / 2;
+                        Matrix steeringRotation = Matrix.CreateRotationY(-steeringAngle);
+                        Matrix tiltRotation = Matrix.CreateRotationZ(steeringAngle * (racerSpeed[racer] / maxSpeed));
+                        Matrix wheelTurnRotation = Matrix.CreateRotationY(steeringAngle / 2);
 
                         // Each racer model must have bones named Bone.004, Bone and Bone.002, or
                         // the lookup throws.
-                        int wheelsBone = racerSkinningData[racer].BoneIndices["Bone.004"];
-                        int handlebarBone = racerSkinningData[racer].BoneIndices["Bone"];
-                        int holdBone = racerSkinningData[racer].BoneIndices["Bone.002"];
-                        racerBoneTransforms[racer][wheelsBone] = tiltLeftRight * racerBoneTransforms[racer][wheelsBone];
-                        racerBoneTransforms[racer][handlebarBone] = bank * racerBoneTransforms[racer][handlebarBone];
-                        racerBoneTransforms[racer][holdBone] = turnBone * racerBoneTransforms[racer][holdBone];
+                        int steeringColumnBone = racerSkinningData[racer].BoneIndices["Bone.004"];
+                        int wheelsBone = racerSkinningData[racer].BoneIndices["Bone"];
+                        int steeringAssemblyBone = racerSkinningData[racer].BoneIndices["Bone.002"];
+                        racerBoneTransforms[racer][steeringColumnBone] = steeringRotation * racerBoneTransforms[racer][steeringColumnBone];
+                        racerBoneTransforms[racer][wheelsBone] = tiltRotation * racerBoneTransforms[racer][wheelsBone];
+                        racerBoneTransforms[racer][steeringAssemblyBone] = wheelTurnRotation * racerBoneTransforms[racer][steeringAssemblyBone];
 
                         // Skin transforms must be rebuilt after world transforms. Draw reads only
                         // the skin transforms.
@@ -922,8 +919,8 @@ namespace PenyFarthingRacer
 
                         if (racerAirbourn[racer])
                         {
-                            int index = momentumTrackIndex[racer] - 1;
-                            if (index < 0) { index = 9; }
+                            int prevframe = momentumTrackIndex[racer] - 1;
+                            if (prevframe < 0) { prevframe = momentumFramesToTrack - 1; }
                             // While airborne the rider keeps its recent velocity. The slot at
                             // momentumTrackIndex holds the oldest of the ten positions and index -
                             // 1 holds the newest, so gradient is minus the travel over nine
@@ -932,7 +929,7 @@ namespace PenyFarthingRacer
                             // gives gradient.X = -9, so the rider moves about 0.99 in X this
                             // update.
                             Vector3 gradient = racerMomentumTracker[racer, momentumTrackIndex[racer]] -
-                                racerMomentumTracker[racer, index];
+                                racerMomentumTracker[racer, prevframe];
                             if (terrainHeightMapInfo.GetHeight(racerPos[racer]) >
                                 passabilityHeightMapInfo1.GetHeight(racerPos[racer]) &&
                                 terrainHeightMapInfo.GetHeight(racerPos[racer]) >
@@ -952,40 +949,40 @@ namespace PenyFarthingRacer
                             // along +X and +Z from the candidate point. A point is passable where
                             // ground (terrain or track) is higher than both obstacle heightmaps
                             // and, when water is on, above waterHeight.
-                            Vector3 tempPoint = new Vector3(2.5f, 0, 2.5f);
-                            float tempValue = (float)Math.Sin(racerBearing[racer]) * (racerSpeed[racer]) * 0.1f;
+                            Vector3 offsetFromRacerBase = new Vector3(2.5f, 0, 2.5f);
+                            float delta = (float)Math.Sin(racerBearing[racer]) * (racerSpeed[racer]) * 0.1f;
                             Vector3 testPoint = racerPos[racer];
-                            testPoint.X += tempValue;
-                            if ((terrainHeightMapInfo.GetHeight(testPoint + tempPoint) >
-                                passabilityHeightMapInfo1.GetHeight(testPoint + tempPoint) &&
-                                terrainHeightMapInfo.GetHeight(testPoint + tempPoint) >
-                                passabilityHeightMapInfo2.GetHeight(testPoint + tempPoint) &&
-                                (!waterOn || terrainHeightMapInfo.GetHeight(testPoint + tempPoint) > waterHeight)) ||
-                                (trackHeightMapInfo.GetHeight(testPoint + tempPoint) >
-                                passabilityHeightMapInfo1.GetHeight(testPoint + tempPoint) &&
-                                trackHeightMapInfo.GetHeight(testPoint + tempPoint) >
-                                passabilityHeightMapInfo2.GetHeight(testPoint + tempPoint) &&
-                                (!waterOn || trackHeightMapInfo.GetHeight(testPoint + tempPoint) > waterHeight)))
+                            testPoint.X += delta;
+                            if ((terrainHeightMapInfo.GetHeight(testPoint + offsetFromRacerBase) >
+                                passabilityHeightMapInfo1.GetHeight(testPoint + offsetFromRacerBase) &&
+                                terrainHeightMapInfo.GetHeight(testPoint + offsetFromRacerBase) >
+                                passabilityHeightMapInfo2.GetHeight(testPoint + offsetFromRacerBase) &&
+                                (!waterOn || terrainHeightMapInfo.GetHeight(testPoint + offsetFromRacerBase) > waterHeight)) ||
+                                (trackHeightMapInfo.GetHeight(testPoint + offsetFromRacerBase) >
+                                passabilityHeightMapInfo1.GetHeight(testPoint + offsetFromRacerBase) &&
+                                trackHeightMapInfo.GetHeight(testPoint + offsetFromRacerBase) >
+                                passabilityHeightMapInfo2.GetHeight(testPoint + offsetFromRacerBase) &&
+                                (!waterOn || trackHeightMapInfo.GetHeight(testPoint + offsetFromRacerBase) > waterHeight)))
                             {
-                                racerPos[racer].X += tempValue;
+                                racerPos[racer].X += delta;
 
                                 // Z is tested from the position after the X move was committed, so
                                 // a blocked Z still lets the rider slide along X.
-                                tempValue = (float)Math.Cos(racerBearing[racer]) * (racerSpeed[racer]) * 0.1f;
+                                delta = (float)Math.Cos(racerBearing[racer]) * (racerSpeed[racer]) * 0.1f;
                                 testPoint = racerPos[racer];
-                                testPoint.Z += tempValue;
-                                if ((terrainHeightMapInfo.GetHeight(testPoint + tempPoint) >
-                                    passabilityHeightMapInfo1.GetHeight(testPoint + tempPoint) &&
-                                    terrainHeightMapInfo.GetHeight(testPoint + tempPoint) >
-                                    passabilityHeightMapInfo2.GetHeight(testPoint + tempPoint) &&
-                                    (!waterOn || terrainHeightMapInfo.GetHeight(testPoint + tempPoint) > waterHeight)) ||
-                                    (trackHeightMapInfo.GetHeight(testPoint + tempPoint) >
-                                    passabilityHeightMapInfo1.GetHeight(testPoint + tempPoint) &&
-                                    trackHeightMapInfo.GetHeight(testPoint + tempPoint) >
-                                    passabilityHeightMapInfo2.GetHeight(testPoint + tempPoint) &&
-                                    (!waterOn || trackHeightMapInfo.GetHeight(testPoint + tempPoint) > waterHeight)))
+                                testPoint.Z += delta;
+                                if ((terrainHeightMapInfo.GetHeight(testPoint + offsetFromRacerBase) >
+                                    passabilityHeightMapInfo1.GetHeight(testPoint + offsetFromRacerBase) &&
+                                    terrainHeightMapInfo.GetHeight(testPoint + offsetFromRacerBase) >
+                                    passabilityHeightMapInfo2.GetHeight(testPoint + offsetFromRacerBase) &&
+                                    (!waterOn || terrainHeightMapInfo.GetHeight(testPoint + offsetFromRacerBase) > waterHeight)) ||
+                                    (trackHeightMapInfo.GetHeight(testPoint + offsetFromRacerBase) >
+                                    passabilityHeightMapInfo1.GetHeight(testPoint + offsetFromRacerBase) &&
+                                    trackHeightMapInfo.GetHeight(testPoint + offsetFromRacerBase) >
+                                    passabilityHeightMapInfo2.GetHeight(testPoint + offsetFromRacerBase) &&
+                                    (!waterOn || trackHeightMapInfo.GetHeight(testPoint + offsetFromRacerBase) > waterHeight)))
                                 {
-                                    racerPos[racer].Z += tempValue;
+                                    racerPos[racer].Z += delta;
                                 }
                                 // The stuck count clears whenever X moved, even if Z was blocked.
                                 racerStuckCounter[racer] = 0;
@@ -994,37 +991,37 @@ namespace PenyFarthingRacer
                             {
                                 // With X blocked, Z is tried first and then X again from the new
                                 // position, so a rider pushed into a wall slides along it.
-                                tempValue = (float)Math.Cos(racerBearing[racer]) * (racerSpeed[racer]) * 0.1f;
+                                delta = (float)Math.Cos(racerBearing[racer]) * (racerSpeed[racer]) * 0.1f;
                                 testPoint = racerPos[racer];
-                                testPoint.Z += tempValue;
-                                if ((terrainHeightMapInfo.GetHeight(testPoint + tempPoint) >
-                                    passabilityHeightMapInfo1.GetHeight(testPoint + tempPoint) &&
-                                    terrainHeightMapInfo.GetHeight(testPoint + tempPoint) >
-                                    passabilityHeightMapInfo2.GetHeight(testPoint + tempPoint) &&
-                                    (!waterOn || terrainHeightMapInfo.GetHeight(testPoint + tempPoint) > waterHeight)) ||
-                                    (trackHeightMapInfo.GetHeight(testPoint + tempPoint) >
-                                    passabilityHeightMapInfo1.GetHeight(testPoint + tempPoint) &&
-                                    trackHeightMapInfo.GetHeight(testPoint + tempPoint) >
-                                    passabilityHeightMapInfo2.GetHeight(testPoint + tempPoint) &&
-                                    (!waterOn || trackHeightMapInfo.GetHeight(testPoint + tempPoint) > waterHeight)))
+                                testPoint.Z += delta;
+                                if ((terrainHeightMapInfo.GetHeight(testPoint + offsetFromRacerBase) >
+                                    passabilityHeightMapInfo1.GetHeight(testPoint + offsetFromRacerBase) &&
+                                    terrainHeightMapInfo.GetHeight(testPoint + offsetFromRacerBase) >
+                                    passabilityHeightMapInfo2.GetHeight(testPoint + offsetFromRacerBase) &&
+                                    (!waterOn || terrainHeightMapInfo.GetHeight(testPoint + offsetFromRacerBase) > waterHeight)) ||
+                                    (trackHeightMapInfo.GetHeight(testPoint + offsetFromRacerBase) >
+                                    passabilityHeightMapInfo1.GetHeight(testPoint + offsetFromRacerBase) &&
+                                    trackHeightMapInfo.GetHeight(testPoint + offsetFromRacerBase) >
+                                    passabilityHeightMapInfo2.GetHeight(testPoint + offsetFromRacerBase) &&
+                                    (!waterOn || trackHeightMapInfo.GetHeight(testPoint + offsetFromRacerBase) > waterHeight)))
                                 {
-                                    racerPos[racer].Z += tempValue;
+                                    racerPos[racer].Z += delta;
 
-                                    tempValue = (float)Math.Sin(racerBearing[racer]) * (racerSpeed[racer]) * 0.1f;
+                                    delta = (float)Math.Sin(racerBearing[racer]) * (racerSpeed[racer]) * 0.1f;
                                     testPoint = racerPos[racer];
-                                    testPoint.X += tempValue;
-                                    if ((terrainHeightMapInfo.GetHeight(testPoint + tempPoint) >
-                                        passabilityHeightMapInfo1.GetHeight(testPoint + tempPoint) &&
-                                        terrainHeightMapInfo.GetHeight(testPoint + tempPoint) >
-                                        passabilityHeightMapInfo2.GetHeight(testPoint + tempPoint) &&
-                                        (!waterOn || terrainHeightMapInfo.GetHeight(testPoint + tempPoint) > waterHeight)) ||
-                                        (trackHeightMapInfo.GetHeight(testPoint + tempPoint) >
-                                        passabilityHeightMapInfo1.GetHeight(testPoint + tempPoint) &&
-                                        trackHeightMapInfo.GetHeight(testPoint + tempPoint) >
-                                        passabilityHeightMapInfo2.GetHeight(testPoint + tempPoint) &&
-                                        (!waterOn || trackHeightMapInfo.GetHeight(testPoint + tempPoint) > waterHeight)))
+                                    testPoint.X += delta;
+                                    if ((terrainHeightMapInfo.GetHeight(testPoint + offsetFromRacerBase) >
+                                        passabilityHeightMapInfo1.GetHeight(testPoint + offsetFromRacerBase) &&
+                                        terrainHeightMapInfo.GetHeight(testPoint + offsetFromRacerBase) >
+                                        passabilityHeightMapInfo2.GetHeight(testPoint + offsetFromRacerBase) &&
+                                        (!waterOn || terrainHeightMapInfo.GetHeight(testPoint + offsetFromRacerBase) > waterHeight)) ||
+                                        (trackHeightMapInfo.GetHeight(testPoint + offsetFromRacerBase) >
+                                        passabilityHeightMapInfo1.GetHeight(testPoint + offsetFromRacerBase) &&
+                                        trackHeightMapInfo.GetHeight(testPoint + offsetFromRacerBase) >
+                                        passabilityHeightMapInfo2.GetHeight(testPoint + offsetFromRacerBase) &&
+                                        (!waterOn || trackHeightMapInfo.GetHeight(testPoint + offsetFromRacerBase) > waterHeight)))
                                     {
-                                        racerPos[racer].X += tempValue;
+                                        racerPos[racer].X += delta;
                                     }
                                     racerStuckCounter[racer] = 0;
                                 }
@@ -1042,38 +1039,38 @@ namespace PenyFarthingRacer
                         // Blocks are again tested per axis.
                         if (racerStuckCounter[racer] > 10)
                         {
-                            Vector3 tempPoint = new Vector3(2.5f, 0, 2.5f);
-                            float tempValue = (float)Math.Sin(racerBearing[racer]) * (maxSpeed * 2f) * 0.1f;
+                            Vector3 offsetFromRacerBase = new Vector3(2.5f, 0, 2.5f);
+                            float delta = (float)Math.Sin(racerBearing[racer]) * (maxSpeed * 2f) * 0.1f;
                             Vector3 testPoint = racerPos[racer];
-                            testPoint.X += tempValue;
-                            if ((terrainHeightMapInfo.GetHeight(testPoint + tempPoint) >
-                                passabilityHeightMapInfo1.GetHeight(testPoint + tempPoint) &&
-                                terrainHeightMapInfo.GetHeight(testPoint + tempPoint) >
-                                passabilityHeightMapInfo2.GetHeight(testPoint + tempPoint) &&
-                                (!waterOn || terrainHeightMapInfo.GetHeight(testPoint + tempPoint) > waterHeight)) ||
-                                (trackHeightMapInfo.GetHeight(testPoint + tempPoint) >
-                                passabilityHeightMapInfo1.GetHeight(testPoint + tempPoint) &&
-                                trackHeightMapInfo.GetHeight(testPoint + tempPoint) >
-                                passabilityHeightMapInfo2.GetHeight(testPoint + tempPoint) &&
-                                (!waterOn || trackHeightMapInfo.GetHeight(testPoint + tempPoint) > waterHeight)))
+                            testPoint.X += delta;
+                            if ((terrainHeightMapInfo.GetHeight(testPoint + offsetFromRacerBase) >
+                                passabilityHeightMapInfo1.GetHeight(testPoint + offsetFromRacerBase) &&
+                                terrainHeightMapInfo.GetHeight(testPoint + offsetFromRacerBase) >
+                                passabilityHeightMapInfo2.GetHeight(testPoint + offsetFromRacerBase) &&
+                                (!waterOn || terrainHeightMapInfo.GetHeight(testPoint + offsetFromRacerBase) > waterHeight)) ||
+                                (trackHeightMapInfo.GetHeight(testPoint + offsetFromRacerBase) >
+                                passabilityHeightMapInfo1.GetHeight(testPoint + offsetFromRacerBase) &&
+                                trackHeightMapInfo.GetHeight(testPoint + offsetFromRacerBase) >
+                                passabilityHeightMapInfo2.GetHeight(testPoint + offsetFromRacerBase) &&
+                                (!waterOn || trackHeightMapInfo.GetHeight(testPoint + offsetFromRacerBase) > waterHeight)))
                             {
-                                racerPos[racer].X += tempValue;
+                                racerPos[racer].X += delta;
 
-                                tempValue = (float)Math.Cos(racerBearing[racer]) * (maxSpeed * 2f) * 0.1f;
+                                delta = (float)Math.Cos(racerBearing[racer]) * (maxSpeed * 2f) * 0.1f;
                                 testPoint = racerPos[racer];
-                                testPoint.Z += tempValue;
-                                if ((terrainHeightMapInfo.GetHeight(testPoint + tempPoint) >
-                                    passabilityHeightMapInfo1.GetHeight(testPoint + tempPoint) &&
-                                    terrainHeightMapInfo.GetHeight(testPoint + tempPoint) >
-                                    passabilityHeightMapInfo2.GetHeight(testPoint + tempPoint) &&
-                                    (!waterOn || terrainHeightMapInfo.GetHeight(testPoint + tempPoint) > waterHeight)) ||
-                                    (trackHeightMapInfo.GetHeight(testPoint + tempPoint) >
-                                    passabilityHeightMapInfo1.GetHeight(testPoint + tempPoint) &&
-                                    trackHeightMapInfo.GetHeight(testPoint + tempPoint) >
-                                    passabilityHeightMapInfo2.GetHeight(testPoint + tempPoint) &&
-                                    (!waterOn || trackHeightMapInfo.GetHeight(testPoint + tempPoint) > waterHeight)))
+                                testPoint.Z += delta;
+                                if ((terrainHeightMapInfo.GetHeight(testPoint + offsetFromRacerBase) >
+                                    passabilityHeightMapInfo1.GetHeight(testPoint + offsetFromRacerBase) &&
+                                    terrainHeightMapInfo.GetHeight(testPoint + offsetFromRacerBase) >
+                                    passabilityHeightMapInfo2.GetHeight(testPoint + offsetFromRacerBase) &&
+                                    (!waterOn || terrainHeightMapInfo.GetHeight(testPoint + offsetFromRacerBase) > waterHeight)) ||
+                                    (trackHeightMapInfo.GetHeight(testPoint + offsetFromRacerBase) >
+                                    passabilityHeightMapInfo1.GetHeight(testPoint + offsetFromRacerBase) &&
+                                    trackHeightMapInfo.GetHeight(testPoint + offsetFromRacerBase) >
+                                    passabilityHeightMapInfo2.GetHeight(testPoint + offsetFromRacerBase) &&
+                                    (!waterOn || trackHeightMapInfo.GetHeight(testPoint + offsetFromRacerBase) > waterHeight)))
                                 {
-                                    racerPos[racer].Z += tempValue;
+                                    racerPos[racer].Z += delta;
                                 }
                                 // Resetting to 5 rather than 0 means a rider still stuck gets the
                                 // next shove after 6 more blocked updates instead of 11. A shove
@@ -1083,37 +1080,37 @@ namespace PenyFarthingRacer
                             }
                             else
                             {
-                                tempValue = (float)Math.Cos(racerBearing[racer]) * (maxSpeed * 2f) * 0.1f;
+                                delta = (float)Math.Cos(racerBearing[racer]) * (maxSpeed * 2f) * 0.1f;
                                 testPoint = racerPos[racer];
-                                testPoint.Z += tempValue;
-                                if ((terrainHeightMapInfo.GetHeight(testPoint + tempPoint) >
-                                    passabilityHeightMapInfo1.GetHeight(testPoint + tempPoint) &&
-                                    terrainHeightMapInfo.GetHeight(testPoint + tempPoint) >
-                                    passabilityHeightMapInfo2.GetHeight(testPoint + tempPoint) &&
-                                    (!waterOn || terrainHeightMapInfo.GetHeight(testPoint + tempPoint) > waterHeight)) ||
-                                    (trackHeightMapInfo.GetHeight(testPoint + tempPoint) >
-                                    passabilityHeightMapInfo1.GetHeight(testPoint + tempPoint) &&
-                                    trackHeightMapInfo.GetHeight(testPoint + tempPoint) >
-                                    passabilityHeightMapInfo2.GetHeight(testPoint + tempPoint) &&
-                                    (!waterOn || trackHeightMapInfo.GetHeight(testPoint + tempPoint) > waterHeight)))
+                                testPoint.Z += delta;
+                                if ((terrainHeightMapInfo.GetHeight(testPoint + offsetFromRacerBase) >
+                                    passabilityHeightMapInfo1.GetHeight(testPoint + offsetFromRacerBase) &&
+                                    terrainHeightMapInfo.GetHeight(testPoint + offsetFromRacerBase) >
+                                    passabilityHeightMapInfo2.GetHeight(testPoint + offsetFromRacerBase) &&
+                                    (!waterOn || terrainHeightMapInfo.GetHeight(testPoint + offsetFromRacerBase) > waterHeight)) ||
+                                    (trackHeightMapInfo.GetHeight(testPoint + offsetFromRacerBase) >
+                                    passabilityHeightMapInfo1.GetHeight(testPoint + offsetFromRacerBase) &&
+                                    trackHeightMapInfo.GetHeight(testPoint + offsetFromRacerBase) >
+                                    passabilityHeightMapInfo2.GetHeight(testPoint + offsetFromRacerBase) &&
+                                    (!waterOn || trackHeightMapInfo.GetHeight(testPoint + offsetFromRacerBase) > waterHeight)))
                                 {
-                                    racerPos[racer].Z += tempValue;
+                                    racerPos[racer].Z += delta;
 
-                                    tempValue = (float)Math.Sin(racerBearing[racer]) * (maxSpeed * 2f) * 0.1f;
+                                    delta = (float)Math.Sin(racerBearing[racer]) * (maxSpeed * 2f) * 0.1f;
                                     testPoint = racerPos[racer];
-                                    testPoint.X += tempValue;
-                                    if ((terrainHeightMapInfo.GetHeight(testPoint + tempPoint) >
-                                        passabilityHeightMapInfo1.GetHeight(testPoint + tempPoint) &&
-                                        terrainHeightMapInfo.GetHeight(testPoint + tempPoint) >
-                                        passabilityHeightMapInfo2.GetHeight(testPoint + tempPoint) &&
-                                        (!waterOn || terrainHeightMapInfo.GetHeight(testPoint + tempPoint) > waterHeight)) ||
-                                        (trackHeightMapInfo.GetHeight(testPoint + tempPoint) >
-                                        passabilityHeightMapInfo1.GetHeight(testPoint + tempPoint) &&
-                                        trackHeightMapInfo.GetHeight(testPoint + tempPoint) >
-                                        passabilityHeightMapInfo2.GetHeight(testPoint + tempPoint) &&
-                                        (!waterOn || trackHeightMapInfo.GetHeight(testPoint + tempPoint) > waterHeight)))
+                                    testPoint.X += delta;
+                                    if ((terrainHeightMapInfo.GetHeight(testPoint + offsetFromRacerBase) >
+                                        passabilityHeightMapInfo1.GetHeight(testPoint + offsetFromRacerBase) &&
+                                        terrainHeightMapInfo.GetHeight(testPoint + offsetFromRacerBase) >
+                                        passabilityHeightMapInfo2.GetHeight(testPoint + offsetFromRacerBase) &&
+                                        (!waterOn || terrainHeightMapInfo.GetHeight(testPoint + offsetFromRacerBase) > waterHeight)) ||
+                                        (trackHeightMapInfo.GetHeight(testPoint + offsetFromRacerBase) >
+                                        passabilityHeightMapInfo1.GetHeight(testPoint + offsetFromRacerBase) &&
+                                        trackHeightMapInfo.GetHeight(testPoint + offsetFromRacerBase) >
+                                        passabilityHeightMapInfo2.GetHeight(testPoint + offsetFromRacerBase) &&
+                                        (!waterOn || trackHeightMapInfo.GetHeight(testPoint + offsetFromRacerBase) > waterHeight)))
                                     {
-                                        racerPos[racer].X += tempValue;
+                                        racerPos[racer].X += delta;
                                     }
                                     racerStuckCounter[racer] = 5;
                                 }
@@ -1124,10 +1121,10 @@ namespace PenyFarthingRacer
                         // the surface when below it. Uphill is followed at once, but ground
                         // dropping faster than this leaves the rider airborne. Example: a 1 unit
                         // drop keeps a grounded rider airborne for several updates.
-                        float testAgainst = 0.1f;
+                        float gravity = 0.1f;
                         if (racerAirbourn[racer])
                         {
-                            testAgainst = testAgainst * 0.5f;
+                            gravity = gravity * 0.5f;
                         }
 
                         if (trackHeightMapInfo.IsOnHeightmap(racerPos[racer]))
@@ -1138,7 +1135,7 @@ namespace PenyFarthingRacer
                             if (trackHeightMapInfo.GetHeight(racerPos[racer]) > terrainHeightMapInfo.GetHeight(racerPos[racer]))
                             {
                                 racerOffRoad[racer] = false;
-                                racerPos[racer].Y -= testAgainst;
+                                racerPos[racer].Y -= gravity;
                                 if (racerPos[racer].Y < trackHeightMapInfo.GetHeight(racerPos[racer]))
                                 {
                                     racerAirbourn[racer] = false;
@@ -1152,7 +1149,7 @@ namespace PenyFarthingRacer
                             else
                             {
                                 racerOffRoad[racer] = true;
-                                racerPos[racer].Y -= testAgainst;
+                                racerPos[racer].Y -= gravity;
                                 if (racerPos[racer].Y < terrainHeightMapInfo.GetHeight(racerPos[racer]))
                                 {
                                     racerAirbourn[racer] = false;
@@ -1204,22 +1201,22 @@ namespace PenyFarthingRacer
 
                         
 
-                        Vector3 vec = FinishLinePos - racerPos[racer];
-                        if (vec.LengthSquared() < 60*60)
+                        Vector3 racerToFinishLine = FinishLinePos - racerPos[racer];
+                        if (racerToFinishLine.LengthSquared() < 60*60)
                         {
                             // After the increment above, momentumTrackIndex - 1 is the position
                             // just written and momentumTrackIndex - 2 is last update's position.
                             // Indices wrap by 10, so -1 becomes 9 and -2 becomes 8.
-                            int test = momentumTrackIndex[racer] - 2;
-                            if (test < 0) {
-                                test += 10;
+                            int prevframe = momentumTrackIndex[racer] - 2;
+                            if (prevframe < 0) {
+                                prevframe += momentumFramesToTrack;
                             }
 
                             // A change of side between last update and this one means the rider
                             // crossed the line through the two posts. The test only runs within 60
                             // units of the line's centre, so the line is treated as finite.
                             if (CheckWhichSidePointIsOn(racerPos[racer])
-                                != CheckWhichSidePointIsOn(racerMomentumTracker[racer, test]))
+                                != CheckWhichSidePointIsOn(racerMomentumTracker[racer, prevframe]))
                             {
                                 // Both angles are kept within 0..2π. A crossing counts as forward
                                 // when the rider's heading is within 90 degrees of the line's
@@ -1251,7 +1248,7 @@ namespace PenyFarthingRacer
                                                 // The race ends when the third place is handed out.
                                                 // The last rider never gets a finished value and so
                                                 // never shows a place.
-                                                if (nextFinisher == 4)
+                                                if (nextFinisher == numPlayers)
                                                 {
                                                     state = 5;
                                                 }
@@ -1310,20 +1307,20 @@ namespace PenyFarthingRacer
 
                 // The anchor creeps 1 unit per update toward the trail point, and snaps onto it
                 // once within 1 unit.
-                Vector3 v3 = cameraAnchor[0] - cameraTrailPos[0];
-                if (v3.Length() > 1)
+                Vector3 anchorChange = cameraAnchor[0] - cameraTrailPos[0];
+                if (anchorChange.Length() > 1)
                 {
-                    v3.Normalize();
+                    anchorChange.Normalize();
                 }
-                cameraAnchor[0] -= v3;
+                cameraAnchor[0] -= anchorChange;
 
                 // effects
-                GamePadState tempState = GamePad.GetState(PIs[0]);
+                GamePadState gamepad = GamePad.GetState(PIs[0]);
 
                 // While the right stick is off centre, the camera is placed 25 units from the
                 // rider toward the smoothed stick direction turned by the rider's bearing. The
                 // countdown leaves the smoothed stick at zero, which has no direction.
-                if (tempState.ThumbSticks.Right.Length() > 0 && (avgStickRightX[0] != 0 || avgStickRightY[0] != 0))
+                if (gamepad.ThumbSticks.Right.Length() > 0 && (avgStickRightX[0] != 0 || avgStickRightY[0] != 0))
                 {
                     offset[0] = new Vector3((float)(Math.Sin(racerBearing[0]) * -avgStickRightY[0] + Math.Cos(racerBearing[0]) * avgStickRightX[0]), 0,
                         (float)(Math.Cos(racerBearing[0]) * -avgStickRightY[0] - Math.Sin(racerBearing[0]) * avgStickRightX[0]));
@@ -1379,17 +1376,17 @@ namespace PenyFarthingRacer
 
                 cameraPos[1] = (cameraTrailPos[1] + cameraAnchor[1]) / 2;
 
-                v3 = cameraAnchor[1] - cameraTrailPos[1];
-                if (v3.Length() > 1)
+                anchorChange = cameraAnchor[1] - cameraTrailPos[1];
+                if (anchorChange.Length() > 1)
                 {
-                    v3.Normalize();
+                    anchorChange.Normalize();
                 }
-                cameraAnchor[1] -= v3;
+                cameraAnchor[1] -= anchorChange;
 
                 // effects
-                tempState = GamePad.GetState(PIs[1]);
+                gamepad = GamePad.GetState(PIs[1]);
 
-                if (tempState.ThumbSticks.Right.Length() > 0 && (avgStickRightX[1] != 0 || avgStickRightY[1] != 0))
+                if (gamepad.ThumbSticks.Right.Length() > 0 && (avgStickRightX[1] != 0 || avgStickRightY[1] != 0))
                 {
                     offset[1] = new Vector3((float)(Math.Sin(racerBearing[1]) * -avgStickRightY[1] + Math.Cos(racerBearing[1]) * avgStickRightX[1]), 0,
                         (float)(Math.Cos(racerBearing[1]) * -avgStickRightY[1] - Math.Sin(racerBearing[1]) * avgStickRightX[1]));
@@ -1439,17 +1436,17 @@ namespace PenyFarthingRacer
 
                 cameraPos[2] = (cameraTrailPos[2] + cameraAnchor[2]) / 2;
 
-                v3 = cameraAnchor[2] - cameraTrailPos[2];
-                if (v3.Length() > 1)
+                anchorChange = cameraAnchor[2] - cameraTrailPos[2];
+                if (anchorChange.Length() > 1)
                 {
-                    v3.Normalize();
+                    anchorChange.Normalize();
                 }
-                cameraAnchor[2] -= v3;
+                cameraAnchor[2] -= anchorChange;
 
                 // effects
-                tempState = GamePad.GetState(PIs[2]);
+                gamepad = GamePad.GetState(PIs[2]);
 
-                if (tempState.ThumbSticks.Right.Length() > 0 && (avgStickRightX[2] != 0 || avgStickRightY[2] != 0))
+                if (gamepad.ThumbSticks.Right.Length() > 0 && (avgStickRightX[2] != 0 || avgStickRightY[2] != 0))
                 {
                     offset[2] = new Vector3((float)(Math.Sin(racerBearing[2]) * -avgStickRightY[2] + Math.Cos(racerBearing[2]) * avgStickRightX[2]), 0,
                         (float)(Math.Cos(racerBearing[2]) * -avgStickRightY[2] - Math.Sin(racerBearing[2]) * avgStickRightX[2]));
@@ -1499,17 +1496,17 @@ namespace PenyFarthingRacer
 
                 cameraPos[3] = (cameraTrailPos[3] + cameraAnchor[3]) / 2;
 
-                v3 = cameraAnchor[3] - cameraTrailPos[3];
-                if (v3.Length() > 1)
+                anchorChange = cameraAnchor[3] - cameraTrailPos[3];
+                if (anchorChange.Length() > 1)
                 {
-                    v3.Normalize();
+                    anchorChange.Normalize();
                 }
-                cameraAnchor[3] -= v3;
+                cameraAnchor[3] -= anchorChange;
 
                 // effects
-                tempState = GamePad.GetState(PIs[3]);
+                gamepad = GamePad.GetState(PIs[3]);
 
-                if (tempState.ThumbSticks.Right.Length() > 0 && (avgStickRightX[3] != 0 || avgStickRightY[3] != 0))
+                if (gamepad.ThumbSticks.Right.Length() > 0 && (avgStickRightX[3] != 0 || avgStickRightY[3] != 0))
                 {
                     offset[3] = new Vector3((float)(Math.Sin(racerBearing[3]) * -avgStickRightY[3] + Math.Cos(racerBearing[3]) * avgStickRightX[3]), 0,
                         (float)(Math.Cos(racerBearing[3]) * -avgStickRightY[3] - Math.Sin(racerBearing[3]) * avgStickRightX[3]));
@@ -1545,7 +1542,7 @@ namespace PenyFarthingRacer
 
                 // Whatever the smoothing gives, each camera stays at least playerHeight / 2 = 5
                 // units above its rider.
-                for (int i = 0; i < 4; i++)
+                for (int i = 0; i < numPlayers; i++)
                 {
                     if (cameraPos[i].Y < racerPos[i].Y + playerHeight / 2)
                     {
@@ -1561,9 +1558,9 @@ namespace PenyFarthingRacer
         /// </summary>
         public bool CheckWhichSidePointIsOn(Vector3 testPoint)
         {
-            float temp = (FinishLinePost2.X - FinishLinePost1.X) * (testPoint.Z - FinishLinePost1.Z) -
+            float crossProduct = (FinishLinePost2.X - FinishLinePost1.X) * (testPoint.Z - FinishLinePost1.Z) -
                      (FinishLinePost2.Z - FinishLinePost1.Z) * (testPoint.X - FinishLinePost1.X);
-            if (temp > 0)
+            if (crossProduct > 0)
                 return true;
             else
                 return false;
@@ -1591,7 +1588,7 @@ namespace PenyFarthingRacer
 
             PlayerIndex player;
 
-            for (int i = 0; i< 4; i++)
+            for (int i = 0; i< numPlayers; i++)
             {
                 if (input.IsNewButtonPress(Buttons.Y,
                                            PIs[i],
@@ -1618,7 +1615,7 @@ namespace PenyFarthingRacer
             }
 
             // Any rider can pause, and the pause menu is owned by that rider's pad.
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < numPlayers; i++)
             {
                 if (input.IsPauseGame(PIs[i]))
                 {
@@ -1728,37 +1725,37 @@ namespace PenyFarthingRacer
            // go back to sprite batch blend 
            spriteBatch.Begin();
            spriteBatch.Draw(map, mapTangle, Color.White);
-           Vector2 vec2;
-           vec2 = new Vector2();
+           Vector2 markerPosition;
+           markerPosition = new Vector2();
            // World X and Z in -1275..1275 map linearly onto the minimap. Example: X = 0 lands 150
            // pixels into the 300-pixel map.
-           vec2.X = (((racerPos[0].X + 1275) / 2550) * mapTangle.Width) + mapTangle.X;
-           vec2.Y = (((racerPos[0].Z + 1275) / 2550) * mapTangle.Height) + mapTangle.Y;
-           Rectangle rect = new Rectangle((int)(vec2.X), (int)(vec2.Y), 30, 30);
-           spriteBatch.Draw(marker, rect, null, playerColours[0], -racerBearing[0], new Vector2(30, 30), SpriteEffects.None, 0);
-           vec2.X = (((racerPos[1].X + 1275) / 2550) * mapTangle.Width) + mapTangle.X;
-           vec2.Y = (((racerPos[1].Z + 1275) / 2550) * mapTangle.Height) + mapTangle.Y;
-           rect = new Rectangle((int)(vec2.X), (int)(vec2.Y), 30, 30);
-           spriteBatch.Draw(marker, rect, null, playerColours[1], -racerBearing[1], new Vector2(30, 30), SpriteEffects.None, 0);
-           vec2.X = (((racerPos[2].X + 1275) / 2550) * mapTangle.Width) + mapTangle.X;
-           vec2.Y = (((racerPos[2].Z + 1275) / 2550) * mapTangle.Height) + mapTangle.Y;
-           rect = new Rectangle((int)(vec2.X), (int)(vec2.Y), 30, 30);
-           spriteBatch.Draw(marker, rect, null, playerColours[2], -racerBearing[2], new Vector2(30, 30), SpriteEffects.None, 0);
-           vec2.X = (((racerPos[3].X + 1275) / 2550) * mapTangle.Width) + mapTangle.X;
-           vec2.Y = (((racerPos[3].Z + 1275) / 2550) * mapTangle.Height) + mapTangle.Y;
-           rect = new Rectangle((int)(vec2.X), (int)(vec2.Y), 30, 30);
-           spriteBatch.Draw(marker, rect, null, playerColours[3], -racerBearing[3], new Vector2(30, 30), SpriteEffects.None, 0);
+           markerPosition.X = (((racerPos[0].X + 1275) / 2550) * mapTangle.Width) + mapTangle.X;
+           markerPosition.Y = (((racerPos[0].Z + 1275) / 2550) * mapTangle.Height) + mapTangle.Y;
+           Rectangle markerRectangle = new Rectangle((int)(markerPosition.X), (int)(markerPosition.Y), 30, 30);
+           spriteBatch.Draw(marker, markerRectangle, null, playerColours[0], -racerBearing[0], new Vector2(30, 30), SpriteEffects.None, 0);
+           markerPosition.X = (((racerPos[1].X + 1275) / 2550) * mapTangle.Width) + mapTangle.X;
+           markerPosition.Y = (((racerPos[1].Z + 1275) / 2550) * mapTangle.Height) + mapTangle.Y;
+           markerRectangle = new Rectangle((int)(markerPosition.X), (int)(markerPosition.Y), 30, 30);
+           spriteBatch.Draw(marker, markerRectangle, null, playerColours[1], -racerBearing[1], new Vector2(30, 30), SpriteEffects.None, 0);
+           markerPosition.X = (((racerPos[2].X + 1275) / 2550) * mapTangle.Width) + mapTangle.X;
+           markerPosition.Y = (((racerPos[2].Z + 1275) / 2550) * mapTangle.Height) + mapTangle.Y;
+           markerRectangle = new Rectangle((int)(markerPosition.X), (int)(markerPosition.Y), 30, 30);
+           spriteBatch.Draw(marker, markerRectangle, null, playerColours[2], -racerBearing[2], new Vector2(30, 30), SpriteEffects.None, 0);
+           markerPosition.X = (((racerPos[3].X + 1275) / 2550) * mapTangle.Width) + mapTangle.X;
+           markerPosition.Y = (((racerPos[3].Z + 1275) / 2550) * mapTangle.Height) + mapTangle.Y;
+           markerRectangle = new Rectangle((int)(markerPosition.X), (int)(markerPosition.Y), 30, 30);
+           spriteBatch.Draw(marker, markerRectangle, null, playerColours[3], -racerBearing[3], new Vector2(30, 30), SpriteEffects.None, 0);
 
 
 
 
 
-           Vector2 vec3;
-           vec3 = new Vector2();
-           vec3.X = ((FinishLinePos.X + 1275)/2550)*mapTangle.Width + mapTangle.X;
-           vec3.Y = ((FinishLinePos.Z + 1275)/2550)*mapTangle.Height + mapTangle.Y;
-           Rectangle drawRectangle = new Rectangle((int)(vec3.X), (int)(vec3.Y), 10, 40);
-           spriteBatch.Draw(finishLineTEX, drawRectangle, null, Color.White, MathHelper.PiOver2 - FinishLineRot, new Vector2(0, 120), SpriteEffects.None, 0);
+           Vector2 finishLinePosition;
+           finishLinePosition = new Vector2();
+           finishLinePosition.X = ((FinishLinePos.X + 1275)/2550)*mapTangle.Width + mapTangle.X;
+           finishLinePosition.Y = ((FinishLinePos.Z + 1275)/2550)*mapTangle.Height + mapTangle.Y;
+           Rectangle finishLineRectangle = new Rectangle((int)(finishLinePosition.X), (int)(finishLinePosition.Y), 10, 40);
+           spriteBatch.Draw(finishLineTEX, finishLineRectangle, null, Color.White, MathHelper.PiOver2 - FinishLineRot, new Vector2(0, 120), SpriteEffects.None, 0);
            spriteBatch.DrawString(gameFont, ScreenManager.multiplayerNames[0] + "  -  Lap  " +
                lap[0] + " / " + ScreenManager.multiplayerNumberOfLaps, new Vector2(100,
                splitViewport[0].Height - 35), playerColours[0], 0, Vector2.Zero, 0.65f, SpriteEffects.None, 0);
@@ -1864,17 +1861,17 @@ namespace PenyFarthingRacer
                        // The racer's world transform is folded into the View parameter. Its skin
                        // transforms were built with an identity root. The model is turned -90
                        // degrees about X, then by its bearing, then moved to its position.
-                       Matrix[] tempSkinTransform = racerAnimationPlayer[i].GetSkinTransforms();
+                       Matrix[] skinTransforms = racerAnimationPlayer[i].GetSkinTransforms();
                        Matrix racerWorld = Matrix.CreateRotationX(-MathHelper.PiOver2)
                            * Matrix.CreateRotationY(racerBearing[i]) * Matrix.CreateTranslation(racerPos[i]);
                        // Tell the bike what interpolated matrices to use for rendering
-                       Matrix tempView = racerWorld * Matrix.CreateLookAt(cameraPos[viewportNumb], cameraLookAt[viewportNumb], Vector3.Up);
+                       Matrix racerWorldView = racerWorld * Matrix.CreateLookAt(cameraPos[viewportNumb], cameraLookAt[viewportNumb], Vector3.Up);
                        foreach (ModelMesh modelMesh in (racer[i]).Meshes)
                        {
                             foreach (Effect effect in modelMesh.Effects)
                             {
-                                effect.Parameters["Bones"].SetValue(tempSkinTransform);
-                                effect.Parameters["View"].SetValue(tempView);
+                                effect.Parameters["Bones"].SetValue(skinTransforms);
+                                effect.Parameters["View"].SetValue(racerWorldView);
                                 effect.Parameters["Projection"].SetValue(projection[viewportNumb]);
                             }
                             modelMesh.Draw();
@@ -1921,17 +1918,17 @@ namespace PenyFarthingRacer
                    DrawWater(time, viewportNumb);
                for (int i = 0; i < numPlayers; i++)
                {
-                   Matrix[] tempSkinTransform = racerAnimationPlayer[i].GetSkinTransforms();
+                   Matrix[] skinTransforms = racerAnimationPlayer[i].GetSkinTransforms();
                    Matrix racerWorld = Matrix.CreateRotationX(-MathHelper.PiOver2)
                        * Matrix.CreateRotationY(racerBearing[i]) * Matrix.CreateTranslation(racerPos[i]);
                    // Tell the bike what interpolated matrices to use for rendering
-                   Matrix tempView = racerWorld * Matrix.CreateLookAt(cameraPos[viewportNumb], cameraLookAt[viewportNumb], Vector3.Up);
+                   Matrix racerWorldView = racerWorld * Matrix.CreateLookAt(cameraPos[viewportNumb], cameraLookAt[viewportNumb], Vector3.Up);
                     foreach (ModelMesh modelMesh in (racer[i]).Meshes)
                     {
                         foreach (Effect effect in modelMesh.Effects)
                         {
-                            effect.Parameters["Bones"].SetValue(tempSkinTransform);
-                            effect.Parameters["View"].SetValue(tempView);
+                            effect.Parameters["Bones"].SetValue(skinTransforms);
+                            effect.Parameters["View"].SetValue(racerWorldView);
                             effect.Parameters["Projection"].SetValue(projection[viewportNumb]);
                         }
                         modelMesh.Draw();
