@@ -77,7 +77,7 @@ namespace PenyFarthingRacer
         /// 3.14 is about π, so the camera starts facing -Z, with sin ≈ 0 and cos ≈ -1.
         /// </summary>
         float cameraBearing = 3.14f;
-        float cameraPitch = 0f * ((float)Math.PI / 180f);
+        float cameraPitch = 0;
         float playerHeight = 10f;
 
         /// <summary>
@@ -383,9 +383,9 @@ namespace PenyFarthingRacer
         {
             foreach (ModelMesh mesh in m.Meshes)
             {
-                foreach (BasicEffect e in mesh.Effects)
+                foreach (BasicEffect effect in mesh.Effects)
                 {
-                    e.EnableDefaultLighting();
+                    effect.EnableDefaultLighting();
                     
                 }
             }
@@ -395,9 +395,9 @@ namespace PenyFarthingRacer
         {
             foreach (ModelMesh mesh in m.Meshes)
             {
-                foreach (BasicEffect be in mesh.Effects)
+                foreach (BasicEffect effect in mesh.Effects)
                 {
-                    be.Alpha = alpha;
+                    effect.Alpha = alpha;
                 }
             }
         }
@@ -484,23 +484,23 @@ namespace PenyFarthingRacer
 
             // 1280 each side, past the ±1200 the camera is clamped to in Update, so the water's
             // edge stays out of reach.
-            float offset = 128f * 10;
-            float offset2 = 128f * 10;
+            float x = 1280;
+            float z = 1280;
 
             // Triangles (0,1,2) and (3,4,5) form one quad, with texture coordinates running 0 to 1
             // across it.
-            waterVertices[0] = new VertexPositionTexture(new Vector3(-offset, waterHeight, offset2),
+            waterVertices[0] = new VertexPositionTexture(new Vector3(-x, waterHeight, z),
                                                            new Vector2(0, 1));
-            waterVertices[2] = new VertexPositionTexture(new Vector3(offset, waterHeight, - offset2),
+            waterVertices[2] = new VertexPositionTexture(new Vector3(x, waterHeight, - z),
                                                            new Vector2(1, 0));
-            waterVertices[1] = new VertexPositionTexture(new Vector3(-offset, waterHeight,- offset2),
+            waterVertices[1] = new VertexPositionTexture(new Vector3(-x, waterHeight,- z),
                                                            new Vector2(0, 0));
 
-            waterVertices[3] = new VertexPositionTexture(new Vector3(-offset, waterHeight, offset2),
+            waterVertices[3] = new VertexPositionTexture(new Vector3(-x, waterHeight, z),
                                                            new Vector2(0, 1));
-            waterVertices[5] = new VertexPositionTexture(new Vector3(offset, waterHeight, offset2),
+            waterVertices[5] = new VertexPositionTexture(new Vector3(x, waterHeight, z),
                                                            new Vector2(1, 1));
-            waterVertices[4] = new VertexPositionTexture(new Vector3(offset, waterHeight, -offset2),
+            waterVertices[4] = new VertexPositionTexture(new Vector3(x, waterHeight, -z),
                                                            new Vector2(1, 0));
 
             waterVertexBuffer = new VertexBuffer(ScreenManager.GraphicsDevice, waterVertices.Length *
@@ -596,12 +596,12 @@ namespace PenyFarthingRacer
                 }
 
                 // Camera stuff.
-                GamePadState gps = GamePad.GetState(ControllingPlayer.Value);
+                GamePadState gamepad = GamePad.GetState(ControllingPlayer.Value);
 
                 // These are ring buffers. The write index wraps at the array length, and the
                 // arrays start zeroed, so for the first 19 frames the averages are pulled toward
                 // zero.
-                stickTrackerLeftX[trackerFrame] = gps.ThumbSticks.Left.X;
+                stickTrackerLeftX[trackerFrame] = gamepad.ThumbSticks.Left.X;
                 trackerFrame++;
                 if (!(trackerFrame < framesToTrack))
                     trackerFrame = 0;
@@ -614,8 +614,8 @@ namespace PenyFarthingRacer
                 }
                 avgStickLeftX /= framesToTrack;
 
-                stickTrackerRightX[trackerFrameRIGHT] = gps.ThumbSticks.Right.X;
-                stickTrackerRightY[trackerFrameRIGHT] = gps.ThumbSticks.Right.Y;
+                stickTrackerRightX[trackerFrameRIGHT] = gamepad.ThumbSticks.Right.X;
+                stickTrackerRightY[trackerFrameRIGHT] = gamepad.ThumbSticks.Right.Y;
                 trackerFrameRIGHT++;
                 if (!(trackerFrameRIGHT < framesToTrackRIGHT))
                     trackerFrameRIGHT = 0;
@@ -640,7 +640,7 @@ namespace PenyFarthingRacer
 
                 // Speeds are halved unless the left shoulder is held, so holding it doubles both
                 // movement and turning.
-                if (gps.Buttons.LeftShoulder != ButtonState.Pressed)
+                if (gamepad.Buttons.LeftShoulder != ButtonState.Pressed)
                 {
                     moveSpeed *= 0.5f;
                     sensitivty *= 0.5f;
@@ -651,18 +651,18 @@ namespace PenyFarthingRacer
                 // 8 / 200 = 0.04 rad per frame at zoom 0, 0.016 at zoom 1, 0.004 at zoom 2.
                 if (zoom == 2)
                 {
-                    cameraBearing -= gps.ThumbSticks.Right.X * sensitivty / 2000;
-                    cameraPitch -= gps.ThumbSticks.Right.Y * sensitivty / 2000;
+                    cameraBearing -= gamepad.ThumbSticks.Right.X * sensitivty / 2000;
+                    cameraPitch -= gamepad.ThumbSticks.Right.Y * sensitivty / 2000;
                 }
                 else if (zoom == 1)
                 {
-                    cameraBearing -= gps.ThumbSticks.Right.X * sensitivty / 500;
-                    cameraPitch -= gps.ThumbSticks.Right.Y * sensitivty / 500;
+                    cameraBearing -= gamepad.ThumbSticks.Right.X * sensitivty / 500;
+                    cameraPitch -= gamepad.ThumbSticks.Right.Y * sensitivty / 500;
                 }
                 else
                 {
-                    cameraBearing -= gps.ThumbSticks.Right.X * sensitivty / 200;
-                    cameraPitch -= gps.ThumbSticks.Right.Y * sensitivty * 0.8f / 200;
+                    cameraBearing -= gamepad.ThumbSticks.Right.X * sensitivty / 200;
+                    cameraPitch -= gamepad.ThumbSticks.Right.Y * sensitivty * 0.8f / 200;
                 }
 
                 // keep the bearing within 0 to 2 pi
@@ -682,17 +682,17 @@ namespace PenyFarthingRacer
 
 
                 // Move the camera
-                float MoodSpeedModifier = gps.ThumbSticks.Left.Y * (float)Math.Sin(cameraBearing) * moveSpeed;
+                float delta = gamepad.ThumbSticks.Left.Y * (float)Math.Sin(cameraBearing) * moveSpeed;
                 // Forward is (sin bearing, cos bearing) in X and Z. The left stick's X strafes at
                 // right angles to it, at half speed.
-                cameraPos.X += MoodSpeedModifier;
-                MoodSpeedModifier = -gps.ThumbSticks.Left.X * (float)Math.Sin(cameraBearing + (Math.PI / 2)) * moveSpeed / 2;
-                cameraPos.X += MoodSpeedModifier;
+                cameraPos.X += delta;
+                delta = -gamepad.ThumbSticks.Left.X * (float)Math.Sin(cameraBearing + (Math.PI / 2)) * moveSpeed / 2;
+                cameraPos.X += delta;
 
-                MoodSpeedModifier = gps.ThumbSticks.Left.Y * (float)Math.Cos(cameraBearing) * moveSpeed;
-                cameraPos.Z += MoodSpeedModifier;
-                MoodSpeedModifier = -gps.ThumbSticks.Left.X * (float)Math.Cos(cameraBearing + (Math.PI / 2)) * moveSpeed / 2;
-                cameraPos.Z += MoodSpeedModifier;
+                delta = gamepad.ThumbSticks.Left.Y * (float)Math.Cos(cameraBearing) * moveSpeed;
+                cameraPos.Z += delta;
+                delta = -gamepad.ThumbSticks.Left.X * (float)Math.Cos(cameraBearing + (Math.PI / 2)) * moveSpeed / 2;
+                cameraPos.Z += delta;
 
                 // check if the camera is hitting the map
                 if (DELETEMEclip)
@@ -707,7 +707,7 @@ namespace PenyFarthingRacer
                 {
                     // The right trigger raises the camera and the left lowers it, each scaled by
                     // moveSpeed.
-                    cameraPos.Y += (gps.Triggers.Right - gps.Triggers.Left) * moveSpeed;
+                    cameraPos.Y += (gamepad.Triggers.Right - gamepad.Triggers.Left) * moveSpeed;
                 }
                 // start with x
                 float aRealNiceSquareMapYouHave = 300 * 4;
@@ -731,9 +731,9 @@ namespace PenyFarthingRacer
 
 
                 // The look-at point is 2 units ahead along the bearing and pitch.
-                cameraLookAt.X = cameraPos.X + (float)Math.Sin(cameraBearing) * (float)Math.Cos((float)cameraPitch) * 2;
-                cameraLookAt.Z = cameraPos.Z + (float)Math.Cos(cameraBearing) * (float)Math.Cos((float)cameraPitch) * 2;
-                cameraLookAt.Y = cameraPos.Y + (float)Math.Sin((float)cameraPitch) * 2;
+                cameraLookAt.X = cameraPos.X + (float)Math.Sin(cameraBearing) * (float)Math.Cos(cameraPitch) * 2;
+                cameraLookAt.Z = cameraPos.Z + (float)Math.Cos(cameraBearing) * (float)Math.Cos(cameraPitch) * 2;
+                cameraLookAt.Y = cameraPos.Y + (float)Math.Sin(cameraPitch) * 2;
 
             }
         }
@@ -905,20 +905,19 @@ namespace PenyFarthingRacer
 
             
             spriteBatch.Begin();
-            Vector2 mapPos = new Vector2();
+            Vector2 finishLinePosition = new Vector2();
             // Maps world X and Z from -1275..1275 onto the 300-pixel map square. For happyTown, X
             // -322 gives (953 / 2550) * 300 + 30 ≈ 142, and Z 444 gives (1719 / 2550) * 300 + 20 ≈
             // 222.
-            mapPos.X = ((FinishLinePos.X + 1275) / 2550) * mapTangle.Width + mapTangle.X;
-            mapPos.Y = ((FinishLinePos.Z + 1275) / 2550) * mapTangle.Height + mapTangle.Y;
-            // The marker is 10 by 40 pixels; its width comes from framesToTrackHeight, which is
-            // 10.
-            Rectangle FinishLinePosRectangle = new Rectangle((int)mapPos.X, (int)mapPos.Y, framesToTrackHeight, 40);
+            finishLinePosition.X = ((FinishLinePos.X + 1275) / 2550) * mapTangle.Width + mapTangle.X;
+            finishLinePosition.Y = ((FinishLinePos.Z + 1275) / 2550) * mapTangle.Height + mapTangle.Y;
+            // The marker is 10 by 40 pixels.
+            Rectangle finishLineRectangle = new Rectangle((int)finishLinePosition.X, (int)finishLinePosition.Y, 10, 40);
             spriteBatch.Draw(map, mapTangle, Color.White);
 
             // The origin (0, 120) is in the texture's own pixels. The rotation is a right angle
             // minus FinishLineRot.
-            spriteBatch.Draw(finishLineTEX, FinishLinePosRectangle, null, Color.White, MathHelper.PiOver2 - FinishLineRot,
+            spriteBatch.Draw(finishLineTEX, finishLineRectangle, null, Color.White, MathHelper.PiOver2 - FinishLineRot,
                                     new Vector2(0, 120), SpriteEffects.None, 0);
 
             spriteBatch.End();
@@ -1166,11 +1165,11 @@ namespace PenyFarthingRacer
             {
                 // Set by name, so terrain still draws when it shares the blankScenery fallback
                 // with the swapped parts.
-                foreach (Effect be in mesh.Effects)
+                foreach (Effect effect in mesh.Effects)
                 {
-                    be.Parameters["World"].SetValue(transforms[mesh.ParentBone.Index] * Matrix.CreateRotationY(modelBearing) * Matrix.CreateTranslation(modelPos));
-                    be.Parameters["View"].SetValue(viewMatrix);
-                    be.Parameters["Projection"].SetValue(projection);
+                    effect.Parameters["World"].SetValue(transforms[mesh.ParentBone.Index] * Matrix.CreateRotationY(modelBearing) * Matrix.CreateTranslation(modelPos));
+                    effect.Parameters["View"].SetValue(viewMatrix);
+                    effect.Parameters["Projection"].SetValue(projection);
                 }
 
                 mesh.Draw();
