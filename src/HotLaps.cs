@@ -547,7 +547,7 @@ namespace PenyFarthingRacer
                 time = happyTownTimes[0];
 
             // record
-            t = new TimeSpan(0, 0, 0, 0, (int)time);
+            t = new TimeSpan(0, 0, 0, 0, time);
             // TimeSpan.ToString leaves out the fraction when it is zero, so ".000" is appended to
             // make sure there is always a fraction to cut; for example, 84449 ms gives
             // "00:01:24.4490000.000", and Substring(3, 9) gives "01:24.449".
@@ -570,7 +570,7 @@ namespace PenyFarthingRacer
             {
                 if (trackNumber == 1)
                 {
-                    t = new TimeSpan(0, 0, 0, 0, (int)tumbledownParkTimes[i]);
+                    t = new TimeSpan(0, 0, 0, 0, tumbledownParkTimes[i]);
                     // Uses the same minutes:seconds.milliseconds cut as getRecord; for example,
                     // 75899 ms becomes "01:15.899".
                     data = data + ":  " + (t.ToString() + ".000").Substring(3, 9) + "\n";
@@ -578,31 +578,31 @@ namespace PenyFarthingRacer
 
                 if (trackNumber == 2)
                 {
-                    t = new TimeSpan(0, 0, 0, 0, (int)hillTopsTimes[i]);
+                    t = new TimeSpan(0, 0, 0, 0, hillTopsTimes[i]);
                     data = data + ":  " + (t.ToString() + ".000").Substring(3, 9) + "\n";
                 }
 
                 if (trackNumber == 3)
                 {
-                    t = new TimeSpan(0, 0, 0, 0, (int)cityTimes[i]);
+                    t = new TimeSpan(0, 0, 0, 0, cityTimes[i]);
                     data = data + ":  " + (t.ToString() + ".000").Substring(3, 9) + "\n";
                 }
 
                 if (trackNumber == 4)
                 {
-                    t = new TimeSpan(0, 0, 0, 0, (int)riverRunTimes[i]);
+                    t = new TimeSpan(0, 0, 0, 0, riverRunTimes[i]);
                     data = data + ":  " + (t.ToString() + ".000").Substring(3, 9) + "\n";
                 }
 
                 if (trackNumber == 5)
                 {
-                    t = new TimeSpan(0, 0, 0, 0, (int)islandTimes[i]);
+                    t = new TimeSpan(0, 0, 0, 0, islandTimes[i]);
                     data = data + ":  " + (t.ToString() + ".000").Substring(3, 9) + "\n";
                 }
 
                 if (trackNumber == 6)
                 {
-                    t = new TimeSpan(0, 0, 0, 0, (int)happyTownTimes[i]);
+                    t = new TimeSpan(0, 0, 0, 0, happyTownTimes[i]);
                     data = data + ":  " + (t.ToString() + ".000").Substring(3, 9) + "\n";
                 }
             }
