@@ -7,9 +7,9 @@ using Xunit;
 namespace Racer.Tests
 {
     /// <summary>
-    /// One test per job of DESIGN.md, each run through the game from the start with input lines.
+    /// Runs through the game from the start with input lines, one test for each thing it does.
     /// </summary>
-    public class JobTests
+    public class GameTests
     {
         const string Menu = GameRun.ToMainMenu;
 
@@ -56,7 +56,7 @@ namespace Racer.Tests
         }
 
         [Fact]
-        public void Job01_SplashPlaysTheLogoAndSignatureThenLeavesPressStart()
+        public void SplashPlaysTheLogoAndSignatureThenLeavesPressStart()
         {
             GameRun run;
             string[] f = GameRun.FramesAt(out run, "30\n", "100\n", "100\n", "200\n");
@@ -72,7 +72,7 @@ namespace Racer.Tests
         }
 
         [Fact]
-        public void Job02_PressStartRecordsThePadOpensTheMenuAndPlaysTheSongs()
+        public void PressStartRecordsThePadOpensTheMenuAndPlaysTheSongs()
         {
             GameRun run;
             string[] f = GameRun.FramesAt(out run, "420\n2.Start\n60\n", "1.DPadDown\n", "2.DPadDown\n", "300\n", "180\n");
@@ -92,7 +92,7 @@ namespace Racer.Tests
         }
 
         [Fact]
-        public void Job03_MainMenuOpensControlsAndCreditsAndFallsBackToPressStart()
+        public void MainMenuOpensControlsAndCreditsAndFallsBackToPressStart()
         {
             GameRun run;
             string[] f = GameRun.FramesAt(out run, Menu, "1.DPadDown\n1.DPadDown\n1.A\n60\n", "1.B\n60\n",
@@ -115,7 +115,7 @@ namespace Racer.Tests
         }
 
         [Fact]
-        public void Job04_ExitGameAsksThenCancelReturnsAndAcceptEnds()
+        public void ExitGameAsksThenCancelReturnsAndAcceptEnds()
         {
             GameRun run;
             string[] f = GameRun.FramesAt(out run, Menu, "1.DPadDown\n1.DPadDown\n1.DPadDown\n1.DPadDown\n1.A\n60\n",
@@ -130,7 +130,7 @@ namespace Racer.Tests
         }
 
         [Fact]
-        public void Job05_TimeTrialSelectsRacerAndTrackWithWrapPreviewAndBoard()
+        public void TimeTrialSelectsRacerAndTrackWithWrapPreviewAndBoard()
         {
             GameRun run;
             string[] f = GameRun.FramesAt(out run, ToCharacterSelect, "1.DPadLeft\n", "1.DPadLeft\n", "1.A\n60\n1.A\n60\n",
@@ -153,7 +153,7 @@ namespace Racer.Tests
         }
 
         [Fact]
-        public void Job06_RaceCountsLapsSubmitsThemAndBrakes()
+        public void RaceCountsLapsSubmitsThemAndBrakes()
         {
             GameRun run;
             string[] f = GameRun.FramesAt(out run, ParkRace, "1.RightTrigger=1 150\n", Circle,
@@ -184,7 +184,7 @@ namespace Racer.Tests
         }
 
         [Fact]
-        public void Job07_PauseResumesOrEndsTheSessionSavingTheLaps()
+        public void PauseResumesOrEndsTheSessionSavingTheLaps()
         {
             GameRun.ClearSaves();
             GameRun run;
@@ -210,22 +210,29 @@ namespace Racer.Tests
         }
 
         [Fact]
-        public void Job08_HotLapsSavedInOneRunAreOnTheBoardOfTheNext()
+        public void HotLapsSavedInOneRunAreOnTheBoardOfTheNext()
         {
             GameRun.ClearSaves();
-            GameRun first;
-            GameRun.FramesAt(out first, ParkRace, LapRide, EndSession);
-            Assert.StartsWith("- Player One", first.Screens.hotLaps.getScoreBoardNames(1));
+            try
+            {
+                GameRun first;
+                GameRun.FramesAt(out first, ParkRace, LapRide, EndSession);
+                Assert.StartsWith("- Player One", first.Screens.hotLaps.getScoreBoardNames(1));
 
-            GameRun next;
-            string[] f = GameRun.FramesAt(out next, ToCharacterSelect, "1.A\n60\n1.A\n60\n");
-            Assert.StartsWith("- Player One\n- Lord Tumbledown", next.Screens.hotLaps.getScoreBoardNames(1));
-            Assert.Contains("text \":  00:11.033\\n:  01:24.449\\n", f[1]);
-            Assert.Contains("text \"- Player One\\n- Lord Tumbledown\\n", f[1]);
+                GameRun next;
+                string[] f = GameRun.FramesAt(out next, ToCharacterSelect, "1.A\n60\n1.A\n60\n");
+                Assert.StartsWith("- Player One\n- Lord Tumbledown", next.Screens.hotLaps.getScoreBoardNames(1));
+                Assert.Contains("text \":  00:11.033\\n:  01:24.449\\n", f[1]);
+                Assert.Contains("text \"- Player One\\n- Lord Tumbledown\\n", f[1]);
+            }
+            finally
+            {
+                GameRun.ClearSaves();   // the next tests start from the default board
+            }
         }
 
         [Fact]
-        public void Job09_TrialLimitsTracksAndShowsTheTrialText()
+        public void TrialLimitsTracksAndShowsTheTrialText()
         {
             GameRun run;
             string[] f = GameRun.FramesAt(out run, ToCharacterSelect, "1.A\n60\n1.A\n60\n1.DPadDown\n1.DPadDown\n1.A\n60\n", "1.A\n150\n");
@@ -246,7 +253,7 @@ namespace Racer.Tests
         }
 
         [Fact]
-        public void Job10_TrackViewerMovesTheEyeAboveTheGroundInsideTheMap()
+        public void TrackViewerMovesTheEyeAboveTheGroundInsideTheMap()
         {
             const string Ground = "terrain\\stBernardsParkGround";
             GameRun run;
@@ -277,7 +284,7 @@ namespace Racer.Tests
         }
 
         [Fact]
-        public void Job11_MultiplayerRaceCountsDownLapsRanksAndReturnsToTheMenus()
+        public void MultiplayerRaceCountsDownLapsRanksAndReturnsToTheMenus()
         {
             string both = "1.RightTrigger=1 1.LeftStickX=0.3 2.RightTrigger=1 2.LeftStickX=0.3 60\n";
             GameRun run;
